@@ -1,0 +1,40 @@
+using System;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+using System.Collections;
+namespace EAViewer
+{
+    internal sealed partial class _IDiagramViewEvents_EventProvider : _IDiagramViewEvents_Event, IDisposable
+    {
+        private IConnectionPointContainer m_ConnectionPointContainer;
+        private ArrayList m_aEventSinkHelpers;
+        private IConnectionPoint m_ConnectionPoint;
+
+        private void Init()
+        {
+            IConnectionPoint pCP = null;
+            Guid g = new Guid(new byte[] { 204, 74, 183, 183, 25, 137, 95, 73, 168, 43, 233, 206, 141, 112, 44, 216 });
+            // A failed lookup throws COMException, leaving m_ConnectionPoint and the sink list
+            // unset.
+            m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
+            m_ConnectionPoint = (IConnectionPoint)pCP;
+            m_aEventSinkHelpers = new ArrayList();
+        }
+
+        public _IDiagramViewEvents_EventProvider(Object obj)
+        {
+            // Throws InvalidCastException unless obj is an IConnectionPointContainer; the
+            // connection point stays unset until Init runs.
+            m_ConnectionPointContainer = (IConnectionPointContainer)obj;
+        }
+
+        public void Dispose()
+        {
+            Finalize();
+            // Cleanup has already run, so the finalizer must not repeat it.
+            GC.SuppressFinalize(this);
+        }
+    }
+}
