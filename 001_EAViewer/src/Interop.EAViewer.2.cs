@@ -30,9 +30,24 @@ namespace EAViewer
             m_ConnectionPointContainer = (IConnectionPointContainer)obj;
         }
 
+        private void Cleanup()
+        {
+            if (m_ConnectionPoint == null)
+                return;
+            foreach (_IDiagramViewEvents_SinkHelper sink in m_aEventSinkHelpers)
+                m_ConnectionPoint.Unadvise(sink.m_dwCookie);
+            m_aEventSinkHelpers.Clear();
+            m_ConnectionPoint = null;
+        }
+
+        ~_IDiagramViewEvents_EventProvider()
+        {
+            Cleanup();
+        }
+
         public void Dispose()
         {
-            Finalize();
+            Cleanup();
             // Cleanup has already run, so the finalizer must not repeat it.
             GC.SuppressFinalize(this);
         }

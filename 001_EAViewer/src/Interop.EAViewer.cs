@@ -47,6 +47,25 @@ void StartOleDrag([In][MarshalAs(UnmanagedType.BStr)] string XML);
 void Save();
  }
 
+ [CoClass(typeof(DiagramViewClass))]
+ [Guid("C0F092EF-6E06-405C-BC05-E06456D595C0")]
+ [ComImport]
+ public interface DiagramView : IDiagramView, _IDiagramViewEvents_Event
+ {
+ }
+
+ [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+ [Guid("B7B74ACC-8919-495F-A82B-E9CE8D702CD8")]
+ [ComImport]
+ public interface _IDiagramViewEvents
+ {
+ }
+
+ [ComEventInterface(typeof(_IDiagramViewEvents), typeof(_IDiagramViewEvents_EventProvider))]
+ public interface _IDiagramViewEvents_Event
+ {
+ }
+
  [ClassInterface(ClassInterfaceType.None)]
  [TypeLibType(TypeLibTypeFlags.FHidden)]
  public sealed class _IDiagramViewEvents_SinkHelper : _IDiagramViewEvents

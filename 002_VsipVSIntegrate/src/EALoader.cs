@@ -575,7 +575,7 @@ namespace Vsip.VSIntegrate
                                         int     hWnd;
                                         DateTime TimePatch = new DateTime();
 
-                                        hWnd    = VSIntegrate.theDTE.Application.MainWindow.HWnd;
+                                        hWnd    = VSIntegrate.theDTE.Application.MainWindow.HWnd.ToInt32();
                                         ((EA.IDualRepository)VSIntegrate.theEARepository).__TempDebug(hWnd, TimePatch, out l);
                                     }
                                 }
@@ -663,7 +663,7 @@ namespace Vsip.VSIntegrate
                 }
                 if(Microsoft.VisualBasic.FileIO.FileSystem.FileExists(m_EAPFilePath))
                 {
-                    int     hWnd = VSIntegrate.theDTE.Application.MainWindow.HWnd;
+                    int     hWnd = VSIntegrate.theDTE.Application.MainWindow.HWnd.ToInt32();
 					// Produces a string of the form {hwnd=1234;FilePath=C:\m.eap;}. The same
 					// string is reused below for the ModelUsesVC query.
 					string	sInput = string.Concat("{hwnd=", hWnd.ToString(), ";FilePath=", m_EAPFilePath, ";}");
@@ -831,7 +831,7 @@ namespace Vsip.VSIntegrate
                         int     hWnd;
                         DateTime TimePatch2 = new DateTime();
 
-                        hWnd    = VSIntegrate.theDTE.Application.MainWindow.HWnd;
+                        hWnd    = VSIntegrate.theDTE.Application.MainWindow.HWnd.ToInt32();
                         ((EA.IDualRepository)VSIntegrate.theEARepository).__TempDebug(hWnd, TimePatch2, out l);
                         // This recursive call re-runs the check after the licence dialog. It
                         // cannot prompt again because the warned flag is already set, so the

@@ -3209,6 +3209,21 @@ namespace Vsip.VSIntegrate
             }
         }
 
+        /// <summary>
+        /// Every button that needs a live model is disabled.
+        /// </summary>
+        internal void DisableTreeViewToolbar()
+        {
+            tsbViewInEA.Enabled = tsbViewUML.Enabled = tsbNewPackage.Enabled = tsbNewDiagram.Enabled = false;
+            tsbNewElement.Enabled = tsbProperties.Enabled = false;
+            toolStripButtonHelp.Enabled = tsbForum.Enabled = tsbSearch.Enabled = false;
+        }
+
+        /// <summary>
+        /// How much of the tree a model change reloads.
+        /// </summary>
+        internal enum ReloadType { rtNone, rtElement, rtPackage, rtEntireModel }
+
         private void treeView1_AfterSelect(object sender, TreeViewEventArgs e)
         {
             EnableDisableTreeViewToolbar();

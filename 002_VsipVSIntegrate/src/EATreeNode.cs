@@ -177,7 +177,7 @@ namespace Vsip.VSIntegrate
                     ThisNode = (EATreeNode)ThisNode.Parent;
                 }
 
-                string ItemPath = VSSolution.GetProjectName(VSSolution.ELanguage.Default) + "\\" + Namespace + Classes;
+                string ItemPath = VSSolution.GetProjectName((int)VSSolution.ELanguage.Default) + "\\" + Namespace + Classes;
                 return ClassView.GetItem(ItemPath);
 
             }

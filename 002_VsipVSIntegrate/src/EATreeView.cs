@@ -14,10 +14,8 @@ using System.Runtime.InteropServices;
 using EnvDTE;
 using EnvDTE80;
 
-using Microsoft.VisualStudio.VSCommon;
 using Vsip.VSIntegrate;
 
-using VSServices;
 
 using EA;
 
@@ -137,8 +135,8 @@ namespace Vsip.VSIntegrate
                 if (m_CurrentNode.Text == LanguageMap.NO_VALID_LICENSE)
                 {
                     int rc;
-                    int parentHwnd = ((EnvDTE.DTE)((EnvDTE.DTE)VSIntegrate.theDTE).Application).MainWindow.HWnd;
-                    ((EA.DualRepository)VSIntegrate.theEARepository).__TempDebug(parentHwnd, default(DateTime), out rc);
+                    int parentHwnd = ((EnvDTE.DTE)((EnvDTE.DTE)VSIntegrate.theDTE).Application).MainWindow.HWnd.ToInt32();
+                    ((EA.IDualRepository)VSIntegrate.theEARepository).__TempDebug(parentHwnd, default(DateTime), out rc);
 
                     int licenseCheck = EALoader.CheckLicence();
 
@@ -891,7 +889,7 @@ namespace Vsip.VSIntegrate
         {
             try
             {
-                VSIntegrate.theDTE.Windows.Item((object)vsWindowKindEx.vsWindowKindClassView).Activate();
+                VSIntegrate.theDTE.Windows.Item((object)EnvDTE.Constants.vsWindowKindClassView).Activate();
                 UIHierarchy classViewTree = (UIHierarchy)VSIntegrate.theDTE.ActiveWindow.Object;
 
                 if (classViewTree != null)
@@ -1139,7 +1137,7 @@ namespace Vsip.VSIntegrate
                 return;
             }
 
-            EA.Package EACurrentPackage = ((EA.DualRepository)VSIntegrate.theEARepository).GetPackageByGuid(proj.m_EAPackageGuid);
+            EA.Package EACurrentPackage = ((EA.IDualRepository)VSIntegrate.theEARepository).GetPackageByGuid(proj.m_EAPackageGuid);
 
             EA.Element currentElement = null;
 
@@ -1185,7 +1183,7 @@ namespace Vsip.VSIntegrate
         {
             try
             {
-                VSIntegrate.theDTE.Windows.Item(EnvDTE80.WindowKinds.vsWindowKindSolutionExplorer).Activate();
+                VSIntegrate.theDTE.Windows.Item(EnvDTE.Constants.vsWindowKindSolutionExplorer).Activate();
                 UIHierarchy soluctionTree = (UIHierarchy)VSIntegrate.theDTE.ActiveWindow.Object;
 
                 // Item(1) is the solution node. A folder name picks one child below it, and only
@@ -1726,7 +1724,7 @@ namespace Vsip.VSIntegrate
                     string keyValue = cmd.Substring(cmd.IndexOf('=') + 1);
                     cmd = cmd.Substring(0, cmd.IndexOf('='));
 
-                    string xml = ((EA.DualRepository)VSIntegrate.theEARepository).CustomCommand("CWebServerSocket", cmd, keyValue);
+                    string xml = ((EA.IDualRepository)VSIntegrate.theEARepository).CustomCommand("CWebServerSocket", cmd, keyValue);
 
                     if (RefreshNode != null)
                     {

@@ -8,12 +8,12 @@ namespace Vsip.VSIntegrate
 {
     static class Exceptions
     {	
-        internal static void Warning(Exception e)
+        internal static void Warning(this Exception e)
         {
             WriteErrorDetailsToLog(e.ToString());
         }
 
-        internal static void Error(Exception e)
+        internal static void Error(this Exception e)
         {
             // An error also cancels the current load, while a warning only writes to the log.
             VSIntegrate.theLoader.Cancel();

@@ -5,9 +5,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Reflection;
 // Prevent name clashes
-using EAMessageBoxButton = EA.MessageBoxButton;
-using EAMessageBoxIcon = EA.MessageBoxIcon;
-using EAMessageBoxResult = EA.MessageBoxResult;
 using VSMessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using VSMessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
 using VSMessageBoxResult = System.Windows.Forms.DialogResult;

@@ -619,6 +619,27 @@ namespace Vsip.VSIntegrate
             return VSConstants.S_OK;
         }
 
+        public int OnAfterOpenProject([In] IVsHierarchy pHierarchy, [In] int fAdded)
+        {
+            try
+            {
+                // The project is added as RefreshProjects adds each project of the solution.
+                if (theSolution != null)
+                {
+                    Guid projectIdGuid;
+                    object pvar;
+                    pHierarchy.GetGuidProperty((uint)VSConstants.VSITEMID.Root, (int)__VSHPROPID.VSHPROPID_ProjectIDGuid, out projectIdGuid);
+                    pHierarchy.GetProperty((uint)VSConstants.VSITEMID.Root, (int)__VSHPROPID.VSHPROPID_ExtObject, out pvar);
+                    theSolution.AddProject(projectIdGuid.ToString(), pvar as EnvDTE.Project);
+                }
+            }
+            catch (Exception ex)
+            {
+                Exceptions.Warning(ex);
+            }
+            return VSConstants.S_OK;
+        }
+
         public int OnAfterLoadProject([In] IVsHierarchy pStubHierarchy,
                                        [In] IVsHierarchy pRealHierarchy)
         {

@@ -425,6 +425,11 @@ namespace Vsip.VSIntegrate
 		}
 
 		/// <summary>
+		/// The default is the solution's first project.
+		/// </summary>
+		internal enum ELanguage { Default = 1 }
+
+		/// <summary>
 		/// Projects.Item uses a one-based index; on failure an empty name is returned.
 		/// </summary>
 		internal static string GetProjectName(int index)

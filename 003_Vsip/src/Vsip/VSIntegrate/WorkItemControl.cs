@@ -1022,7 +1022,7 @@ namespace Vsip.VSIntegrate
             {
                 frmLinkProperties frm = new frmLinkProperties();
                 frm.SetServerProjectName(TeamLink.theTeamLink.TeamServerName, TeamLink.theTeamLink.ProjectName);
-                DialogResult result = frm.Prompt(Resources.ENTER_PROJECT_NAME, true);
+                DialogResult result = frm.Prompt(VSIntegrateTS.Properties.Resources.ENTER_PROJECT_NAME, true);
                 if (result == DialogResult.OK)
                 {
                     // Set the properties if modified
