@@ -74,6 +74,7 @@ namespace Vsip.VSIntegrate
                 ppunkDocData = Marshal.GetIUnknownForObject(pane);
                 pbstrEditorCaption = string.Empty;
                 pguidCmdUI = typeof(EAPEditorFactory).GUID;
+                VSIntegrate.theLoader.EnsureModelIsDisplayedAsync(pszMkDocument);
                 return VSConstants.S_OK;
             }
             catch (Exception ex)

@@ -75,6 +75,7 @@ namespace Vsip.VSIntegrate
         private VsIntegrateDebuggingEvents pSinkDebugging = new VsIntegrateDebuggingEvents();
 
         private uint uintCookieDebugger = 0;
+        private uint m_SolutionEventsCookie = 0;
         private IVsDebugger m_pDebugger = null;
         public bool m_bIsBuilding = false;
 
@@ -467,6 +468,62 @@ namespace Vsip.VSIntegrate
         }
 
 
+        /// <summary>
+        /// Called once the host has sited the package: the commands, the solution, IDE and
+        /// debugger events and the editor factory are joined here.
+        /// </summary>
+        protected override void Initialize()
+        {
+            base.Initialize();
+            try
+            {
+                theDTE = (EnvDTE.DTE)GetService(typeof(EnvDTE.DTE));
+                strCultureUIName = new System.Globalization.CultureInfo(theDTE.LocaleID).Name;
+
+                OleMenuCommandService mcs = GetService(typeof(IMenuCommandService)) as OleMenuCommandService;
+                if (mcs != null)
+                {
+                    mcs.AddCommand(new OleMenuCommand(ShowToolWindows, new CommandID(GuidList.guidVSIntegrateCmdSet, (int)PkgCmdIDList.cmdidEAProjectView)));
+                    mcs.AddCommand(new OleMenuCommand(AttachOrDetachModel, null, QueryAttachOrRemoveModel, new CommandID(GuidList.guidVSIntegrateCmdSet, (int)PkgCmdIDList.cmdIDAttachDetachModel)));
+                    mcs.AddCommand(new OleMenuCommand(ShowClassItemInUML, null, QueryClassItemInUML, new CommandID(GuidList.guidVSIntegrateCmdSet, (int)PkgCmdIDList.cmdidEACVShowUML)));
+                    mcs.AddCommand(new OleMenuCommand(ShowClassMemberInUML, null, QueryClassMemberInUML, new CommandID(GuidList.guidVSIntegrateCmdSet, (int)PkgCmdIDList.cmdidEACVShowMemberUML)));
+                    mcs.AddCommand(new OleMenuCommand(ShowSolutionItemInUML, new CommandID(GuidList.guidVSIntegrateCmdSet, (int)PkgCmdIDList.cmdidEASOLShowUML)));
+                }
+
+                IVsSolution solution = (IVsSolution)GetService(typeof(SVsSolution));
+                solution.AdviseSolutionEvents(this, out m_SolutionEventsCookie);
+
+                EnvDTE80.Events2 events = (EnvDTE80.Events2)theDTE.Events;
+                m_SolutionEvents = events.SolutionEvents;
+                m_SolutionEvents.ProjectRemoved += OnProjectRemoved;
+                m_SolutionItemsEvents = events.SolutionItemsEvents;
+                m_SolutionItemsEvents.ItemAdded += SolutionItemAdded;
+                m_SolutionItemsEvents.ItemRemoved += SolutionItemRemoved;
+                m_DocumentEvents = events.get_DocumentEvents(null);
+                m_DocumentEvents.DocumentSaved += OnDocumentSaved;
+                m_BuildEvents = events.BuildEvents;
+                m_BuildEvents.OnBuildBegin += OnBuildBegin;
+                m_BuildEvents.OnBuildDone += OnBuildDone;
+                m_objProjectItemsEvents = events.ProjectItemsEvents;
+                m_objProjectItemsEvents.ItemAdded += ProjectItemAdded;
+                m_objProjectItemsEvents.ItemRemoved += ProjectItemRemove;
+
+                m_pDebugger = (IVsDebugger)GetService(typeof(SVsShellDebugger));
+                m_pDebugger.AdviseDebuggerEvents(pSinkDebugging, out uintCookieDebugger);
+
+                m_EditorFactory = new EAPEditorFactory();
+                RegisterEditorFactory(m_EditorFactory);
+
+                // The package loads once a solution exists, so that solution is handled as opened.
+                if (theDTE.Solution != null && theDTE.Solution.IsOpen)
+                    OnAfterOpenSolution(null, 0);
+            }
+            catch (Exception ex)
+            {
+                Exceptions.Error(ex);
+            }
+        }
+
         protected override void Dispose(bool disposing)
         {
             try
@@ -488,6 +545,9 @@ namespace Vsip.VSIntegrate
                     if (m_pDebugger != null)
                         if (uintCookieDebugger > 0)
                             m_pDebugger.UnadviseDebuggerEvents(uintCookieDebugger);
+                    IVsSolution solution = (IVsSolution)GetService(typeof(SVsSolution));
+                    if (solution != null && m_SolutionEventsCookie != 0)
+                        solution.UnadviseSolutionEvents(m_SolutionEventsCookie);
 
                     GC.SuppressFinalize(this);
                 }

@@ -83,6 +83,17 @@ namespace Microsoft.VisualStudio.Shell
             return pane;
         }
 
+        /// <summary>The factory is handed to the host's editor registry.</summary>
+        protected void RegisterEditorFactory(IVsEditorFactory factory)
+        {
+            var registry = GetService(typeof(SVsRegisterEditors)) as IVsRegisterEditors;
+            if (registry == null)
+                return;
+            Guid editor = factory.GetType().GUID;
+            uint cookie;
+            ErrorHandler.ThrowOnFailure(registry.RegisterEditor(ref editor, factory, out cookie));
+        }
+
         public void Dispose()
         {
             Dispose(true);
