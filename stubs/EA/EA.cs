@@ -1,6 +1,6 @@
 // Stand-in for the modelling tool's automation library, written from this project's callers.
 // It declares only the types and members the project uses, as interfaces in the shape of a COM
-// interop library; nothing here implements them.
+// interop library; Repository.cs, Model.cs and WebServer.cs implement them.
 
 using System;
 using System.Collections;
@@ -9,7 +9,8 @@ namespace EA
 {
     public enum ObjectType
     {
-        otElement
+        otElement,
+        otPackage
     }
 
     public interface IDualApp

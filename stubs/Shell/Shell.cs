@@ -41,12 +41,12 @@ namespace Microsoft.VisualStudio.Shell
         /// <summary>The host hands in its services; the package then initializes.</summary>
         public int SetSite(System.IServiceProvider serviceProvider)
         {
+            if (serviceProvider == null)
+                Dispose();
             site = serviceProvider;
             globalProvider = serviceProvider;
             if (serviceProvider != null)
                 Initialize();
-            else
-                Dispose();
             return VSConstants.S_OK;
         }
 
