@@ -9,29 +9,6 @@ using Xunit;
 
 namespace VSIntegrate.Tests
 {
-    /// <summary>A fresh copy of a solution under samples/, for a test to change.</summary>
-    internal static class Samples
-    {
-        public static string Copy(string name)
-        {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "samples", name)))
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar))
-                    ?? throw new DirectoryNotFoundException($"samples/{name} not found above the test directory.");
-            string copy = Path.Combine(Path.GetTempPath(), "vsintegrate-" + Guid.NewGuid().ToString("N"));
-            foreach (string file in Directory.GetFiles(Path.Combine(root, "samples", name), "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(copy, file.Substring(Path.Combine(root, "samples", name).Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            return copy;
-        }
-
-        public static IEnumerable<Control> Descendants(Control control) =>
-            control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
-    }
-
     /// <summary>The package keeps its state in statics, so tests that drive the IDE run one at a time.</summary>
     [Collection("IDE")]
     public class StartTests
