@@ -306,10 +306,11 @@ namespace Vsip.VSIntegrate
                         // Only reload if we've got a new EAPFilepath
                         if (StringComparer.OrdinalIgnoreCase.Compare(((EA.IDualRepository)VSIntegrate.theEARepository).ConnectionString, m_EAPFilePath)!=0)
                         {
-                            // A result of 0 leaves m_Destination set, so the same load is
-                            // attempted again on the next pass.
+                            // A result of 0 shows the no-licence node and page on the next
+                            // pass instead of loading the file.
                             if (CheckLicence() == 0)
                             {
+                                m_Destination = Destination.dstEANoValidLicense;
                                 return;
                             }
                             m_IsBusyInBackground = true;
@@ -803,15 +804,7 @@ namespace Vsip.VSIntegrate
             // The returned value encodes a timestamp in minutes; it must lie within
             // the last 5 minutes of the current tick count.
             int     nMinutesSince1970   = RetVal ^ (-624055075);
-            int     NowInMinutes        = Environment.TickCount / 60 / 1000;
-
-            // Environment.TickCount is a signed 32-bit millisecond count and turns negative after
-            // about 24.8 days of uptime. Dividing a negative count gives a negative minute value,
-            // so the window test cannot be applied and the licence is reported as valid (-1).
-            if (NowInMinutes < 0)
-            {
-                return -1;  // tickcount has wrapped around to -ve values, cannot do check. assume licensed.
-            }
+            int     NowInMinutes        = (int)((uint)Environment.TickCount / 60 / 1000);
 
             // check so that time has not been altered by more than 5 minutes       
             // if this test fails, assume license has expired

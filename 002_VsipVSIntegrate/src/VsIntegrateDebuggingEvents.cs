@@ -6,8 +6,7 @@ namespace Vsip.VSIntegrate
 	{
 		public bool m_bIsDebugging;
 		/// <summary>
-		/// Only design and break modes change the flag; run mode leaves it as it was, so the flag
-		/// is cleared at design and set at break.
+		/// Design mode clears the flag; run and break modes set it.
 		/// </summary>
 		public int OnModeChange(DBGMODE dbgmodeNew)
 		{
@@ -15,7 +14,7 @@ namespace Vsip.VSIntegrate
 			{
 				m_bIsDebugging = false;
 			}
-			else if (dbgmodeNew == DBGMODE.DBGMODE_Break)
+			else
 			{
 				m_bIsDebugging = true;
 			}

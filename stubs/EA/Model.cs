@@ -353,6 +353,10 @@ namespace EA
 
         internal ElementClass Element(int id) => Elements.FirstOrDefault(e => e.ElementID == id) ?? Package(id)?.Self;
 
+        /// <summary>Whether an object of the model has the id (ids are one series for all objects).</summary>
+        internal bool Exists(int id) => Element(id) != null || Diagrams.Any(d => d.DiagramID == id) || Attributes.Any(a => a.ID == id)
+            || Methods.Any(m => m.ID == id) || Connectors.Any(c => c.ConnectorID == id);
+
         /// <summary>The node type of a package in the tree: 0 the model, 1 a view, 3 a package.</summary>
         internal int NodeType(PackageClass p) => p.ParentID == 0 ? 0 : Package(p.ParentID).ParentID == 0 ? 1 : 3;
 

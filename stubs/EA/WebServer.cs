@@ -4,7 +4,9 @@
 // containers always with their children), Diagram and Element (pages), File (from the web folder),
 // CodeCommand (AddPkg adds a package, the others are recorded and answered with the branch),
 // SetMDGConnection and SetTeamServerConnection (kept in the model). Requests for the tool's own
-// windows (OpenEA, Form, ForumTree, EACallback, Search) are recorded and answered with nothing.
+// windows (OpenEA, Form, ForumTree, EACallback, Search) are recorded and answered as the window
+// closes: OpenEA and Form with __ERROR= when an item they name is not in the model, the dialogs
+// that add to the model (Dlg=NEW...) with REFRESHPARENT, the others with nothing.
 
 using System;
 using System.IO;
@@ -120,6 +122,7 @@ namespace EA
                     return ServeFile(value);
                 case "OpenEA":
                 case "Form":
+                    return WebReply.Text(WindowReply(ToolRequest.Parse(value)));
                 case "ForumTree":
                 case "EACallback":
                 case "Search":
@@ -163,6 +166,14 @@ namespace EA
                     return WebReply.Text("");
             }
             return WebReply.Text("__ERROR=Unknown request " + name);
+        }
+
+        private string WindowReply(System.Collections.Generic.IDictionary<string, string> args)
+        {
+            foreach (string key in new[] { "id", "pid", "pkg" })
+                if (args.TryGetValue(key, out string id) && id != "0" && !(model?.Exists(int.Parse(id)) ?? false))
+                    return $"__ERROR=There is no item {id} in the model.";
+            return args.TryGetValue("Dlg", out string dialog) && dialog.StartsWith("NEW") ? "REFRESHPARENT" : "";
         }
 
         private WebReply ServeFile(string name)

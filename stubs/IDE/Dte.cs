@@ -11,7 +11,7 @@ using EnvDTE;
 namespace IdeHost
 {
     [ComInterfaces(typeof(DTE), typeof(EnvDTE80.DTE2))]
-    internal sealed class Dte
+    internal sealed partial class Dte
     {
         private readonly Ide ide;
 
@@ -40,6 +40,12 @@ namespace IdeHost
             {
                 case "View.SolutionExplorer":
                     ide.Window.ShowSolutionExplorer();
+                    break;
+                case "View.ViewClassDiagram":
+                    ide.ViewClassDiagram();
+                    break;
+                case "Build.Cancel":
+                    ide.CancelBuild();
                     break;
                 default:
                     throw new NotImplementedException($"DTE.ExecuteCommand(\"{commandName}\")");
@@ -148,7 +154,7 @@ namespace IdeHost
     }
 
     [ComInterfaces(typeof(EnvDTE.Window))]
-    internal sealed class DteWindow
+    internal sealed partial class DteWindow
     {
         private readonly Control control;
         private readonly Action activate;
@@ -173,7 +179,7 @@ namespace IdeHost
     }
 
     [ComInterfaces(typeof(EnvDTE.Document))]
-    internal sealed class Document
+    internal sealed partial class Document
     {
         private readonly Ide ide;
 
@@ -202,7 +208,7 @@ namespace IdeHost
 
     /// <summary>The Solution Explorer's tree: the solution, its projects and their items.</summary>
     [ComInterfaces(typeof(UIHierarchy))]
-    internal sealed class SolutionExplorerHierarchy
+    internal sealed partial class SolutionExplorerHierarchy
     {
         private readonly Ide ide;
 
@@ -216,7 +222,7 @@ namespace IdeHost
     }
 
     [ComInterfaces(typeof(UIHierarchyItems))]
-    internal sealed class HierarchyItems
+    internal sealed partial class HierarchyItems
     {
         private readonly List<HierarchyItem> items;
 
@@ -253,7 +259,7 @@ namespace IdeHost
 
         public string Name => MainWindow.NodeText(Object);
 
-        public HierarchyItems UIHierarchyItems => new HierarchyItems(ide, MainWindow.Children(Object));
+        public HierarchyItems UIHierarchyItems => new HierarchyItems(ide, MainWindow.Children(Object)) { Owner = Object };
 
         public void Select(vsUISelectionType how)
         {

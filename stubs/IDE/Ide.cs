@@ -17,7 +17,7 @@ using Microsoft.VisualStudio.Shell.Interop;
 
 namespace IdeHost
 {
-    public sealed class Ide : System.IServiceProvider, IDisposable
+    public sealed partial class Ide : System.IServiceProvider, IDisposable
     {
         /// <summary>The UI context that is active while a solution is open.</summary>
         private static readonly Guid SolutionExists = new Guid("{F1536EF8-92EC-443C-9ED7-FDADF150DA82}");
@@ -60,6 +60,8 @@ namespace IdeHost
                 [typeof(SVsUIShell)] = new UIShell(this),
                 [typeof(SVsShellDebugger)] = debugger,
                 [typeof(SVsRegisterEditors)] = editors,
+                [typeof(IVsClassView)] = ClassView,
+                [typeof(IVsObjBrowser)] = ObjectBrowser,
             };
 
             Window = new MainWindow(this, commandTable?.Buttons ?? new CommandTable.Button[0]);
@@ -89,7 +91,7 @@ namespace IdeHost
         internal DteEvents Events => dte.Events;
 
         /// <summary>The Solution Explorer's selection: the Solution, a Project or a ProjectItem.</summary>
-        internal object Selection { get; private set; }
+        internal object Selection { get => selection; private set { selection = value; SelectionOwner = solutionExplorer; } }
 
         object System.IServiceProvider.GetService(Type serviceType) =>
             services.TryGetValue(serviceType, out object service) ? ComObject.Wrap(service) : null;
@@ -205,7 +207,10 @@ namespace IdeHost
         }
 
         /// <summary>Raises OnBuildBegin and starts the build.</summary>
-        public void BeginBuild()
+        public void BeginBuild() => BeginBuild(Solution.FullName, null);
+
+        /// <summary>Raises OnBuildBegin and starts building the solution or a project, in a configuration or the default one.</summary>
+        internal void BeginBuild(string target, string configuration)
         {
             if (!Solution.IsOpen)
                 throw new InvalidOperationException("No solution is open.");
@@ -216,7 +221,7 @@ namespace IdeHost
                 buildOutput.Clear();
             build = new System.Diagnostics.Process
             {
-                StartInfo = new ProcessStartInfo("dotnet", $"build \"{Solution.FullName}\"")
+                StartInfo = new ProcessStartInfo("dotnet", $"build \"{target}\"" + (configuration == null ? "" : $" -c {configuration}"))
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
@@ -292,6 +297,9 @@ namespace IdeHost
             Shutdown();
             if (!Window.IsDisposed)
                 Window.Dispose();
+            // The tool windows go with the IDE, hidden ones too (their timers stop).
+            foreach (WindowFrame frame in toolFrames.Values)
+                frame.Page.Dispose();
         }
 
         /// <summary>Closes the solution and then the package (SetSite(null)).</summary>
@@ -329,7 +337,7 @@ namespace IdeHost
         }
 
         internal List<DteWindow> Windows() =>
-            new[] { solutionExplorer }.Concat(documents.Select(d => d.Window)).ToList();
+            new[] { solutionExplorer, ClassView.Window, OutputWindow }.Concat(documents.Select(d => d.Window)).ToList();
 
         internal void Select(object node)
         {

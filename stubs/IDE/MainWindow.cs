@@ -90,6 +90,11 @@ namespace IdeHost
 
         internal TreeView SolutionTree { get; }
 
+        /// <summary>The tab shown last.</summary>
+        internal TabPage ActivePage { get; private set; }
+
+        internal Control OutputControl => output;
+
         internal static string NodeText(object node)
         {
             switch (node)
@@ -150,11 +155,14 @@ namespace IdeHost
             if (!well.TabPages.Contains(page))
                 well.TabPages.Add(page);
             well.SelectedTab = page;
+            ActivePage = page;
         }
 
         internal void HidePage(TabPage page) => (page.Parent as TabControl)?.TabPages.Remove(page);
 
         internal bool IsActiveDocument(TabPage page) => documentWell.SelectedTab == page;
+
+        internal void ShowOutputWindow() => ShowPage(outputPage, false);
 
         internal void ShowOutput(string text)
         {

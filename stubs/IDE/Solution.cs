@@ -12,7 +12,7 @@ using System.Xml.Linq;
 namespace IdeHost
 {
     [ComInterfaces(typeof(EnvDTE.Solution), typeof(EnvDTE._Solution))]
-    internal sealed class Solution
+    internal sealed partial class Solution
     {
         /// <summary>The type of a solution folder in a .sln file.</summary>
         internal const string FolderType = "{2150E333-8FDC-42A3-9474-1A3956D46DE8}";
@@ -190,7 +190,7 @@ namespace IdeHost
     }
 
     [ComInterfaces(typeof(EnvDTE.Project))]
-    internal sealed class Project
+    internal sealed partial class Project
     {
         private const string CSharpKind = "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}";
         private static readonly string[] ItemTypes = { "Compile", "None", "Content", "EmbeddedResource" };
@@ -374,7 +374,7 @@ namespace IdeHost
     }
 
     [ComInterfaces(typeof(EnvDTE.ProjectItem))]
-    internal sealed class ProjectItem
+    internal sealed partial class ProjectItem
     {
         private readonly string path;
         private readonly bool isFolder;

@@ -41,7 +41,7 @@ namespace Vsip.VSIntegrate.ApplicationDiagramImport
             neSettings.IgnoreProcessingInstructions = true;
             neSettings.IgnoreWhitespace = true;
             neSettings.ValidationType = System.Xml.ValidationType.None; // no validation against a schema or DTD
-            System.Xml.XmlReader reader = System.Xml.XmlReader.Create(FilePath, neSettings);
+            using System.Xml.XmlReader reader = System.Xml.XmlReader.Create(FilePath, neSettings);
 
             // Only solution diagrams are read
             if (!reader.ReadToDescendant("Solution")) 
@@ -233,10 +233,8 @@ namespace Vsip.VSIntegrate.ApplicationDiagramImport
                 // collections before the indexes for deletion are searched.
                 Repository.ReloadDiagram(EADiagram.DiagramID);
 
-                // Deletion runs in two passes: every index is found first, then deletions run, so
-                // removing one item cannot change which items the search matches. Each index is
-                // still taken before any earlier deletion, so a later delete in the same
-                // collection may land on a shifted position.
+                // Each index is found just before its item is deleted, so an earlier deletion
+                // (with what goes with it, such as an element's connectors) cannot shift it.
                 foreach (var e in existingEAObjects)
                 {
                     // -1 marks an item as kept; only items never matched to a file object get a
@@ -275,9 +273,6 @@ namespace Vsip.VSIntegrate.ApplicationDiagramImport
                                 break;
                         }
                     }
-                }
-                foreach (var e in existingEAObjects)
-                {
                     if (e.m_iDelete != -1)
                     {
                         switch (e.m_Type)
@@ -420,12 +415,12 @@ namespace Vsip.VSIntegrate.ApplicationDiagramImport
                             var dgo = (EA.DiagramObject)NewDiagram.DiagramObjects.AddNew("", "");
                             dgo.ElementID = EASubComponent.ElementID;
                             dgo.DiagramID = NewDiagram.DiagramID;
-                            // Ports are placed with the owning component's bounds, not their own
-                            // parsed bounds.
-                            dgo.left = (int)(m_Bounds.Left * 80);
-                            dgo.top = (int)-((m_Bounds.Top) * 80);
-                            dgo.right = (int)((m_Bounds.Left + m_Bounds.Width) * 80);
-                            dgo.bottom = (int)-((m_Bounds.Top + m_Bounds.Height) * 80);
+                            // Ports are placed with their own parsed bounds, scaled as the
+                            // component's.
+                            dgo.left = (int)(p.m_Bounds.Left * 80);
+                            dgo.top = (int)-((p.m_Bounds.Top) * 80);
+                            dgo.right = (int)((p.m_Bounds.Left + p.m_Bounds.Width) * 80);
+                            dgo.bottom = (int)-((p.m_Bounds.Top + p.m_Bounds.Height) * 80);
                             dgo.Update();
                         }
                     }
