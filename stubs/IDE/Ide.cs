@@ -14,6 +14,7 @@ using System.Windows.Forms;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.Win32;
 
 namespace IdeHost
 {
@@ -36,6 +37,7 @@ namespace IdeHost
         private readonly StringBuilder buildOutput = new StringBuilder();
         private System.Diagnostics.Process build;
         private bool disposed;
+        private string installedKey;
 
         /// <summary>Reads the package's registration from its assembly; the package loads with a solution.</summary>
         public Ide(string packageAssemblyPath)
@@ -70,6 +72,7 @@ namespace IdeHost
             MainDteWindow = new DteWindow(EnvDTE.Constants.vsWindowKindMainWindow, Window.Text, Window, null, null, Window.Activate);
             _ = Window.Handle; // made now, on this thread: the UI thread of the IDE's objects
             ComObject.Apartment = Window;
+            InstallTeamClient();
         }
 
         public MainWindow Window { get; }
@@ -314,8 +317,30 @@ namespace IdeHost
             Package?.SetSite(null);
             Package = null;
             AppDomain.CurrentDomain.AssemblyResolve -= ResolveFromPackageFolder;
+            if (installedKey != null)
+                Registry.LocalMachine.DeleteSubKeyTree(installedKey, false);
             if (ComObject.Apartment == Window)
                 ComObject.Apartment = null;
+        }
+
+        /// <summary>
+        /// The IDE comes with its team client, registered as installed where the IDE's installed
+        /// products are: HKLM\SOFTWARE\Microsoft\VisualStudio\&lt;version&gt;\InstalledProducts\Team Explorer
+        /// (under Mono a file store, /etc/mono/registry, writable by root). What this IDE added is
+        /// removed again when it shuts down; a key that was there before is left alone.
+        /// </summary>
+        private void InstallTeamClient()
+        {
+            string key = $@"SOFTWARE\Microsoft\VisualStudio\{dte.Version}\InstalledProducts\Team Explorer";
+            string[] parts = key.Split('\\');
+            for (int i = 1; i <= parts.Length && installedKey == null; i++)
+            {
+                using (RegistryKey existing = Registry.LocalMachine.OpenSubKey(string.Join("\\", parts, 0, i)))
+                    if (existing == null)
+                        installedKey = string.Join("\\", parts, 0, i);
+            }
+            if (installedKey != null)
+                Registry.LocalMachine.CreateSubKey(key).Close();
         }
 
         internal void LoadPackage()

@@ -788,6 +788,15 @@ namespace Vsip.VSIntegrate
                                         }
                                     }
 
+                                    // Once one item fails validation, bSuccess stays false, so no
+                                    // later dirty item in this pass is saved either.
+                                    if (bSuccess)
+                                    {
+                                        this.SetInfoText(string.Empty);
+                                        wi.Save();
+                                        bDataChanged = true;
+                                    }
+
                                     UpdateSelectElement();
                                     TaggedValue tagCh = null;
                                     if (m_eleSel != null)
@@ -802,7 +811,7 @@ namespace Vsip.VSIntegrate
                                         }
                                         if (tagCh != null)
                                         {
-                                            tagCh.Value = this.workItemFormControl1.Item.ChangedDate.ToString();
+                                            tagCh.Value = wi.ChangedDate.ToString();
                                             tagCh.Update();
                                             if (bSafeRefresh)
                                             {
@@ -811,14 +820,6 @@ namespace Vsip.VSIntegrate
                                             }
 
                                         }
-                                    }
-                                    // Once one item fails validation, bSuccess stays false, so no
-                                    // later dirty item in this pass is saved either.
-                                    if (bSuccess)
-                                    {
-                                        this.SetInfoText(string.Empty);
-                                        wi.Save();
-                                        bDataChanged = true;
                                     }
                                 }
                             }
