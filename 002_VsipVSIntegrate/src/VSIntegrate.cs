@@ -434,7 +434,7 @@ namespace Vsip.VSIntegrate
                 if (theSolution.IsEAPAttached())
                 {
                     // Are you sure?
-                    if (MessageBox.Show(LanguageMap.ARE_YOU_SURE_YOU_WANT_TO_REMOVE, LanguageMap.EA, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.Yes)
+                    if (MessageBox.Show(string.Format(LanguageMap.ARE_YOU_SURE_YOU_WANT_TO_REMOVE, theSolution.AttachedEAP()), LanguageMap.EA, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.Yes)
                         theSolution.SetEAP(null);
                 }
                 else
@@ -650,7 +650,7 @@ namespace Vsip.VSIntegrate
                             string strPackageGuid = proj.m_EAPackageGuid;
                             proj.DeleteConnection();
 
-                            EA.Package Package = theEARepository.GetPackageByGuid(strPackageGuid);
+                            EA.Package Package = theEARepository?.GetPackageByGuid(strPackageGuid);
                             if (Package != null)
                             {
                                 EATreeNode.NodeID id = new EATreeNode.NodeID();
