@@ -17,6 +17,21 @@ namespace VSIntegrate.Tests
     /// <summary>A fresh copy of a solution under samples/, for a test to change.</summary>
     internal static class Samples
     {
+        private static readonly Dictionary<Form, DateTime> shown = new Dictionary<Form, DateTime>();
+
+        /// <summary>A dialog nobody answers is cancelled after a while, so a test fails rather than hangs.</summary>
+        private static readonly System.Threading.Timer watchdog = new System.Threading.Timer(_ =>
+        {
+            lock (shown)
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                {
+                    if (!shown.ContainsKey(form))
+                        shown[form] = DateTime.Now;
+                    else if (DateTime.Now - shown[form] > TimeSpan.FromSeconds(20))
+                        form.BeginInvoke(new Action(() => form.DialogResult = DialogResult.Cancel));
+                }
+        }, null, 1000, 1000);
+
         public static string Copy(string name)
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
@@ -130,7 +145,11 @@ namespace VSIntegrate.Tests
                     object message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
                     Texts.Add(string.Join(" ", new[] { form.Text, message as string }.Concat(Samples.Descendants(form).Select(c => c.Text))));
                     if (this.answers.Count > 0)
-                        this.answers.Dequeue()(form);
+                    {
+                        // Answered on the thread that shows it, which may be a worker's.
+                        Action<Form> answer = this.answers.Dequeue();
+                        form.BeginInvoke(new Action(() => answer(form)));
+                    }
                 }
             };
             timer.Start();
