@@ -92,6 +92,25 @@ namespace VSIntegrate.Tests
         }
 
         [Fact]
+        public void ClosingTheSolutionWithDirtyWorkItemsAsksAndCancelKeepsItOpen()
+        {
+            using (Session session = Start())
+            {
+                Link(session, 7, "1");
+                ShowWorkItems(session, "Customer");
+                var form = Samples.Descendants(View).OfType<WorkItemFormControl>().Single();
+                Samples.Descendants(form).OfType<TextBox>().Single(t => t.Name == "Title").Text = "Customer signs in";
+                using (var dialogs = new Dialogs(Dialogs.Answer(DialogResult.Cancel), Dialogs.Answer(DialogResult.Yes)))
+                {
+                    Assert.False(session.Ide.CloseSolution());
+                    Assert.Contains("Save Changes to Work Item(s)?", dialogs.Texts.Single());
+                    Assert.True(session.Ide.CloseSolution());
+                    Assert.Equal("Customer signs in", Stored(1, "System.Title"));
+                }
+            }
+        }
+
+        [Fact]
         public void WorkItemsAreLinkedByIdAndUnlinked()
         {
             using (Session session = Start())
