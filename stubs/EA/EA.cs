@@ -36,6 +36,7 @@ namespace EA
         Element GetElementByID(int elementID);
         Method GetMethodByGuid(string guid);
         Connector GetConnectorByID(int connectorID);
+        Diagram GetDiagramByID(int diagramID);
         Project GetProjectInterface();
         void ReloadDiagram(int diagramID);
         void RefreshModelView(int packageID);

@@ -155,6 +155,12 @@ namespace EA
                 return model?.Connectors.FirstOrDefault(c => c.ConnectorID == connectorID);
         }
 
+        public Diagram GetDiagramByID(int diagramID)
+        {
+            lock (Sync)
+                return model?.Diagrams.FirstOrDefault(d => d.DiagramID == diagramID);
+        }
+
         public Project GetProjectInterface() => new ProjectClass(this);
 
         /// <summary>Nothing is drawn here and collections read the model live, so this only checks the diagram exists.</summary>
