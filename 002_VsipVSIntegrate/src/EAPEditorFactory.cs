@@ -26,17 +26,16 @@ namespace Vsip.VSIntegrate
         private const int E_INVALIDARG = unchecked((int)0x80070057);
         private const int VS_E_INCOMPATIBLEDOCDATA = unchecked((int)0x80041FEA);
 
-        private Microsoft.VisualStudio.OLE.Interop.IServiceProvider m_Site;
-
+        /// <summary>
+        /// The factory asks the IDE for nothing, so the site is not kept.
+        /// </summary>
         public int SetSite(Microsoft.VisualStudio.OLE.Interop.IServiceProvider psp)
         {
-            m_Site = psp;
             return VSConstants.S_OK;
         }
 
         public int Close()
         {
-            m_Site = null;
             return VSConstants.S_OK;
         }
 

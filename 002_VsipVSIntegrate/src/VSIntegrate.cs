@@ -685,13 +685,7 @@ namespace Vsip.VSIntegrate
             {
                 // The project is added as RefreshProjects adds each project of the solution.
                 if (theSolution != null)
-                {
-                    Guid projectIdGuid;
-                    object pvar;
-                    pHierarchy.GetGuidProperty((uint)VSConstants.VSITEMID.Root, (int)__VSHPROPID.VSHPROPID_ProjectIDGuid, out projectIdGuid);
-                    pHierarchy.GetProperty((uint)VSConstants.VSITEMID.Root, (int)__VSHPROPID.VSHPROPID_ExtObject, out pvar);
-                    theSolution.AddProject(projectIdGuid.ToString(), pvar as EnvDTE.Project);
-                }
+                    theSolution.AddProject(pHierarchy);
             }
             catch (Exception ex)
             {

@@ -351,10 +351,12 @@ namespace EA
 
         internal PackageClass Package(int id) => Packages.FirstOrDefault(p => p.PackageID == id);
 
+        internal DiagramClass Diagram(int id) => Diagrams.FirstOrDefault(d => d.DiagramID == id);
+
         internal ElementClass Element(int id) => Elements.FirstOrDefault(e => e.ElementID == id) ?? Package(id)?.Self;
 
         /// <summary>Whether an object of the model has the id (ids are one series for all objects).</summary>
-        internal bool Exists(int id) => Element(id) != null || Diagrams.Any(d => d.DiagramID == id) || Attributes.Any(a => a.ID == id)
+        internal bool Exists(int id) => Element(id) != null || Diagram(id) != null || Attributes.Any(a => a.ID == id)
             || Methods.Any(m => m.ID == id) || Connectors.Any(c => c.ConnectorID == id);
 
         /// <summary>The node type of a package in the tree: 0 the model, 1 a view, 3 a package.</summary>
@@ -749,11 +751,7 @@ namespace EA
         public int top { get; set; }
         public int bottom { get; set; }
 
-        public bool Update()
-        {
-            var diagram = model.Diagrams.FirstOrDefault(d => d.DiagramID == DiagramID);
-            return diagram != null && diagram.Update();
-        }
+        public bool Update() => model.Diagram(DiagramID)?.Update() ?? false;
     }
 
     internal sealed class DiagramLinkClass : DiagramLink
@@ -771,11 +769,7 @@ namespace EA
         public int InstanceID { get; }
         public int ConnectorID { get; set; }
 
-        public bool Update()
-        {
-            var diagram = model.Diagrams.FirstOrDefault(d => d.DiagramID == DiagramID);
-            return diagram != null && diagram.Update();
-        }
+        public bool Update() => model.Diagram(DiagramID)?.Update() ?? false;
     }
 
     internal sealed class ConnectorClass : Connector

@@ -158,7 +158,7 @@ namespace EA
         public Diagram GetDiagramByID(int diagramID)
         {
             lock (Sync)
-                return model?.Diagrams.FirstOrDefault(d => d.DiagramID == diagramID);
+                return model?.Diagram(diagramID);
         }
 
         public Project GetProjectInterface() => new ProjectClass(this);

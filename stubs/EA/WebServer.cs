@@ -240,7 +240,7 @@ namespace EA
 
         private WebReply DiagramPage(int id)
         {
-            var d = model.Diagrams.FirstOrDefault(x => x.DiagramID == id) ?? throw new ArgumentException($"There is no diagram {id}.");
+            var d = model.Diagram(id) ?? throw new ArgumentException($"There is no diagram {id}.");
             string Named(int elementId) => model.Element(elementId)?.Name ?? "?";
             return Page(d.Name, d.Type + " diagram",
                 model.DiagramObjects.Where(o => o.DiagramID == id).Select(o => Named(o.ElementID) + " (" + model.Element(o.ElementID)?.MetaType + ")"),
