@@ -681,16 +681,6 @@ namespace Vsip.VSIntegrate
 
         public int OnAfterOpenProject([In] IVsHierarchy pHierarchy, [In] int fAdded)
         {
-            try
-            {
-                // The project is added as RefreshProjects adds each project of the solution.
-                if (theSolution != null)
-                    theSolution.AddProject(pHierarchy);
-            }
-            catch (Exception ex)
-            {
-                Exceptions.Warning(ex);
-            }
             return VSConstants.S_OK;
         }
 

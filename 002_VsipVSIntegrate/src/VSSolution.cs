@@ -48,9 +48,20 @@ namespace Vsip.VSIntegrate
 					{
 						// Next returns 0 only while it fetches the requested single item, so the
 						// loop ends on the first short fetch.
-						// AddProject throwing stops the whole enumeration in the catch below.
 						while (hierarchies.Next((uint)1, hs, out pceltRequested) == 0)
-							AddProject(hs[0]);
+						{
+							Guid pg;
+							// The item id and property ids are passed as raw numbers; the GUID
+							// read here becomes the dictionary key.
+							hs[0].GetGuidProperty(4294967294,-2059,out pg);
+							object pvar;
+							hs[0].GetProperty(4294967294,-2027,out pvar);
+							// The property may not be an EnvDTE Project, in which case p is null
+							// and AddProject reads Kind on null; the catch below then stops the
+							// whole enumeration.
+							Project p = pvar as Project;
+							AddProject(pg.ToString(), p);
+						}
 					}
 				}
 			}
@@ -252,6 +263,7 @@ namespace Vsip.VSIntegrate
 		/// </summary>
 		internal string AttachedEAP()
 		{
+			m_bHasMultipleEAs = false;
 			Project p = GetSolutionItems();
 
 			if (p != null)
@@ -371,7 +383,7 @@ namespace Vsip.VSIntegrate
 						foreach (ProjectItem pi in p.ProjectItems)
 						{
 							if (pi.Name.EndsWith(".eap", StringComparison.OrdinalIgnoreCase))
-								pi.Delete();
+								pi.Remove();
 						}
 					}
 				}
@@ -397,23 +409,6 @@ namespace Vsip.VSIntegrate
 		/// <summary>
 		/// Throws if DTEProject is null because Kind is read first.
 		/// </summary>
-		/// <summary>
-		/// Adds the project of a solution hierarchy, keyed by its project GUID.
-		/// </summary>
-		internal void AddProject(IVsHierarchy hierarchy)
-		{
-			Guid pg;
-			// The item id and property ids are passed as raw numbers; the GUID
-			// read here becomes the dictionary key.
-			hierarchy.GetGuidProperty(4294967294,-2059,out pg);
-			object pvar;
-			hierarchy.GetProperty(4294967294,-2027,out pvar);
-			// The property may not be an EnvDTE Project, in which case p is null
-			// and AddProject reads Kind on null and throws.
-			Project p = pvar as Project;
-			AddProject(pg.ToString(), p);
-		}
-
 		internal void AddProject(string ProjectGuid, Project DTEProject)
 		{
 			//Skip the Miscellaneous Files and Solution Items "projects"

@@ -41,6 +41,7 @@ namespace VSIntegrate.Tests
                     session.Ide.RunCommand(0x104);
                     Assert.Contains(string.Format(LanguageMap.ARE_YOU_SURE_YOU_WANT_TO_REMOVE, session.ModelPath), d.Texts.Single());
                     Assert.Null(Pkg.theSolution.AttachedEAP());
+                    Assert.True(File.Exists(session.ModelPath));
                     Assert.Equal(LanguageMap.ATTACH_UML_MODEL, session.Ide.CommandText(0x104));
 
                     session.Ide.RunCommand(0x104);
@@ -77,13 +78,20 @@ namespace VSIntegrate.Tests
         [Fact]
         public void AttachingIsRefusedWhileTheSolutionHoldsSeveralModelFiles()
         {
+            string sln = IdeTests.SolutionWith("One.eap", "Two.eap");
             using (var ide = new Ide(typeof(Pkg).Assembly.Location))
-            using (var d = new Dialogs(Dialogs.Answer(DialogResult.Cancel)))
+            using (var d = new Dialogs(Dialogs.Answer(DialogResult.Yes), Dialogs.Answer(DialogResult.Cancel)))
             {
-                Assert.True(ide.OpenSolution(IdeTests.SolutionWith("One.eap", "Two.eap")));
+                Assert.True(ide.OpenSolution(sln));
                 Assert.Equal(LanguageMap.ATTACH_UML_MODEL, ide.CommandText(0x104));
                 ide.RunCommand(0x104);
                 Assert.Empty(d.Texts);
+
+                // One left is the model; once it is removed too, attaching is offered again.
+                ide.RemoveItem(Path.Combine(Path.GetDirectoryName(sln), "One.eap"));
+                ide.RunCommand(0x104);
+                ide.RunCommand(0x104);
+                Assert.Equal(2, d.Texts.Count);
             }
         }
 
