@@ -306,11 +306,10 @@ namespace Vsip.VSIntegrate
                         // Only reload if we've got a new EAPFilepath
                         if (StringComparer.OrdinalIgnoreCase.Compare(((EA.IDualRepository)VSIntegrate.theEARepository).ConnectionString, m_EAPFilePath)!=0)
                         {
-                            // A result of 0 shows the no-licence node and page on the next
-                            // pass instead of loading the file.
+                            // A result of 0 leaves m_Destination set, so the same load is
+                            // attempted again on the next pass.
                             if (CheckLicence() == 0)
                             {
-                                m_Destination = Destination.dstEANoValidLicense;
                                 return;
                             }
                             m_IsBusyInBackground = true;

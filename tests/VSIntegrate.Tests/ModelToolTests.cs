@@ -44,21 +44,30 @@ namespace VSIntegrate.Tests
             var repository = (EA.RepositoryClass)app.Repository;
             try
             {
+                FieldInfo warned = typeof(EALoader).GetField("m_UserHasBeenWarnedAboutLicencing", BindingFlags.NonPublic | BindingFlags.Static);
+                warned.SetValue(null, false);
                 using (var ide = new Ide(typeof(Pkg).Assembly.Location))
-                using (new Dialogs(Dialogs.Answer(DialogResult.No)))
+                using (var d = new Dialogs(Dialogs.Answer(DialogResult.No), Dialogs.Answer(DialogResult.Yes)))
                 {
                     Assert.True(ide.OpenSolution(Path.Combine(folder, "Sample.sln")));
                     Pkg.theSolution.SetEAP(Path.Combine(folder, "Sample.eap"));
                     Pkg.theEAApp = app;
                     Pkg.theEARepository = app.Repository;
                     ide.RunCommand(0x101);
-                    List<string> page = BrowserLog.Attach(Pkg.theDiagramView.m_Control.webBrowser1);
 
-                    Samples.Pump(() => Pkg.theTreeView.Nodes.Count == 1 && Pkg.theTreeView.Nodes[0].Text == LanguageMap.NO_VALID_LICENSE);
-                    Assert.Contains(page, h => h.Contains(LanguageMap.TRIAL_HAS_EXPIRED_HTML));
-                    Assert.Contains(repository.Requests, r => r.Name == "__TempDebug" && r["hwnd"] == "10");
+                    // Refused, the load is tried again on each pass, and the prompt is shown once.
+                    Samples.Pump(() => repository.Requests.Count(r => r.Name == "__TempDebug" && r["hwnd"] == "10") > 2);
+                    Assert.Contains(LanguageMap.TRIAL_HAS_EXPIRED, d.Texts.Single());
                     Assert.Equal("", repository.ConnectionString);
                     Assert.False(Pkg.theLoader.m_bIsLicensed);
+
+                    // Answered Yes, the tool's key dialog is asked for; still refused, the connection is closed.
+                    warned.SetValue(null, false);
+                    Samples.Pump(() => Pkg.theLoader.m_EAPFilePath == "");
+                    Assert.Equal(2, d.Texts.Count);
+                    Assert.Contains(repository.Requests, r => r.Name == "__TempDebug" && r["hwnd"] == ide.Window.Handle.ToString());
+                    Assert.False(ide.FrameOf(typeof(EAProjectView)).Shown);
+                    Assert.Equal("", repository.ConnectionString);
                 }
             }
             finally
