@@ -38,7 +38,7 @@ namespace VSIntegrate.Tests
         public void ServerAndProjectAreChosenConnectedAndDisconnectedFromTheWorkItemWindow()
         {
             using (Session session = Start(connect: false))
-            using (var dialogs = new Dialogs(Answer("SampleServer"), Answer("Sample"), Answer("NoSuchServer"), Dialogs.Answer(DialogResult.OK)))
+            using (var dialogs = new Dialogs(Answer("SampleServer"), Answer("Sample"), Answer("NoSuchServer"), Dialogs.Answer(DialogResult.OK), Answer("SampleServer")))
             {
                 Tool("Connect").PerformClick();
                 Assert.True(Tool("Disconnect").Enabled);
@@ -55,6 +55,10 @@ namespace VSIntegrate.Tests
                 Tool("Connect").PerformClick();
                 Assert.Contains(string.Format(Resources.MAKE_CONNECTION_FIRST, "NoSuchServer"), dialogs.Texts.Last());
                 Assert.False(TeamLink.theTeamLink.IsServerConnected());
+
+                // Asked again after the wrong name, the right one is kept in the model.
+                Tool("Connect").PerformClick();
+                Assert.Contains("<TeamServer name=\"SampleServer\" url=\"http://sampleserver:8080/tfs\"", File.ReadAllText(session.ModelPath));
             }
         }
 

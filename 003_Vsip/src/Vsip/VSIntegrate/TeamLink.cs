@@ -318,7 +318,8 @@ namespace Vsip.VSIntegrate
 
                     m_Server = Microsoft.TeamFoundation.Client.TeamFoundationServerFactory.GetServer(m_TeamServerName,
                         new Microsoft.TeamFoundation.Client.UICredentialsProvider());
-                    strSerName = m_TeamServerName;
+                    strSerName = m_Server?.Name;
+                    strSerUri = m_Server?.Uri.ToString();
                     if (m_Server != null)
                         m_Server.EnsureAuthenticated();
                 }
