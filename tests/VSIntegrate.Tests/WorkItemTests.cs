@@ -119,10 +119,11 @@ namespace VSIntegrate.Tests
         {
             using (Session session = Start())
             {
+                Link(session, 7, "99"); // a work item gone from the server: no row to tick
                 ShowWorkItems(session, "Customer");
                 using (new Dialogs(Answer("2;99;4")))
                     Tool("Link Work Items").PerformClick();
-                Assert.Equal(new[] { "2", "4" }, Tags(session.Repository.GetElementByID(7), "TeamSystemWorkOrder"));
+                Assert.Equal(new[] { "99", "2", "4" }, Tags(session.Repository.GetElementByID(7), "TeamSystemWorkOrder"));
 
                 using (new Dialogs(form =>
                 {
@@ -131,7 +132,7 @@ namespace VSIntegrate.Tests
                     Samples.Descendants(form).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
                 }))
                     Tool("Unlink Work Items").PerformClick();
-                Assert.Equal(new[] { "4" }, Tags(session.Repository.GetElementByID(7), "TeamSystemWorkOrder"));
+                Assert.Equal(new[] { "99", "4" }, Tags(session.Repository.GetElementByID(7), "TeamSystemWorkOrder"));
                 Assert.Single(Samples.Descendants(View).OfType<WorkItemResultGrid>().Single().Rows.Cast<DataGridViewRow>());
             }
         }

@@ -50,21 +50,22 @@ namespace Vsip.VSIntegrate {
         /// <summary>
         /// Each tagged value's Value is read as a work item id, and a non-numeric value throws
         /// here. Titles are added in list order, and a value whose work item is not found gets no
-        /// row.
+        /// row and is left out of the list, so row i stays entry i.
         /// </summary>
         public void SetItemList(List<TaggedValue> listItems) {
-            this.m_listTagValues = listItems;
-            foreach (IDualTaggedValue value3 in listItems) {
+            this.m_listTagValues = new List<TaggedValue>();
+            foreach (TaggedValue value3 in listItems) {
                 WorkItem item = TeamLink.theTeamLink.GetWorkItem(Convert.ToInt32(value3.Value));
                 if (item != null) {
                     this.lbWorkItems.Items.Add(item.Title);
+                    this.m_listTagValues.Add(value3);
                 }
             }
         }
 
         /// <summary>
         /// Returns the tagged values whose rows are checked. Row i is taken as entry i of the list
-        /// passed to SetItemList, so this must be called after SetItemList.
+        /// kept by SetItemList, so this must be called after SetItemList.
         /// </summary>
         public List<TaggedValue> GetItemList() {
             List<TaggedValue> list = new List<TaggedValue>();
