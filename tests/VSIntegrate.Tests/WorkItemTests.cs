@@ -138,7 +138,7 @@ namespace VSIntegrate.Tests
         }
 
         [Fact]
-        public void ElementIsExportedToANewWorkItem()
+        public void ElementAndPackageAreExportedToNewWorkItems()
         {
             using (Session session = Start())
             {
@@ -146,6 +146,11 @@ namespace VSIntegrate.Tests
                 Menu("Export Element to Team Server").PerformClick();
                 Assert.Equal(new[] { "5" }, Tags(session.Repository.GetElementByID(11), "TeamSystemWorkOrder"));
                 Assert.Equal(new[] { "Order", "An order placed by a customer." }, new[] { Stored(5, "System.Title"), Stored(5, "System.Description") });
+
+                // The package's elements, but Order, already linked.
+                Pkg.theTreeView.SelectedNode = session.Node("Shop");
+                Menu("Export Element to Team Server").PerformClick();
+                Assert.Equal(new[] { "6", "5", "7" }, new[] { 7, 11, 15 }.Select(e => Tags(session.Repository.GetElementByID(e), "TeamSystemWorkOrder").Single()));
             }
         }
 

@@ -893,8 +893,8 @@ namespace Vsip.VSIntegrate
 
         public void PackageSynchronizeToWI(int nPackageId)
         {
-            System.Windows.Forms.MessageBox.Show("PackageSynchronizeToWI");
-
+            foreach (EA.Element ele in m_Repository.GetPackageByID(nPackageId).Elements)
+                MakeWorkItemFromElement(ele.ElementID);
         }
 
         public void MapWorkItemsFields()
