@@ -318,10 +318,12 @@ namespace Vsip.VSIntegrate
 
                     m_Server = Microsoft.TeamFoundation.Client.TeamFoundationServerFactory.GetServer(m_TeamServerName,
                         new Microsoft.TeamFoundation.Client.UICredentialsProvider());
-                    strSerName = m_Server?.Name;
-                    strSerUri = m_Server?.Uri.ToString();
                     if (m_Server != null)
+                    {
+                        strSerName = m_Server.Name;
+                        strSerUri = m_Server.Uri.ToString();
                         m_Server.EnsureAuthenticated();
+                    }
                 }
             }
             catch (Exception exc)
