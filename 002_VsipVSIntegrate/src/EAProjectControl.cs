@@ -1685,7 +1685,12 @@ namespace Vsip.VSIntegrate
             try
             {
                 var about = new AboutBox();
-                about.ShowDialog();
+                if (about.ShowDialog() == DialogResult.Yes)
+                {
+                    int l;
+                    int hWnd = VSIntegrate.theDTE.Application.MainWindow.HWnd.ToInt32();
+                    ((EA.IDualRepository)VSIntegrate.theEARepository).__TempDebug(hWnd, new DateTime(), out l);
+                }
             }
             catch (Exception Ex)
             {

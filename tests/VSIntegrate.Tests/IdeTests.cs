@@ -63,14 +63,19 @@ namespace VSIntegrate.Tests
         public void ProductDetailsAndTheAboutBoxNameTheProduct()
         {
             using (var session = new Session())
-            using (var d = new Dialogs(Dialogs.Answer(DialogResult.OK)))
+            using (var d = new Dialogs(form => Samples.Descendants(form).OfType<Button>().Single(b => b.Name == "btnEnterKey").PerformClick()))
             {
                 string[] about = session.Ide.AboutText().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
                 Assert.Equal(3, about.Count(line => line.Trim().Length > 0));
+                Assert.Equal("Version " + typeof(Pkg).Assembly.GetName().Version.ToString(3), about[2]);
 
+                // Unlicensed, Enter Key opens the tool's key dialog; its stand-in still refuses.
+                Pkg.theLoader.m_bIsLicensed = false;
                 Pkg.theTreeView.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Name == "aboutToolStripMenuItem").PerformClick();
                 Assert.Contains(LanguageMap.ABOUT + " " + about[0], d.Texts.Single());
                 Assert.Contains(typeof(Pkg).Assembly.GetName().Version.ToString(), d.Texts.Single());
+                Assert.Contains(session.Repository.Requests, r => r.Name == "__TempDebug" && r["hwnd"] == session.Ide.Window.Handle.ToString());
+                Assert.False(Pkg.theLoader.m_bIsLicensed);
             }
         }
 
