@@ -732,11 +732,13 @@ namespace Vsip.VSIntegrate
                     result = MessageBox.Show(LanguageMap.DIAGRAM_MOD_SAVE, LanguageMap.SAVE_MODIFIED, MessageBoxButtons.YesNoCancel);
 
                 // Cancel sets pfCancel so Visual Studio aborts closing the solution; No closes
-                // without saving the diagram.
+                // without saving the diagram, detaching it so that hiding the editor asks nothing.
                 if (result == DialogResult.Cancel)
                     pfCancel = 1;
                 else if (result == DialogResult.Yes)
                     EAEditDiagramView.m_thisObj.m_Control.axDiagramView1.Save();
+                else
+                    EAEditDiagramView.m_thisObj.m_Control.axDiagramView1.DiagramID = 0;
             }
 
             if (EAWorkItemView.GetView() != null && EAWorkItemView.GetView().IsDirty())

@@ -121,8 +121,8 @@ namespace VSIntegrate.Tests
                 Assert.False(session.Ide.CloseSolution());
                 Assert.True(Editor.IsModified);
                 Assert.True(session.Ide.CloseSolution());
-            }, DialogResult.Cancel, DialogResult.Yes);
-            Assert.Equal(new[] { 7, 11, 15, 7 }, Saved(session));
+            }, DialogResult.Cancel, DialogResult.No);
+            Assert.Equal(new[] { 7, 11, 15 }, Saved(session));
         });
 
         [Fact]
