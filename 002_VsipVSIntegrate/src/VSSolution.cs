@@ -104,11 +104,14 @@ namespace Vsip.VSIntegrate
 					ValidModels.Add(el.GetAttributeNode("GUID").Value, 0);
 
 				// Clear all, we are going to repopulate with valid responses...
+				bool bWholeTree = xml.SelectSingleNode("ROOT/ModelItem[@NodeType=\"0\"]") != null;
 				foreach (VSProject p in m_Projects.Values)
 				{
 					// Links are cleared before rescanning, so a project whose settings file is
-					// gone or unmatched ends with an empty package GUID.
-					p.m_EAPackageGuid = "";
+					// gone or unmatched ends with an empty package GUID. A branch only holds some
+					// packages: links to packages outside it are kept.
+					if (bWholeTree || ValidModels.ContainsKey(p.m_EAPackageGuid))
+						p.m_EAPackageGuid = "";
 				}
 
 				{

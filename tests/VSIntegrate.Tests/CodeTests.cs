@@ -78,6 +78,7 @@ namespace VSIntegrate.Tests
                     new[] { link.Requests("ImportDir").Single()["path"], link.Requests("ImportDir").Single()["language"] });
 
                 link.Click(link.Node(7, T.ntClassNode), "synchronizeCodeToolStripMenuItem");
+                Samples.Pump(() => Pkg.theTreeView.AsyncDataReceived);
                 link.Click(link.Node(7, T.ntClassNode), "generateCodeToolStripMenuItem");
                 foreach (string item in new[] { "generateCodeToolStripMenuItem", "importSourceDirectoryToolStripMenuItem",
                     "importBinaryModuleToolStripMenuItem", "importDDLfromToolStripMenuItem", "generatePackageSourceToolStripMenuItem", "generateDDLToolStripMenuItem" })

@@ -115,10 +115,9 @@ namespace VSIntegrate.Tests
                 session.Ide.AddExistingItem(ad);
                 session.Ide.AddExistingItem(cd, "Sample");
                 var shop = (EA.Package)session.Repository.GetPackageByID(5);
+                Assert.True(Pkg.theSolution.m_Projects.Values.Single().CreateConnection(session.Node("Shop").m_Guid));
                 EA.Diagram Import(string diagram)
                 {
-                    // Linked (a reloaded branch drops a link that has no link file).
-                    Pkg.theSolution.m_Projects.Values.Single().m_EAPackageGuid = session.Node("Shop").m_Guid;
                     Pkg.theTreeView.SelectedNode = session.Node("Shop");
                     using (new Dialogs(Choose(diagram)))
                         Click("mnuImportDiagram");
@@ -148,6 +147,7 @@ namespace VSIntegrate.Tests
                 Assert.Equal(new[] { "Customer", "Order", "IRepository<T>", "WebApp", "Service" }, shop.Elements.Cast<EA.Element>().Select(e => e.Name));
                 var link = session.Repository.GetConnectorByID(application.DiagramLinks.Cast<EA.DiagramLink>().Single().ConnectorID);
                 Assert.Equal(new[] { objects[1].ElementID, objects[3].ElementID }, new[] { link.ClientID, link.SupplierID });
+                Pkg.theSolution.m_Projects.Values.Single().DeleteConnection();
             }
         }
 
