@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Microsoft.TeamFoundation.WorkItemTracking.Controls;
@@ -84,9 +83,9 @@ namespace VSIntegrate.Tests
                 Assert.Equal(new[] { "1", "5" }, Tags(customer, "TeamSystemWorkOrder"));
                 Assert.Equal("Task", Stored(5, "System.WorkItemType"));
 
-                grid.Rows[1].Selected = true;
+                grid.CurrentCell = grid.Rows[1].Cells[0];
                 Assert.Equal(5, form.Item.Id);
-                grid.Rows[0].Selected = true;
+                grid.CurrentCell = grid.Rows[0].Cells[0];
                 Samples.Descendants(form).OfType<TextBox>().Single(t => t.Name == "Title").Text = "Customer signs in";
                 Pkg.theTreeView.SelectedNode = session.Node("Order");
                 Assert.Contains(View.m_rm.GetString("SAVE_WORK_ITEMS"), dialogs.Texts.Single());
@@ -265,15 +264,12 @@ namespace VSIntegrate.Tests
             ((Button)form.AcceptButton).PerformClick();
         };
 
-        /// <summary>
-        /// The tree's edit work items handler: the Work Items menu item (mnuTeamServer_Click) stops
-        /// at IsWindowVisible, a user32 call that fails here (GAPS §5).
-        /// </summary>
+        /// <summary>The node's work items from the tree's Team Server > Work Items, the IDE on screen as a user has it.</summary>
         private static void ShowWorkItems(Session session, string node)
         {
+            session.Ide.Window.Show();
             Pkg.theTreeView.SelectedNode = session.Node(node);
-            typeof(EAProjectControl).GetMethod("mnuEditWorkItem_Click", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(EAProjectControl.theInstance, new object[] { null, EventArgs.Empty });
+            Menu("Work Items").PerformClick();
         }
 
         /// <summary>
