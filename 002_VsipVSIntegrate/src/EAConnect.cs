@@ -91,8 +91,6 @@ namespace Vsip.VSIntegrate
                     return;
                 }
                 File.Copy(BaseModel, dlg.FileName, true);
-                // A copy of a read-only base model would stay read-only.
-                File.SetAttributes(dlg.FileName, File.GetAttributes(dlg.FileName) & ~FileAttributes.ReadOnly);
 
                 m_FilePath = dlg.FileName;
                 m_ConnectAction = "create";
