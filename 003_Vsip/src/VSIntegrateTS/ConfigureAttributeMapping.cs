@@ -16,7 +16,6 @@ namespace VSIntegrateTS
 		public System.Windows.Forms.ListBox lbEaProperties;
 		private System.Windows.Forms.Button btnOK;
 		private System.Windows.Forms.Button btnCancel;
-		private string m_Attribute = string.Empty;
 
 		public ConfigureAttributeMapping()
 		{
@@ -28,12 +27,7 @@ namespace VSIntegrateTS
 		/// </summary>
 		public string Attribute
 		{
-			get { return m_Attribute; }
-			set
-			{
-				m_Attribute = value;
-				lblAttribute.Text = "Map work item field '" + value + "' to:";
-			}
+			set { lblAttribute.Text = "Map work item field '" + value + "' to:"; }
 		}
 
 		private void lbEaProperties_SelectedIndexChanged(object sender, System.EventArgs e)
