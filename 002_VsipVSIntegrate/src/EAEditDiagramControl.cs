@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace Vsip.VSIntegrate
@@ -20,11 +19,7 @@ namespace Vsip.VSIntegrate
         private void InitializeComponent()
         {
             this.axDiagramView1 = new AxEAViewer.AxDiagramView();
-            // An ActiveX wrapper must be initialised around its property settings; a plain
-            // control needs nothing.
-            ISupportInitialize init = this.axDiagramView1 as ISupportInitialize;
-            if (init != null)
-                init.BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.axDiagramView1)).BeginInit();
             this.SuspendLayout();
             // 
             // axDiagramView1
@@ -40,8 +35,7 @@ namespace Vsip.VSIntegrate
             this.Controls.Add(this.axDiagramView1);
             this.Name = "EAEditDiagramControl";
             this.Size = new System.Drawing.Size(400, 300);
-            if (init != null)
-                init.EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.axDiagramView1)).EndInit();
             this.ResumeLayout(false);
         }
     }

@@ -5,6 +5,7 @@
 // on Save.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -13,7 +14,7 @@ using System.Xml.Linq;
 
 namespace AxEAViewer
 {
-    public class AxDiagramView : Control
+    public class AxDiagramView : Control, ISupportInitialize
     {
         /// <summary>The payload's NodeType of an element (the model tree's numbering).</summary>
         private const int ElementNode = 4;
@@ -28,6 +29,11 @@ namespace AxEAViewer
             AllowDrop = true;
             BackColor = Color.White;
         }
+
+        /// <summary>The wrapper's initialisation around its property settings; a plain control defers nothing.</summary>
+        public void BeginInit() { }
+
+        public void EndInit() { }
 
         /// <summary>The repository the diagrams are read from and saved to.</summary>
         public EA.Repository Repository { get; set; }
