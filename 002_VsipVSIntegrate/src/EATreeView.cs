@@ -16,7 +16,6 @@ using EnvDTE80;
 
 using Vsip.VSIntegrate;
 
-
 using EA;
 
 using Microsoft.VisualStudio.Shell.Interop;
