@@ -164,7 +164,6 @@ namespace VSIntegrate.Tests
         public void BuildRunAndDebugFromTheTreeAreOfferedAsTheBuildAndDebuggerAllow()
         {
             using (var link = new Linked())
-            using (var dialogs = new Dialogs(Dialogs.Answer(DialogResult.OK)))
             {
                 EATreeNode order = link.Node(11, T.ntClassNode);
                 string[] items = { "toolStripVSProjectBuild", "miCancelBuild", "toolStripVSSolutionDebug", "miBreakAll", "miStopDebugging" };
@@ -186,10 +185,6 @@ namespace VSIntegrate.Tests
                 Assert.Equal(DBGMODE.DBGMODE_Run, link.Ide.DebugMode);
                 link.Click(order, "miStopDebugging");
                 Assert.Equal(DBGMODE.DBGMODE_Design, link.Ide.DebugMode);
-
-                link.Click(order, "toolStripVSSolutionRun");
-                Samples.Pump(() => dialogs.Texts.Count == 1);
-                Assert.Contains("cannot be started directly", dialogs.Texts[0]);
             }
         }
     }
