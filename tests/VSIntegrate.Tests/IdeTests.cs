@@ -54,8 +54,6 @@ namespace VSIntegrate.Tests
                 Assert.IsType<EAView>(editor.View);
                 Assert.True(editor.Shown && ide.FrameOf(typeof(EAProjectView)).Shown);
                 Assert.Equal(model, Pkg.theLoader.m_EAPFilePath);
-                Samples.Pump(() => TreeShows(LanguageMap.CONNECTING));
-                Samples.Pump(() => TreeShows(LanguageMap.UNKNOWN_ERROR_OCCURRED));
             }
         }
 

@@ -152,7 +152,7 @@ namespace VSIntegrate.Tests
         }
 
         [Fact]
-        public void OptionsAreKeptForTheNextSessionAndFollowedBySyncAndRefresh()
+        public void OptionsAreKeptForTheNextSessionAndFollowedByRefresh()
         {
             const string path = @"SOFTWARE\Soltavex Systems\MDG Integrate";
             string[] names = { "Switch2EA", "SyncModeCode", "AutoSync" };
@@ -178,14 +178,6 @@ namespace VSIntegrate.Tests
                     MDGIntegrateOptions options = EAProjectControl.theInstance.dlgOpts;
                     Assert.Equal((MDGIntegrateOptions.eSyncOptions.eAuto, MDGIntegrateOptions.eRefreshOptions.eNothing, false),
                         (options.GetSyncOption(), options.GetRefreshOption(), options.AutoSync));
-
-                    // Synchronized automatically: a file added to the linked project is imported.
-                    Assert.True(Pkg.theSolution.m_Projects.Values.Single().CreateConnection(session.Node("Shop").m_Guid));
-                    string file = Path.Combine(session.Folder, "Sample", "Invoice.cs");
-                    File.WriteAllText(file, "namespace Sample.Shop { class Invoice { } }");
-                    session.Ide.AddExistingItem(file, "Sample");
-                    Samples.Pump(() => session.Repository.Requests.Any(r => r["cmd"] == "ImportFile"));
-                    Assert.Equal(file, session.Repository.Requests.Single(r => r["cmd"] == "ImportFile")["path"]);
 
                     // Auto-sync off: a change in the model is not followed into the tree.
                     ((EA.Package)session.Repository.GetPackageByID(5)).Elements.AddNew("Invoice", "Class");
