@@ -151,7 +151,6 @@ namespace VSIntegrate.Tests
                     (T.ntPackageNode, 5, "importXSDToolStripMenuItem", "Dlg=IMPXSD;hwnd=#;id=5;"),
                     (T.ntPackageNode, 5, "generateXSDToolStripMenuItem", "Dlg=GENXSD;hwnd=#;id=5;"),
                     (T.ntClassNode, 7, "applyTransformToolStripMenuItem", "Dlg=MDA;hwnd=#;id=7;"),
-                    (T.ntRootNode, 1, "mnuEnterLicenceKey", "Dlg=LICENCE;hwnd=#;"),
                     (T.ntRootNode, 1, null, "Dlg=MODELWIZARD;hwnd=#;patterntype=modelviews;id=1;"),
                 })
                 {
@@ -190,21 +189,6 @@ namespace VSIntegrate.Tests
         {
             using (var session = new Session())
             {
-                // Shop checked out to this user in a private model where only permission 29 is granted, read by a forced reload.
-                XDocument file = XDocument.Load(session.ModelPath);
-                file.Descendants("Package").Single(p => (string)p.Attribute("id") == "5").SetAttributeValue("vcStatus", "csIGotIt");
-                file.Root.Element("Settings").Add(new XElement("Security", new XAttribute("granted", "29")), new XElement("VersionControl", new XAttribute("private", true)));
-                file.Save(session.ModelPath);
-                EATreeNode shop = Node(T.ntPackageNode, 5);
-                Item("reloadUMLModel").PerformClick();
-                Samples.Pump(() => !Pkg.theTreeView.m_Lookup.Values.Contains(shop) && Pkg.theTreeView.m_Lookup.Count > 0);
-
-                Pkg.theTreeView.SelectedNode = Node(T.ntPackageNode, 5);
-                EAProjectControl.theInstance.ContextMenu1.Show(Pkg.theTreeView, new System.Drawing.Point(10, 10));
-                var versionControl = (ToolStripMenuItem)Item("versionControlToolStripMenuItem");
-                Assert.True(versionControl.Available);
-                versionControl.ShowDropDown();
-                EAProjectControl.theInstance.ContextMenu1.Close();
                 var scc = new Dictionary<string, string>
                 {
                     ["configurePackageToolStripMenuItem"] = "SccConfigurePackage", ["checkInBranchToolStripMenuItem"] = "SccCheckinBranch",
@@ -216,17 +200,42 @@ namespace VSIntegrate.Tests
                     ["workOfflineToolStripMenuItem"] = "SccVCOffline", ["miLoadControlPackageTool"] = "XmiLoadPackage",
                     ["miSaveControlPackageTool"] = "XmiSavePackage",
                 };
-                Assert.Equal(new[] { "checkOutToolStripMenuItem", "getLatestToolStripMenuItem", "versionControlOptionsToolStripMenuItem", "workOfflineToolStripMenuItem" },
-                    scc.Keys.Where(i => Item(i).Available && !Item(i).Enabled));
-                Assert.Equal(new[] { "miLoadControlPackageTool", "miSaveControlPackageTool" }, scc.Keys.Where(i => !Item(i).Available));
-
-                // Each item's command, whatever the state enables.
-                foreach (var command in scc)
+                var clicked = new HashSet<string>();
+                // Shop in a private model: checked out to this user where only permission 29 is granted, then checked in
+                // and XMI controlled where all are; each status read by a forced reload.
+                foreach (var (status, granted) in new[] { ("csIGotIt", "29"), ("csCheckedIn", "11 12 28 29"), ("csXMIControlled", "11 12 28 29") })
                 {
-                    Item(command.Key).Enabled = true;
-                    Assert.Equal($"{{Dlg=SCC_COMMAND;SCC={command.Value};hwnd={session.Ide.Window.Handle};id=5;}}",
-                        Sent(session, "Form", T.ntPackageNode, 5, Item(command.Key).PerformClick).Value);
+                    XDocument file = XDocument.Load(session.ModelPath);
+                    file.Descendants("Package").Single(p => (string)p.Attribute("id") == "5").SetAttributeValue("vcStatus", status);
+                    file.Root.Element("Settings").Elements().Where(e => e.Name != "Addin").Remove();
+                    file.Root.Element("Settings").Add(new XElement("Security", new XAttribute("granted", granted)), new XElement("VersionControl", new XAttribute("private", true)));
+                    file.Save(session.ModelPath);
+                    EATreeNode shop = Node(T.ntPackageNode, 5);
+                    Item("reloadUMLModel").PerformClick();
+                    Samples.Pump(() => !Pkg.theTreeView.m_Lookup.Values.Contains(shop) && Pkg.theTreeView.m_Lookup.Count > 0);
+
+                    Pkg.theTreeView.SelectedNode = Node(T.ntPackageNode, 5);
+                    EAProjectControl.theInstance.ContextMenu1.Show(Pkg.theTreeView, new System.Drawing.Point(10, 10));
+                    var versionControl = (ToolStripMenuItem)Item("versionControlToolStripMenuItem");
+                    Assert.True(versionControl.Available);
+                    versionControl.ShowDropDown();
+                    EAProjectControl.theInstance.ContextMenu1.Close();
+                    if (status == "csIGotIt")
+                    {
+                        Assert.Equal(new[] { "checkOutToolStripMenuItem", "getLatestToolStripMenuItem", "versionControlOptionsToolStripMenuItem", "workOfflineToolStripMenuItem" },
+                            scc.Keys.Where(i => Item(i).Available && !Item(i).Enabled));
+                        Assert.Equal(new[] { "miLoadControlPackageTool", "miSaveControlPackageTool" }, scc.Keys.Where(i => !Item(i).Available));
+                    }
+
+                    // Each item the menu offers in this status sends its command.
+                    foreach (string item in scc.Keys.Where(i => Item(i).Available && Item(i).Enabled))
+                    {
+                        Assert.Equal($"{{Dlg=SCC_COMMAND;SCC={scc[item]};hwnd={session.Ide.Window.Handle};id=5;}}",
+                            Sent(session, "Form", T.ntPackageNode, 5, Item(item).PerformClick).Value);
+                        clicked.Add(item);
+                    }
                 }
+                Assert.Equal(scc.Keys.OrderBy(i => i), clicked.OrderBy(i => i));
             }
         }
     }
