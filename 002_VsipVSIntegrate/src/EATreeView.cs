@@ -1819,6 +1819,7 @@ namespace Vsip.VSIntegrate
                     {
                         AddItToTree(x, n.Nodes);
                     }
+                    n.m_bIsLoaded = true;
 
                     // ModelItem is fetched again, because x was moved onto its children by the
                     // loop above.

@@ -70,13 +70,15 @@ namespace VSIntegrate.Tests
                 Assert.Equal(4, shop.ImageIndex);
                 Assert.Equal("{Connect=0;PackageGuid=" + shop.m_Guid + "}", session.Repository.Requests.Last().Value);
 
-                // Imported as a new package under Shop: its code files sent, the package linked.
+                // Imported as a new package under Requirements, never expanded: its code files sent, the package linked.
+                EATreeNode requirements = session.Node("Requirements");
+                Pkg.theTreeView.SelectedNode = requirements;
                 using (new Dialogs(ChooseFirst))
                     Click("importVisualStudioProjectsToolStripMenuItem");
                 var requests = session.Repository.Requests.Where(r => r.Name == "CodeCommand").ToList();
-                EATreeNode added = shop.Nodes.Cast<EATreeNode>().Single(n => n.Text == "Sample");
+                EATreeNode added = requirements.Nodes.Cast<EATreeNode>().Single(n => n.Text == "Sample");
                 Assert.Equal(new[] { "AddPkg", "ImportFile" }, requests.Select(r => r["cmd"]));
-                Assert.Equal(new[] { "5", added.EANodeID.ToString() }, requests.Select(r => r["id"]));
+                Assert.Equal(new[] { "29", added.EANodeID.ToString() }, requests.Select(r => r["id"]));
                 Assert.Equal("CSharp", requests[1]["language"]);
                 Assert.Contains(Path.Combine(session.Folder, "Sample", "Customer.cs"), requests[1]["path"].Split('*'));
                 Assert.True(added.m_Namespace);
