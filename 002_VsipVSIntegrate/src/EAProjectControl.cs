@@ -2578,7 +2578,9 @@ namespace Vsip.VSIntegrate
         }
         private void mDGOptionsToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            dlgOpts.ShowDialog();
+            // Cancelled changes are dropped: a new dialog reads the saved settings.
+            if (dlgOpts.ShowDialog() != DialogResult.OK)
+                dlgOpts = new MDGIntegrateOptions();
         }
 
         private void SyncWithProjDirectory_Click(object sender, EventArgs e)

@@ -181,6 +181,14 @@ namespace VSIntegrate.Tests
                     Assert.Equal((MDGIntegrateOptions.eSyncOptions.eAuto, MDGIntegrateOptions.eRefreshOptions.eNothing, false),
                         (options.GetSyncOption(), options.GetRefreshOption(), options.AutoSync));
 
+                    // Changes cancelled are not taken up.
+                    using (new Dialogs(form =>
+                    {
+                        ((CheckBox)Samples.Descendants(form).Single(c => c.Name == "cbAutoSyncEA")).Checked = true;
+                        form.DialogResult = DialogResult.Cancel;
+                    }))
+                        Click("mDGOptionsToolStripMenuItem");
+
                     // Auto-sync off: a change in the model is not followed into the tree.
                     ((EA.Package)session.Repository.GetPackageByID(5)).Elements.AddNew("Invoice", "Class");
                     var clock = System.Diagnostics.Stopwatch.StartNew();
