@@ -68,7 +68,7 @@ namespace VSIntegrate.Tests
                 customer.Update();
                 Samples.Pump(() => Node(T.ntClassNode, 7).Text == "Client");
 
-                // A package added to the empty view is shown in it; the view's branch is loaded on its first expansion only.
+                // A package added to the empty view is shown in it; the refreshed branch is loaded, so expanding it asks for nothing more.
                 session.Repository.CustomCommand("CWebServerSocket", "CodeCommand", "{cmd=AddPkg;id=29;name=Needs;}");
                 EATreeNode requirements = Node(T.ntViewNode, 29);
                 Samples.Pump(() => requirements.Nodes.Count == 1 && requirements.Nodes[0].Text == "Needs");
@@ -77,7 +77,7 @@ namespace VSIntegrate.Tests
                 requirements.Expand();
                 requirements.Collapse();
                 requirements.Expand();
-                Assert.Equal(loads + 1, Loads());
+                Assert.Equal(loads, Loads());
             }
         }
     }
