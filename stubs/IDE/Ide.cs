@@ -37,7 +37,7 @@ namespace IdeHost
         private readonly StringBuilder buildOutput = new StringBuilder();
         private System.Diagnostics.Process build;
         private bool disposed;
-        private string installedKey;
+        private readonly List<Action> uninstall = new List<Action>();
 
         /// <summary>Reads the package's registration from its assembly; the package loads with a solution.</summary>
         public Ide(string packageAssemblyPath)
@@ -72,7 +72,8 @@ namespace IdeHost
             MainDteWindow = new DteWindow(EnvDTE.Constants.vsWindowKindMainWindow, Window.Text, Window, null, null, Window.Activate);
             _ = Window.Handle; // made now, on this thread: the UI thread of the IDE's objects
             ComObject.Apartment = Window;
-            InstallTeamClient();
+            Install(Registry.LocalMachine, $@"SOFTWARE\Microsoft\VisualStudio\{dte.Version}\InstalledProducts\Team Explorer", null);
+            Install(Registry.ClassesRoot, @"CLSID\{3A9E4F92-8D27-495B-8B22-1D702B3F0C83}\LocalServer32", Path.Combine(packageFolder, "EA.dll"));
         }
 
         public MainWindow Window { get; }
@@ -317,8 +318,7 @@ namespace IdeHost
             Package?.SetSite(null);
             Package = null;
             AppDomain.CurrentDomain.AssemblyResolve -= ResolveFromPackageFolder;
-            if (installedKey != null)
-                Registry.LocalMachine.DeleteSubKeyTree(installedKey, false);
+            uninstall.ForEach(remove => remove());
             if (ComObject.Apartment == Window)
                 ComObject.Apartment = null;
         }
@@ -326,21 +326,27 @@ namespace IdeHost
         /// <summary>
         /// The IDE comes with its team client, registered as installed where the IDE's installed
         /// products are: HKLM\SOFTWARE\Microsoft\VisualStudio\&lt;version&gt;\InstalledProducts\Team Explorer
-        /// (under Mono a file store, /etc/mono/registry, writable by root). What this IDE added is
-        /// removed again when it shuts down; a key that was there before is left alone.
+        /// (under Mono a file store, /etc/mono/registry, writable by root); and with the modelling
+        /// tool's stand-in beside the package, registered as the tool's COM server (HKCR
+        /// CLSID\{...}\LocalServer32, the executable the tool's base model lies beside). What this
+        /// IDE added is removed again when it shuts down; a key that was there before is left alone.
         /// </summary>
-        private void InstallTeamClient()
+        private void Install(RegistryKey root, string key, string value)
         {
-            string key = $@"SOFTWARE\Microsoft\VisualStudio\{dte.Version}\InstalledProducts\Team Explorer";
+            string installedKey = null;
             string[] parts = key.Split('\\');
             for (int i = 1; i <= parts.Length && installedKey == null; i++)
             {
-                using (RegistryKey existing = Registry.LocalMachine.OpenSubKey(string.Join("\\", parts, 0, i)))
+                using (RegistryKey existing = root.OpenSubKey(string.Join("\\", parts, 0, i)))
                     if (existing == null)
                         installedKey = string.Join("\\", parts, 0, i);
             }
-            if (installedKey != null)
-                Registry.LocalMachine.CreateSubKey(key).Close();
+            if (installedKey == null)
+                return;
+            using (RegistryKey installed = root.CreateSubKey(key))
+                if (value != null)
+                    installed.SetValue("", value);
+            uninstall.Add(() => root.DeleteSubKeyTree(installedKey, false));
         }
 
         internal void LoadPackage()

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using IdeHost;
-using Microsoft.Win32;
 using Vsip.VSIntegrate;
 using Xunit;
 using Pkg = Vsip.VSIntegrate.VSIntegrate;
@@ -28,36 +27,22 @@ namespace VSIntegrate.Tests
         [Fact]
         public void ModelIsRemovedThroughTheMenuCommandAndANewOneAttachedAsksForTheModelWizard()
         {
-            // Registered as the tool's install does it, the empty base model beside its executable.
-            const string tool = @"CLSID\{3A9E4F92-8D27-495B-8B22-1D702B3F0C83}";
-            using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(tool + @"\LocalServer32"))
+            // The new model starts from the base model beside the tool, which the IDE registers.
             using (var session = new Session())
             using (var d = new Dialogs(Dialogs.Answer(DialogResult.Yes), Click("btnCreate"), FileName(Path.Combine(session.Folder, "New.eap"))))
             {
-                object before = key.GetValue("");
-                key.SetValue("", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EA.dll"));
-                try
-                {
-                    session.Ide.RunCommand(0x104);
-                    Assert.Contains(string.Format(LanguageMap.ARE_YOU_SURE_YOU_WANT_TO_REMOVE, session.ModelPath), d.Texts.Single());
-                    Assert.Null(Pkg.theSolution.AttachedEAP());
-                    Assert.True(File.Exists(session.ModelPath));
-                    Assert.Equal(LanguageMap.ATTACH_UML_MODEL, session.Ide.CommandText(0x104));
+                session.Ide.RunCommand(0x104);
+                Assert.Contains(string.Format(LanguageMap.ARE_YOU_SURE_YOU_WANT_TO_REMOVE, session.ModelPath), d.Texts.Single());
+                Assert.Null(Pkg.theSolution.AttachedEAP());
+                Assert.True(File.Exists(session.ModelPath));
+                Assert.Equal(LanguageMap.ATTACH_UML_MODEL, session.Ide.CommandText(0x104));
 
-                    session.Ide.RunCommand(0x104);
-                    Assert.Equal(Path.Combine(session.Folder, "New.eap"), Pkg.theSolution.AttachedEAP());
-                    Assert.Equal(LanguageMap.REMOVE_UML_MODEL, session.Ide.CommandText(0x104));
-                    // Behind the licence check, as the Session loads its model.
-                    typeof(EALoader).GetMethod("LoadEAFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Pkg.theLoader, null);
-                    Samples.Pump(() => session.Repository.Requests.Any(r => r.Name == "Form" && r["Dlg"] == "MODELWIZARD"));
-                }
-                finally
-                {
-                    if (before == null)
-                        Registry.ClassesRoot.DeleteSubKeyTree(tool);
-                    else
-                        key.SetValue("", before);
-                }
+                session.Ide.RunCommand(0x104);
+                Assert.Equal(Path.Combine(session.Folder, "New.eap"), Pkg.theSolution.AttachedEAP());
+                Assert.Equal(LanguageMap.REMOVE_UML_MODEL, session.Ide.CommandText(0x104));
+                // Behind the licence check, as the Session loads its model.
+                typeof(EALoader).GetMethod("LoadEAFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Pkg.theLoader, null);
+                Samples.Pump(() => session.Repository.Requests.Any(r => r.Name == "Form" && r["Dlg"] == "MODELWIZARD"));
             }
         }
 
