@@ -87,9 +87,12 @@ namespace IdeHost
 
         public int SetProperty(int property, object value)
         {
-            if (property != (int)__VSFPROPID.VSFPROPID_ViewHelper)
+            if (property == (int)__VSFPROPID.VSFPROPID_Caption)
+                Page.Text = (string)value;
+            else if (property == (int)__VSFPROPID.VSFPROPID_ViewHelper)
+                viewHelper = value;
+            else
                 throw new NotImplementedException($"IVsWindowFrame.SetProperty({property})");
-            viewHelper = value;
             return 0;
         }
 

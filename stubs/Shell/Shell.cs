@@ -114,9 +114,21 @@ namespace Microsoft.VisualStudio.Shell
     /// <summary>The pane of a tool window; the host shows its Window in a frame.</summary>
     public class ToolWindowPane : IDisposable
     {
+        private string caption;
+
         public ToolWindowPane(System.IServiceProvider provider) { }
 
-        public string Caption { get; set; }
+        /// <summary>Handed on to the frame, once there is one, which shows it.</summary>
+        public string Caption
+        {
+            get => caption;
+            set
+            {
+                caption = value;
+                (Frame as IVsWindowFrame)?.SetProperty((int)__VSFPROPID.VSFPROPID_Caption, value);
+            }
+        }
+
         public int BitmapResourceID { get; set; }
         public int BitmapIndex { get; set; }
         public object Frame { get; set; }

@@ -84,6 +84,7 @@ namespace VSIntegrate.Tests
                 Assert.True(Frame(session).Shown);
                 Assert.Equal(Diagram("Shop").EANodeID, Editor.DiagramID);
                 Assert.Equal(LanguageMap.VIEW_EDIT_DIAGRAM + " Shop", EAEditDiagramView.m_thisObj.Caption);
+                Assert.Equal(LanguageMap.VIEW_EDIT_DIAGRAM + " Shop", Frame(session).Caption);
 
                 Frame(session).Hide();
                 Click("miEditDiagram", Diagram("Shop"));
