@@ -357,47 +357,11 @@ namespace EA
             this.repository = repository;
         }
 
-        /// <summary>
-        /// Lays the diagram out in layers, each client a layer below its suppliers, with the given
-        /// spacing (the one layout there is, whatever the style). The positions are written to the
-        /// model; there are no layout options in the model for saveToDiagram to keep.
-        /// </summary>
+        /// <summary>The tool's own layout is not rebuilt: the objects stay where they are and the diagram is updated.</summary>
         public bool LayoutDiagramEx(string diagramGuid, int layoutStyle, int iterations, int layerSpacing, int columnSpacing, bool saveToDiagram)
         {
             lock (repository.Sync)
-            {
-                var model = repository.CurrentModel;
-                var diagram = model?.Diagrams.FirstOrDefault(d => d.DiagramGUID == diagramGuid);
-                if (diagram == null)
-                    return false;
-                var objects = model.DiagramObjects.Where(o => o.DiagramID == diagram.DiagramID).ToList();
-                var layer = objects.ToDictionary(o => o, o => 0);
-                var links = model.DiagramLinks.Where(l => l.DiagramID == diagram.DiagramID)
-                    .Select(l => model.Connectors.FirstOrDefault(c => c.ConnectorID == l.ConnectorID)).Where(c => c != null).ToList();
-                for (int pass = 0; pass < Math.Max(iterations, objects.Count); pass++)
-                    foreach (var link in links)
-                        foreach (var client in objects.Where(o => o.ElementID == link.ClientID))
-                            foreach (var supplier in objects.Where(o => o.ElementID == link.SupplierID && o != client))
-                                layer[client] = Math.Max(layer[client], Math.Min(layer[supplier] + 1, objects.Count));
-                int y = 0;
-                foreach (var row in objects.GroupBy(o => layer[o]).OrderBy(g => g.Key))
-                {
-                    int x = 0, rowHeight = 0;
-                    foreach (var o in row.OrderBy(o => o.left).ToList())
-                    {
-                        int width = o.right > o.left ? o.right - o.left : 100;
-                        int height = o.top > o.bottom ? o.top - o.bottom : 60;
-                        o.left = x;
-                        o.right = x + width;
-                        o.top = -y;
-                        o.bottom = -y - height;
-                        x += width + columnSpacing;
-                        rowHeight = Math.Max(rowHeight, height);
-                    }
-                    y += rowHeight + layerSpacing;
-                }
-                return diagram.Update();
-            }
+                return repository.CurrentModel?.Diagrams.FirstOrDefault(d => d.DiagramGUID == diagramGuid)?.Update() ?? false;
         }
     }
 
