@@ -1,7 +1,6 @@
 // Stands in for the Visual Studio IDE (written from this package's calls): a project's VSLangProj
-// object and its references, read from the project file: the assemblies it lists and, for an
-// SDK-style project on .NET Framework, those the SDK references by default. A reference with no
-// HintPath resolves to the framework's assembly of that name.
+// object and its references, read from the project file: the assemblies it lists. A reference with
+// no HintPath resolves to the framework's assembly of that name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,13 +20,6 @@ namespace IdeHost
     [ComInterfaces(typeof(VSLangProj.VSProject))]
     internal sealed class LangProject
     {
-        /// <summary>What Microsoft.NET.Sdk references for a .NET Framework 4.5+ target, with mscorlib.</summary>
-        private static readonly string[] SdkDefaults =
-        {
-            "mscorlib", "System", "System.Core", "System.Data", "System.Drawing", "System.IO.Compression.FileSystem",
-            "System.Numerics", "System.Runtime.Serialization", "System.Xml", "System.Xml.Linq",
-        };
-
         private readonly Project project;
 
         public LangProject(Project project)
@@ -41,9 +33,7 @@ namespace IdeHost
             {
                 XDocument document = XDocument.Load(project.FullName);
                 var items = document.Descendants().Where(e => e.Name.LocalName == "Reference").ToList();
-                bool framework = document.Descendants().Any(e => e.Name.LocalName == "TargetFramework" && e.Value.Trim().StartsWith("net4"));
-                var references = document.Root.Attribute("Sdk") != null && framework
-                    ? SdkDefaults.Select(name => new Reference(name, Framework(name))).ToList() : new List<Reference>();
+                var references = new List<Reference>();
                 foreach (XElement item in items)
                 {
                     string name = ((string)item.Attribute("Include") ?? "").Split(',')[0].Trim();
