@@ -178,7 +178,10 @@ namespace Microsoft.VisualStudio.Shell
 
     public enum VsDockStyle { none, MDI, Float, Linked, Tabbed, AlwaysFloat }
 
-    /// <summary>Registration attributes: the host reads them when the package is installed.</summary>
+    /// <summary>
+    /// Registration attributes: the host reads them when the package is installed. They keep only
+    /// what the IDE stand-in reads.
+    /// </summary>
     public abstract class RegistrationAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -195,23 +198,15 @@ namespace Microsoft.VisualStudio.Shell
         {
             FactoryType = factoryType;
             Extension = extension;
-            Priority = priority;
         }
         public Type FactoryType { get; }
         public string Extension { get; }
-        public int Priority { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class ProvideEditorLogicalViewAttribute : RegistrationAttribute
     {
-        public ProvideEditorLogicalViewAttribute(Type factoryType, string logicalView)
-        {
-            FactoryType = factoryType;
-            LogicalView = new Guid(logicalView);
-        }
-        public Type FactoryType { get; }
-        public Guid LogicalView { get; }
+        public ProvideEditorLogicalViewAttribute(Type factoryType, string logicalView) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -223,40 +218,19 @@ namespace Microsoft.VisualStudio.Shell
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ProvideLoadKeyAttribute : RegistrationAttribute
     {
-        public ProvideLoadKeyAttribute(string minimumEdition, string productVersion, string productName, string companyName, int resourceId)
-        {
-            MinimumEdition = minimumEdition;
-            ProductVersion = productVersion;
-            ProductName = productName;
-            CompanyName = companyName;
-            ResourceId = resourceId;
-        }
-        public string MinimumEdition { get; }
-        public string ProductVersion { get; }
-        public string ProductName { get; }
-        public string CompanyName { get; }
-        public int ResourceId { get; }
+        public ProvideLoadKeyAttribute(string minimumEdition, string productVersion, string productName, string companyName, int resourceId) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class DefaultRegistryRootAttribute : RegistrationAttribute
     {
-        public DefaultRegistryRootAttribute(string root) { Root = root; }
-        public string Root { get; }
+        public DefaultRegistryRootAttribute(string root) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class InstalledProductRegistrationAttribute : RegistrationAttribute
     {
-        public InstalledProductRegistrationAttribute(string productName, string productDetails, string productId)
-        {
-            ProductName = productName;
-            ProductDetails = productDetails;
-            ProductId = productId;
-        }
-        public string ProductName { get; }
-        public string ProductDetails { get; }
-        public string ProductId { get; }
+        public InstalledProductRegistrationAttribute(string productName, string productDetails, string productId) { }
         public int IconResourceID { get; set; }
         public string LanguageIndependentName { get; set; }
     }
@@ -264,13 +238,7 @@ namespace Microsoft.VisualStudio.Shell
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ProvideMenuResourceAttribute : RegistrationAttribute
     {
-        public ProvideMenuResourceAttribute(int resourceID, int version)
-        {
-            ResourceID = resourceID;
-            Version = version;
-        }
-        public int ResourceID { get; }
-        public int Version { get; }
+        public ProvideMenuResourceAttribute(int resourceID, int version) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
