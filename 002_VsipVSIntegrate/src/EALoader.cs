@@ -69,6 +69,7 @@ namespace Vsip.VSIntegrate
                         // DGM_AUTOSAVE equal to 0 means the user is asked. Any other value saves
                         // without a prompt, because dlgResult defaults to Yes.
                         bAutoSave = (Convert.ToInt32(regKey.GetValue("DGM_AUTOSAVE", "0")) == 0);
+                        regKey.Close();
                     }
                     if(bAutoSave)
                     {
@@ -223,9 +224,12 @@ namespace Vsip.VSIntegrate
             }
 
             // if we can tell that EA has been closed externally, do state cleanup
-            if(bHasShownEA && (m_EAProcess != null) && (m_EAProcess.Id != 0))
+            // MonitorEAProcess may clear m_EAProcess on its thread, so one reference is read and
+            // refreshed rather than looked up again by id.
+            Process process = m_EAProcess;
+            if(bHasShownEA && (process != null) && (process.Id != 0))
             {
-                Process process = Process.GetProcessById(m_EAProcess.Id);
+                process.Refresh();
                 if(IntPtr.Zero != process.MainWindowHandle)
                 {
                     int ret = IsWindowVisible((int)process.MainWindowHandle);
@@ -365,6 +369,7 @@ namespace Vsip.VSIntegrate
                                 }
                                 if (regKey != null)
                                 {
+                                    regKey.Close();
                                     TeamLink.theTeamLink.Init(VSIntegrate.theEARepository);
                                 }
                             }
@@ -655,7 +660,7 @@ namespace Vsip.VSIntegrate
             try
             {
                 // The file-not-found message is re-armed only when the path changes, so a missing
-                // file is reported once per path rather than on every retry.
+                // file is reported once per path rather than on every request.
                 if(m_EAPFilePath != m_LastEAPFilePath)
                 {
                     m_bShowFileNotFoundMessgae = true;
@@ -757,11 +762,12 @@ namespace Vsip.VSIntegrate
                 }
                 else
                 {
+                    // A missing file ends the load each time; only the message is shown once per path.
+                    m_Destination = Destination.dstNone;
                     if(m_bShowFileNotFoundMessgae)
                     {
                         m_bShowFileNotFoundMessgae = false;
                         MessageBox.Show(String.Format(LanguageMap.FILE_NOT_FOUND, m_EAPFilePath));
-                        m_Destination = Destination.dstNone;
                         VSIntegrate.thePackage.CloseEAWindows();
                     }
                 }

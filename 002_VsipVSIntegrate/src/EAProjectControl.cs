@@ -345,6 +345,7 @@ namespace Vsip.VSIntegrate
                               Microsoft.Win32.Registry.LocalMachine.OpenSubKey($"SOFTWARE\\Microsoft\\VisualStudio\\{theDTE.Version}\\InstalledProducts\\Team Explorer");
                     if (key != null)
                     {
+                        key.Close();
                         // ReSharper disable once UnusedVariable 'no-op
                         var bConnected = !String.IsNullOrEmpty(TeamLink.theTeamLink.TeamServerName);
                     }
@@ -2285,9 +2286,9 @@ namespace Vsip.VSIntegrate
             {
                 Element element = null;
 
-                // Only ntPackageNode goes through the package here. Root and view ids are passed
-                // to GetElementByID unchanged.
-                if (nType == EATreeNode.EnumNodeType.ntPackageNode)
+                // Packages, views and the root go through their package, as in GetElement.
+                if (nType == EATreeNode.EnumNodeType.ntPackageNode || nType == EATreeNode.EnumNodeType.ntViewNode ||
+                    nType == EATreeNode.EnumNodeType.ntRootNode)
                 {
                     var package = Repository.GetPackageByID(ElementID);
                     if (package != null)
@@ -2842,8 +2843,9 @@ namespace Vsip.VSIntegrate
                                             mnuReloadModel_Click(null, null); // Need to both reference the Repository and Refresh the Model.
                                         }
                                     }
-                                    catch (Exception)
+                                    catch (Exception ex)
                                     {
+                                        ex.Warning();
                                     }
                                 }
                             }

@@ -920,7 +920,7 @@ namespace Vsip.VSIntegrate
                 // First retrieve what the user has chosen
                 UIHierarchy classViewTree = (UIHierarchy)VSIntegrate.theDTE.Windows.Item("Class View").Object;
 
-                if (classViewTree != null && classViewTree.SelectedItems != null)
+                if (classViewTree != null && classViewTree.SelectedItems != null && ((System.Array)classViewTree.SelectedItems).Length > 0)
                 {
                     // Only the first selected Class View item is used.
                     UIHierarchyItem selectedItem = (UIHierarchyItem)((System.Array)classViewTree.SelectedItems).GetValue(0);
@@ -1463,8 +1463,7 @@ namespace Vsip.VSIntegrate
                 {
                     EATreeNode nSelected = (EATreeNode)SelectedNode;
 
-                    // For containers and diagrams the user is warned, but execution still goes on
-                    // to the project lookup below.
+                    // For containers and diagrams the user is warned, and nothing is looked up.
                     switch (nSelected.EANodeType)
                     {
                         case EATreeNode.EnumNodeType.ntRootNode:
@@ -1472,7 +1471,7 @@ namespace Vsip.VSIntegrate
                         case EATreeNode.EnumNodeType.ntDiagramNode:
                         case EATreeNode.EnumNodeType.ntPackageNode:
                             Utils.Exclamation(LanguageMap.DIAGRAM_PACKAGES_NAMESPACES_CANNOT_BE_SHOWN);
-                            break;
+                            return false;
                     }
 
                     VSProject vsproj = GetVSProject(nSelected);
@@ -1839,9 +1838,12 @@ namespace Vsip.VSIntegrate
 
                     if (x.GetAttribute("Stereotype").Length > 0)
                         n.m_strStereotype = "«" + x.GetAttribute("Stereotype") + "» ";
+                    else
+                        n.m_strStereotype = "";
                     n.ElementName = x.GetAttribute("Name");
                     n.Text = level + n.m_strStereotype + n.ElementName;
                     n.ImageIndex = Convert.ToInt32(x.GetAttribute("ImageID"));
+                    n.SelectedImageIndex = n.ImageIndex;
                     n.m_Guid = x.GetAttribute("GUID");
 
                     n.m_Namespace = x.GetAttribute("IsNamespace") == "1";

@@ -99,11 +99,10 @@ namespace Vsip.VSIntegrate
                 // package are searched; any failure in this block returns null.
                 foreach (Element element in elemPkg.Elements)
                 {
-                    // A sibling matches on its last dotted name part, ignoring case, while its
-                    // generated file is compared with case, so a file path differing only in case
-                    // is not found here.
+                    // A sibling matches on its last dotted name part and its generated file, both
+                    // compared without regard to case, as the direct match above.
                     if (String.Compare(element.Name, partName, true) == 0 &&
-                        String.Compare(element.Genfile, FilePath) == 0)
+                        String.Compare(element.Genfile, FilePath, true) == 0)
                         return element;
                 }
             }

@@ -207,6 +207,7 @@ namespace Vsip.VSIntegrate
                         key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\" + ((EnvDTE.DTE)theDTE).Version + @"\InstalledProducts\Team Explorer");
                     if (key != null)
                     {
+                        key.Close();
                         // Reading the server name touches the team link so a failure there lands
                         // in the catch and turns team features off.
                         string serverName = TeamLink.theTeamLink.TeamServerName;
@@ -724,6 +725,7 @@ namespace Vsip.VSIntegrate
                 if (EAOptionsKey != null)
                 {
                     int nAutoSave = Convert.ToInt32(EAOptionsKey.GetValue("DGM_AUTOSAVE", "0"));
+                    EAOptionsKey.Close();
                     bAskSaveDialog = (nAutoSave == 0);
                 }
 
@@ -895,12 +897,10 @@ namespace Vsip.VSIntegrate
                         // Parse the XML
                         System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
                         xDoc.LoadXml(UTF8Encoding.UTF8.GetString(ABytes));
-                        // Blocks this thread in half-second steps until a solution object exists,
-                        // because RedoConnections needs one to map model packages onto projects;
-                        // if no solution is ever opened this loop does not end.
-                        while (theSolution == null)
-                            System.Threading.Thread.Sleep(500);
-                        theSolution.RedoConnections(xDoc);
+                        // RedoConnections needs a solution to map model packages onto projects;
+                        // with none open (this runs on the UI thread) there is nothing to map.
+                        if (theSolution != null)
+                            theSolution.RedoConnections(xDoc);
                         // The document is kept only after RedoConnections returns, so a parse or
                         // connection failure leaves the previous tree document in place.
                         m_XmlTreeView = xDoc;
@@ -947,12 +947,10 @@ namespace Vsip.VSIntegrate
                     // Parse the XML
                     System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
                     xDoc.LoadXml(strResult);
-                    // Same wait as in the synchronous path: the download may finish before
-                    // OnAfterOpenSolution has created the solution object, and the connections can
-                    // only be rebuilt once it exists.
-                    while (theSolution == null)
-                        System.Threading.Thread.Sleep(500);
-                    theSolution.RedoConnections(xDoc);
+                    // As in the synchronous path, the connections are rebuilt only while a
+                    // solution is open: this handler runs on the UI thread, which a wait would block.
+                    if (theSolution != null)
+                        theSolution.RedoConnections(xDoc);
                     // The tree is reloaded only after the solution's connections are rebuilt from
                     // the same document, so node images and project links agree with what is
                     // shown.
@@ -1012,7 +1010,7 @@ namespace Vsip.VSIntegrate
             if (Document != null)
             {
                 if (EAProjectControl.theInstance != null && EAProjectControl.theInstance.dlgOpts.GetSyncOption() == MDGIntegrateOptions.eSyncOptions.eAuto)
-                    if (Document.ProjectItem.FileCount > 0)
+                    if (Document.ProjectItem != null && Document.ProjectItem.FileCount > 0)
                     {
                         VSProject vsProject = theSolution.GetProjectForEnvDTEProject(Document.ProjectItem.ContainingProject);
                         if (vsProject != null)

@@ -202,7 +202,7 @@ namespace Vsip.VSIntegrate
 					// remove constant addition on string types
 					if (PType.Length >= "const".Length
 								&& PType.Substring(0, "const".Length) == "const")
-						PType = PType.Substring("const".Length + 1);
+						PType = PType.Substring("const".Length);
 					// Because Interfaces in VBNet have (...,ByRef arg3:Integer), we are
 					// having to switch arg types.
 					if (PType == "Int32" && Language == "VBNet")
@@ -455,7 +455,7 @@ namespace Vsip.VSIntegrate
 							int CutPos = Parm.IndexOf(Dot);
 							while (CutPos > -1)
 							{
-								Parm = Parm.Substring(CutPos + 1);
+								Parm = Parm.Substring(CutPos + Dot.Length);
 								CutPos = Parm.IndexOf(Dot);
 							}
 							if (NeedCommas)

@@ -193,6 +193,7 @@ namespace Vsip.VSIntegrate{
 							// A missing value or 0 means ask the user first. Any other value
 							// leaves dr at Yes, so the diagram is saved without a prompt.
 							bAutoSave = Convert.ToInt32(theSubKey.GetValue("DGM_AUTOSAVE","0")) == 0; 
+							theSubKey.Close();
 						}
 						if (bAutoSave){dr = MessageBox.Show(LanguageMap.DIAGRAM_MOD_SAVE, LanguageMap.SAVE_MODIFIED,MessageBoxButtons.YesNo);}
 						if (dr == DialogResult.Yes) m_Control.axDiagramView1.Save();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 
 using System.Runtime.InteropServices;
@@ -56,11 +57,11 @@ namespace Vsip.VSIntegrate
 							hs[0].GetGuidProperty(4294967294,-2059,out pg);
 							object pvar;
 							hs[0].GetProperty(4294967294,-2027,out pvar);
-							// The property may not be an EnvDTE Project, in which case p is null
-							// and AddProject reads Kind on null; the catch below then stops the
-							// whole enumeration.
+							// A hierarchy whose property is not an EnvDTE Project is passed over,
+							// and the enumeration goes on.
 							Project p = pvar as Project;
-							AddProject(pg.ToString(), p);
+							if (p != null)
+								AddProject(pg.ToString(), p);
 						}
 					}
 				}
@@ -302,9 +303,9 @@ namespace Vsip.VSIntegrate
 								if (listFiles.Contains(LastLoadPrj))
 									return LastLoadPrj;
 							}
-							registryKey.Close();
 						}
 						catch { }// no registry settings?
+						finally { registryKey.Close(); }
 					}
 
 					if (PromptForProject)
@@ -383,7 +384,8 @@ namespace Vsip.VSIntegrate
 					Project p = GetSolutionItems();
 					if (p != null)
 					{
-						foreach (ProjectItem pi in p.ProjectItems)
+						// A copy is enumerated, since each removal changes the live collection.
+						foreach (ProjectItem pi in p.ProjectItems.Cast<ProjectItem>().ToList())
 						{
 							if (pi.Name.EndsWith(".eap", StringComparison.OrdinalIgnoreCase))
 								pi.Remove();

@@ -50,6 +50,7 @@ namespace Vsip.VSIntegrate
 					// A missing DGM_AUTOSAVE value reads as "0", which means ask; any non-zero
 					// value skips the prompt and saves directly because result stays Yes.
 					blnAskSave = (Convert.ToInt32(regKey.GetValue("DGM_AUTOSAVE", "0")) == 0);
+					regKey.Close();
 				}
 				if (blnAskSave)
 				{

@@ -9,8 +9,8 @@ namespace Vsip.VSIntegrate.ApplicationDiagramImport
     {
         /// <summary>
         /// Parses "Left,Top,Width,Height". A value without exactly four comma-separated parts
-        /// leaves the fields unchanged; a non-numeric part throws. Parsing uses the current
-        /// culture.
+        /// leaves the fields unchanged; a non-numeric part throws. The file writes its numbers
+        /// in the invariant culture, whatever the machine's.
         /// </summary>
         internal void Parse(string RectText)
         {
@@ -19,10 +19,10 @@ namespace Vsip.VSIntegrate.ApplicationDiagramImport
             // Left, Top, Width, Height
             if (subtexts.Length != 4)
                 return;
-            Left = Convert.ToDouble(subtexts[0]);
-            Top = Convert.ToDouble(subtexts[1]);
-            Width = Convert.ToDouble(subtexts[2]);
-            Height = Convert.ToDouble(subtexts[3]);
+            Left = Convert.ToDouble(subtexts[0], System.Globalization.CultureInfo.InvariantCulture);
+            Top = Convert.ToDouble(subtexts[1], System.Globalization.CultureInfo.InvariantCulture);
+            Width = Convert.ToDouble(subtexts[2], System.Globalization.CultureInfo.InvariantCulture);
+            Height = Convert.ToDouble(subtexts[3], System.Globalization.CultureInfo.InvariantCulture);
         }
         internal double Left;
         internal double Top;
@@ -334,6 +334,8 @@ namespace Vsip.VSIntegrate.ApplicationDiagramImport
                                         break;
                                     default:
                                         Trace.TraceWarning("Unknown sub-element:" + Reader.GetAttribute("Type"));
+                                        // Skipped whole, so its properties are not taken as the component's.
+                                        Reader.ReadSubtree().Close();
                                         break;
                                 }
                                 break;
