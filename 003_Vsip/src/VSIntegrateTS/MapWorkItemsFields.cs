@@ -372,7 +372,9 @@ namespace VSIntegrateTS
 			//save work items configuration
 			ConstructXmlDocument();
 			// Only OK writes to the repository. Cancel discards every change made in m_xmlDoc.
-			Vsip.VSIntegrate.TeamLink.theTeamLink.m_Repository.CustomCommand("CTeamServer", "SetTFSFieldMappings", m_xmlDoc.DocumentElement.OuterXml);
+			// With no work item type and no stored configuration there is nothing to write.
+			if (m_xmlDoc.DocumentElement != null)
+				Vsip.VSIntegrate.TeamLink.theTeamLink.m_Repository.CustomCommand("CTeamServer", "SetTFSFieldMappings", m_xmlDoc.DocumentElement.OuterXml);
 		}
 
 		private void cbEleStereotype_SelectedIndexChanged(object sender, System.EventArgs e)
@@ -385,12 +387,11 @@ namespace VSIntegrateTS
 			try
 			{
 				XmlNode nodeDefaults = m_xmlDoc.SelectSingleNode("/XML/MappingConfig[@wi_type=\"ea_default_wi\"]");
-				// Loading the default text replaces the whole document, including sections for
-				// other types.
+				// The default section is added to the sections already stored for other types.
 				if (nodeDefaults == null)
 				{
 					string defaultSection;
-					defaultSection = "<XML>";
+					defaultSection = "<XML>" + m_xmlDoc.DocumentElement?.InnerXml;
 					defaultSection = defaultSection + "<MappingConfig wi_type=\"ea_default_wi\" ea_type=\"Requirement\">";
 					defaultSection = defaultSection + GetDefaultInnterXML();
 					defaultSection = defaultSection + "</MappingConfig>";

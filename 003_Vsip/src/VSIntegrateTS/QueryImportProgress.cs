@@ -94,7 +94,7 @@ namespace VSIntegrateTS
             // The query bar has one step per selected query, and the worker steps it after each
             // query.
             this.progBarQueries.Maximum = this.m_arySelQueries.Count;
-            this.progBarQueries.Value = 1;
+            this.progBarQueries.Value = 0;
             // The id is kept so the worker can fetch the package again by id.
             m_nPackageId = m_pkgSelected.PackageID;
             m_threadImport = new System.Threading.Thread(new ThreadStart(this.ImportWorkItems));
@@ -113,8 +113,8 @@ namespace VSIntegrateTS
             try
             {
                 int nWIId = 0;
-                // TeamSystemWorkOrder holds the linked work item id. A non-numeric value throws
-                // and is swallowed, so nothing is shown.
+                // TeamSystemWorkOrder holds the linked work item id. A non-numeric value, or a work
+                // item the server cannot give, throws and is reported as a failed update.
                 TaggedValue tg = ele.TaggedValues.GetByName("TeamSystemWorkOrder") as TaggedValue;
                 if (null != tg)
                 {
@@ -159,6 +159,7 @@ namespace VSIntegrateTS
             }
             catch (Exception)
             {
+                MessageBox.Show(Properties.Resources.ELE_UPDATED_FAILED, Properties.Resources.ELE_UPDATED_TITLE, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
         }
         /// <summary>

@@ -24,6 +24,7 @@ namespace Vsip.VSIntegrate
 
     protected override void OnSelectionChanged(EventArgs e)
     {
+      base.OnSelectionChanged(e);
       try
       {
         // Both counts are checked because selection can change while the result collection is

@@ -92,7 +92,8 @@ namespace Vsip.VSIntegrate
       string strName = args.Name;
       string[] strAssemblyParts = strName.Split(new[] { ',' });
       string strAssemblyName = strAssemblyParts[0];
-      Version objAssemblyVersion = new Version(strAssemblyParts[1].Substring(9));
+      // A name without a version (a simple name) gives null here rather than throwing.
+      Version objAssemblyVersion = new AssemblyName(strName).Version;
       System.Reflection.Assembly objExecutingAssemblies = null;
 
       // Only the work-item client assemblies are redirected; for any other name the handler
@@ -191,6 +192,7 @@ namespace Vsip.VSIntegrate
           if ((objRegistryKey != null))
           {
             object UseInterface2012 = objRegistryKey.GetValue("UseVsProductID"); // Retrieve value from key
+            objRegistryKey.Close(); // the default key, opened above, is not the one the using disposes
             if (UseInterface2012 != null && UseInterface2012 is int)
             {
               bUseVsProductID2012 = true;
@@ -214,6 +216,7 @@ namespace Vsip.VSIntegrate
           if ((objRegistryKey != null))
           {
             object UseInterface2013 = objRegistryKey.GetValue("UseVsProductID"); // Retrieve value from key
+            objRegistryKey.Close(); // the default key, opened above, is not the one the using disposes
             if (UseInterface2013 != null && UseInterface2013 is int)
             {
               bUseVsProductID2013 = true;
@@ -274,7 +277,7 @@ namespace Vsip.VSIntegrate
           catch
           {
             // Reached when objDTE.Version cannot be converted to a number, among other failures.
-            Trace.WriteLine("Defaulting to old method ({0})", objDTE.Version);
+            Trace.WriteLine(string.Format("Defaulting to old method ({0})", objDTE.Version));
             oldMethod = true;
           }
         }

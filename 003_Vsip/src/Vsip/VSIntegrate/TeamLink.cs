@@ -288,9 +288,11 @@ namespace Vsip.VSIntegrate
                 }
                 catch (Exception exc)
                 {
-                    // TF30076 is only reported as a Team Explorer setup problem when the dialog
-                    // was shown in this call. Other failures here are dropped, and the next block
-                    // decides whether to prompt again.
+                    // A server that could not be had for the configured name leaves none, not the
+                    // one connected before. TF30076 is only reported as a Team Explorer setup
+                    // problem when the dialog was shown in this call. Other failures here are
+                    // dropped, and the next block decides whether to prompt again.
+                    m_Server = null;
                     if ((bIsConnectDialog) && (exc.Message.Contains("TF30076")))
                     {
                         MessageBox.Show(string.Format(strSetupTeamExplorer, m_TeamServerName), "EA TFS Connection");

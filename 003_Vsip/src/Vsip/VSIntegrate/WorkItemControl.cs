@@ -108,7 +108,8 @@ namespace Vsip.VSIntegrate
             // Remove the version info if there is any
             String[] splitName = strAssemblyName.Split(',');
             String name = splitName[0];
-            Version version = new Version(splitName[1].Substring(9));
+            // A name without a version (a simple name) gives null here rather than throwing.
+            Version version = new AssemblyName(strAssemblyName).Version;
             Assembly result = null;
 
             // Only these four names are redirected. Any other name returns null and is left to the
@@ -185,6 +186,7 @@ namespace Vsip.VSIntegrate
                     if (subkey != null)
                     {
                         object o = subkey.GetValue("UseVsProductID");
+                        subkey.Close(); // the native key, opened above, is not the one the using disposes
                         if (o != null && o is int)
                         {
                             bUse2012 = true;
@@ -201,6 +203,7 @@ namespace Vsip.VSIntegrate
                     if (subkey != null)
                     {
                         object o = subkey.GetValue("UseVsProductID");
+                        subkey.Close(); // the native key, opened above, is not the one the using disposes
                         if (o != null && o is int)
                         {
                             bUse2013 = true;
@@ -598,7 +601,9 @@ namespace Vsip.VSIntegrate
 				this.HookToChangeEvents();
 
 				// The first result is shown in the form. Open skips it if it is already displayed.
-				Open(eaWorkItemGrid1.WorkItemCollection[0], null);
+				// Ids gone from the server give no result.
+				if (eaWorkItemGrid1.WorkItemCollection.Count > 0)
+					Open(eaWorkItemGrid1.WorkItemCollection[0], null);
 				this.Show();
 			}
 
@@ -799,7 +804,8 @@ namespace Vsip.VSIntegrate
 
                                     UpdateSelectElement();
                                     TaggedValue tagCh = null;
-                                    if (m_eleSel != null)
+                                    // The changed date is recorded only for a saved item.
+                                    if (bSuccess && m_eleSel != null)
                                     {
                                         bool bSafeRefresh = false;
                                         // Order is important as "m_eleSel.TaggedValues.Refresh();" also causes the TaggedValues.GetByName() to return null
