@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -1800,12 +1801,12 @@ namespace Vsip.VSIntegrate
                                 {
                                     // calculate a position
                                     var position = (XmlElement)se.SelectSingleNode("Position");
-                                    // Class diagram positions are scaled by 50 into diagram units.
-                                    // For example, X=2.5, Y=1.0 and Width=1.5 give left 125, right
-                                    // 200, top -50 and bottom -90.
-                                    var x = Convert.ToDouble(position.GetAttribute("X"));
-                                    var y = Convert.ToDouble(position.GetAttribute("Y"));
-                                    var width = Convert.ToDouble(position.GetAttribute("Width"));
+                                    // Class diagram positions are invariant numbers, scaled by 50
+                                    // into diagram units. For example, X=2.5, Y=1.0 and Width=1.5
+                                    // give left 125, right 200, top -50 and bottom -90.
+                                    var x = Convert.ToDouble(position.GetAttribute("X"), CultureInfo.InvariantCulture);
+                                    var y = Convert.ToDouble(position.GetAttribute("Y"), CultureInfo.InvariantCulture);
+                                    var width = Convert.ToDouble(position.GetAttribute("Width"), CultureInfo.InvariantCulture);
                                     var newobj = (DiagramObject)diagram.DiagramObjects.AddNew("", "");
                                     newobj.left = (int)(x * 50);
                                     newobj.right = newobj.left + (int)(width * 50);

@@ -167,9 +167,15 @@ namespace VSIntegrate.Tests
         [Fact]
         public void WithAutoSaveOnTheDiagramIsSavedWithoutAsking()
         {
-            var options = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Soltavex Systems\EA400\EA\OPTIONS");
-            object before = options.GetValue("DGM_AUTOSAVE");
-            options.SetValue("DGM_AUTOSAVE", 1);
+            // Each key is closed at once, as the package closes its own (Mono's registry drops a
+            // path's cached values when any key to it is closed).
+            const string path = @"SOFTWARE\Soltavex Systems\EA400\EA\OPTIONS";
+            object before;
+            using (var options = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(path))
+            {
+                before = options.GetValue("DGM_AUTOSAVE");
+                options.SetValue("DGM_AUTOSAVE", 1);
+            }
             try
             {
                 EditingShop(session =>
@@ -180,10 +186,11 @@ namespace VSIntegrate.Tests
             }
             finally
             {
-                if (before == null)
-                    options.DeleteValue("DGM_AUTOSAVE");
-                else
-                    options.SetValue("DGM_AUTOSAVE", before);
+                using (var options = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(path))
+                    if (before == null)
+                        options.DeleteValue("DGM_AUTOSAVE");
+                    else
+                        options.SetValue("DGM_AUTOSAVE", before);
             }
         }
     }

@@ -1,4 +1,8 @@
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using Vsip.VSIntegrate;
 using Xunit;
@@ -26,6 +30,19 @@ namespace VSIntegrate.Tests
                     Assert.Equal((int)item.Attribute("ImageID"), node.ImageIndex);
                     Assert.Equal((string)item.Attribute("Name"), node.Text);
                 }
+
+                // A model file gone from disk ends each load asked for it (the message once), so none is tried again.
+                var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                using (var d = new Dialogs(Dialogs.Answer(DialogResult.OK)))
+                    for (int i = 0; i < 2; i++)
+                    {
+                        Pkg.theLoader.m_EAPFilePath = Path.Combine(session.Folder, "Missing.eap");
+                        Pkg.theLoader.SetDestination(EALoader.Destination.dstEALoadedWithBothViewsOpen);
+                        typeof(EALoader).GetField("m_IsBusyInBackground", flags).SetValue(Pkg.theLoader, true);
+                        typeof(EALoader).GetMethod("LoadEAFile", flags).Invoke(Pkg.theLoader, null);
+                        Assert.Equal(EALoader.Destination.dstNone, typeof(EALoader).GetField("m_Destination", flags).GetValue(Pkg.theLoader));
+                        Assert.Single(d.Texts);
+                    }
             }
         }
 
@@ -54,6 +71,20 @@ namespace VSIntegrate.Tests
                     Samples.Pump(() => Pkg.theTreeView.m_Lookup.Count > 0 && Node(T.ntClassNode, 11) != shown);
                     Assert.Equal(order, Node(T.ntClassNode, 11).Text);
                 }
+
+                // Closed while a reload downloads: the tree arrives (on the UI thread, as in the IDE) with no
+                // solution open, and nothing waits for one.
+                var context = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                Item("reloadUMLModelToolStripMenuItem").PerformClick();
+                SynchronizationContext.SetSynchronizationContext(context);
+                Thread.Sleep(1000);    // downloaded; its handler waits for the message loop
+                using (new System.Threading.Timer(_ => Pkg.theSolution = Pkg.theSolution ?? new VSSolution(), null, 10000, -1))
+                {
+                    Assert.True(session.Ide.CloseSolution());
+                    Samples.Pump(() => Pkg.thePackage.m_XmlTreeView != null);
+                }
+                Assert.Null(Pkg.theSolution);
             }
         }
 

@@ -108,6 +108,21 @@ namespace VSIntegrate.Tests
         [Fact]
         public void ClassAndApplicationDiagramsAreImportedAndTheApplicationDiagramUpdatedByGuid()
         {
+            // On a machine whose numbers take a decimal comma: the files' numbers are invariant.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                ImportDiagrams();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        private void ImportDiagrams()
+        {
             using (var session = new Session())
             {
                 string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");

@@ -58,6 +58,11 @@ namespace VSIntegrate.Tests
                 // Asked again after the wrong name, the right one is kept in the model.
                 Tool("Connect").PerformClick();
                 Assert.Contains("<TeamServer name=\"SampleServer\" url=\"http://sampleserver:8080/tfs\"", File.ReadAllText(session.ModelPath));
+
+                // Switched to a server that can't be had (its second prompt cancelled), the old one is not kept under the new name.
+                using (new Dialogs(Dialogs.Answer(DialogResult.Cancel)))
+                    Assert.False(TeamLink.theTeamLink.SetServerProjectName("NoSuchServer", "Sample", false));
+                Assert.False(TeamLink.theTeamLink.IsServerConnected());
             }
         }
 
@@ -83,14 +88,26 @@ namespace VSIntegrate.Tests
                 Assert.Equal(new[] { "1", "5" }, Tags(customer, "TeamSystemWorkOrder"));
                 Assert.Equal("Task", Stored(5, "System.WorkItemType"));
 
+                bool selectionChanged = false;
+                grid.SelectionChanged += (s, e) => selectionChanged = true;
                 grid.CurrentCell = grid.Rows[1].Cells[0];
                 Assert.Equal(5, form.Item.Id);
+                Assert.True(selectionChanged);
                 grid.CurrentCell = grid.Rows[0].Cells[0];
                 Samples.Descendants(form).OfType<TextBox>().Single(t => t.Name == "Title").Text = "Customer signs in";
+                EA.Element order = Link(session, 11, "2");
                 Pkg.theTreeView.SelectedNode = session.Node("Order");
                 Assert.Contains(View.m_rm.GetString("SAVE_WORK_ITEMS"), dialogs.Texts.Single());
                 Assert.Equal("Customer signs in", Stored(1, "System.Title"));
                 Assert.Equal(DateTime.Parse(Stored(1, "System.ChangedDate")).ToString(), Tags(customer, "TeamSystemChanged")[0]);
+
+                // A save that fails validation (no title) records no changed date.
+                Samples.Descendants(form).OfType<TextBox>().Single(t => t.Name == "Title").Text = "";
+                Tool("Save").PerformClick();
+                Assert.Empty(Tags(order, "TeamSystemChanged"));
+
+                // A simple assembly name no one can give fails as not found, past the package's resolve handlers.
+                Assert.Throws<FileNotFoundException>(() => System.Reflection.Assembly.Load("NoSuchAssembly"));
             }
         }
 
@@ -119,7 +136,13 @@ namespace VSIntegrate.Tests
             using (Session session = Start())
             {
                 Link(session, 7, "99"); // a work item gone from the server: no row to tick
+                // Shown first on a diagram, which has no work items to link; on Customer linking is offered again.
+                session.Ide.Window.Show();
+                Pkg.theTreeView.SelectedNode = ModelToolTests.Node(EATreeNode.EnumNodeType.ntDiagramNode, 6);
+                Menu("Work Items").PerformClick();
+                Assert.False(Tool("Link Work Items").Enabled);
                 ShowWorkItems(session, "Customer");
+                Assert.True(Tool("Link Work Items").Enabled);
                 using (new Dialogs(Answer("2;99;4")))
                     Tool("Link Work Items").PerformClick();
                 Assert.Equal(new[] { "99", "2", "4" }, Tags(session.Repository.GetElementByID(7), "TeamSystemWorkOrder"));
@@ -193,6 +216,19 @@ namespace VSIntegrate.Tests
             using (Session session = Start())
             {
                 Pkg.theTreeView.SelectedNode = session.Node("Requirements");
+                // A project with no work item types and nothing stored: OK has nothing to write.
+                File.WriteAllText(Path.Combine(Path.GetDirectoryName(server), "Empty.xml"), "<TeamServer name=\"EmptyServer\" uri=\"http://emptyserver:8080/tfs\"><Project name=\"Empty\" /></TeamServer>");
+                Assert.True(TeamLink.theTeamLink.SetServerProjectName("EmptyServer", "Empty", false));
+                Exception error = null;
+                using (new Dialogs(form => form.BeginInvoke(new Action(() =>
+                {
+                    try { Samples.Descendants(form).OfType<Button>().Single(b => b.Text == "OK").PerformClick(); }
+                    catch (Exception e) { error = e; }
+                }))))
+                    Menu("Manage Mapped Fields...").PerformClick();
+                Assert.Null(error);
+                Assert.True(TeamLink.theTeamLink.SetServerProjectName("SampleServer", "Sample", false));
+
                 // The first work item type listed (Bug): its Assigned To field to the element's alias.
                 using (new Dialogs(form => form.BeginInvoke(new Action(() =>
                 {
@@ -212,6 +248,17 @@ namespace VSIntegrate.Tests
                     Menu("Import Work Items...").PerformClick();
                 EA.Element bug = Imported(session).Single();
                 Assert.Equal(new[] { "Password field shows the typed text", "Dan Green", "" }, new[] { bug.Name, bug.Alias, bug.Status });
+
+                // Defaults add the default section beside those stored for other types (Task, not the Bug shown).
+                session.Repository.CustomCommand("CTeamServer", "SetTFSFieldMappings", "<XML><MappingConfig wi_type=\"Task\" ea_type=\"Requirement\"><Mapping field=\"Title\" ea=\"Alias\" /></MappingConfig></XML>");
+                using (new Dialogs(form => form.BeginInvoke(new Action(() =>
+                {
+                    Samples.Descendants(form).OfType<Button>().Single(b => b.Text == "&Defaults").PerformClick();
+                    Samples.Descendants(form).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                }))))
+                    Menu("Manage Mapped Fields...").PerformClick();
+                Assert.Contains("<Mapping field=\"Title\" ea=\"Alias\" />", File.ReadAllText(session.ModelPath));
+                Assert.Contains("wi_type=\"ea_default_wi\"", File.ReadAllText(session.ModelPath));
             }
         }
 
