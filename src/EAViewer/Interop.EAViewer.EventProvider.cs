@@ -1,6 +1,4 @@
 using System;
-using System.Resources;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Collections;
@@ -15,11 +13,11 @@ namespace EAViewer
         private void Init()
         {
             IConnectionPoint pCP = null;
-            Guid g = new Guid(new byte[] { 204, 74, 183, 183, 25, 137, 95, 73, 168, 43, 233, 206, 141, 112, 44, 216 });
+            Guid g = typeof(_IDiagramViewEvents).GUID;
             // A failed lookup throws COMException, leaving m_ConnectionPoint and the sink list
             // unset.
             m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-            m_ConnectionPoint = (IConnectionPoint)pCP;
+            m_ConnectionPoint = pCP;
             m_aEventSinkHelpers = new ArrayList();
         }
 
