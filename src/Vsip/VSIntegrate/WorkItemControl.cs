@@ -51,7 +51,7 @@ namespace Vsip.VSIntegrate
 
 
 		/// <summary>
-		/// Static, so every instance shares it. Set only by Init and read by WorkItemIDStore2,
+		/// Static, so every instance shares it. Set only by Init and read by WorkItemIDStore,
 		/// which therefore needs Init to have run.
 		/// </summary>
 		private static EA.Repository EARepository;
@@ -1339,9 +1339,9 @@ namespace Vsip.VSIntegrate
 
         /// <summary>
         /// The host passes these as plain integers. Values outside this list are treated as
-        /// elements by WVSetId and WorkItemIDStore2.
+        /// elements by WVSetId and WorkItemIDStore.
         /// </summary>
-        internal enum EnumNodeType2 : int
+        internal enum EnumNodeType : int
         {
             ntRootNode = 0,
             ntViewNode = 1,
@@ -1354,15 +1354,15 @@ namespace Vsip.VSIntegrate
 
         public void WVSetId(int ElementID, int nEleType)
         {
-            EnumNodeType2 eType = (EnumNodeType2)nEleType;
+            EnumNodeType eType = (EnumNodeType)nEleType;
 
             // Root, view and package nodes are looked up as packages. Every other type, diagrams
             // included, is stored as an element id.
             switch (eType)
             {
-                case EnumNodeType2.ntPackageNode:
-                case EnumNodeType2.ntRootNode:
-                case EnumNodeType2.ntViewNode:
+                case EnumNodeType.ntPackageNode:
+                case EnumNodeType.ntRootNode:
+                case EnumNodeType.ntViewNode:
 
                     this.SetPackageId(ElementID);
                     break;
@@ -1378,14 +1378,14 @@ namespace Vsip.VSIntegrate
             // Does nothing while disconnected, so the grid keeps its previous contents.
             if (TeamLink.theTeamLink.IsServerConnected())
             {
-                List<EA.TaggedValue> aryIDs = WorkItemIDStore2.Get(EANodeID, (EnumNodeType2)EANodeType);
+                List<EA.TaggedValue> aryIDs = WorkItemIDStore.Get(EANodeID, (EnumNodeType)EANodeType);
                 if (aryIDs != null)
                 {
                     this.WVSetId(EANodeID, EANodeType);
                     this.SetItem(aryIDs);
                     // Diagram, operation and attribute nodes get an empty list, which clears the
                     // grid, and their toolbar actions are disabled.
-                    this.EnableDisableToolbarBtns(WorkItemIDStore2.CanHaveWorkItems((EnumNodeType2)EANodeType));
+                    this.EnableDisableToolbarBtns(WorkItemIDStore.CanHaveWorkItems((EnumNodeType)EANodeType));
                 }
             }
 
@@ -1700,16 +1700,16 @@ namespace Vsip.VSIntegrate
         /// <summary>
         /// Reads through the static repository set by Init, not through TeamLink's repository.
         /// </summary>
-        internal static class WorkItemIDStore2
+        internal static class WorkItemIDStore
         {
-            internal static EA.Element GetElement(int ElementID, WorkItemControl.EnumNodeType2 nType)
+            internal static EA.Element GetElement(int ElementID, WorkItemControl.EnumNodeType nType)
             {
                 EA.Element ele = null;
                 switch (nType)
                 {
-                    case WorkItemControl.EnumNodeType2.ntPackageNode:
-                    case WorkItemControl.EnumNodeType2.ntRootNode:
-                    case WorkItemControl.EnumNodeType2.ntViewNode:
+                    case WorkItemControl.EnumNodeType.ntPackageNode:
+                    case WorkItemControl.EnumNodeType.ntRootNode:
+                    case WorkItemControl.EnumNodeType.ntViewNode:
                         EA.Package pac = WorkItemControl.EARepository.GetPackageByID(ElementID);
                         if (pac != null)
                         {
@@ -1722,7 +1722,7 @@ namespace Vsip.VSIntegrate
                 }
                 return ele;
             }
-            internal static List<EA.TaggedValue> Get(int ElementID, WorkItemControl.EnumNodeType2 nType)
+            internal static List<EA.TaggedValue> Get(int ElementID, WorkItemControl.EnumNodeType nType)
             {
                 List<EA.TaggedValue> listItems = new List<TaggedValue>();
                 // Zero means no node is selected and yields an empty list.
@@ -1733,9 +1733,9 @@ namespace Vsip.VSIntegrate
 
                 switch (nType)
                 {
-                    case WorkItemControl.EnumNodeType2.ntDiagramNode:
-                    case WorkItemControl.EnumNodeType2.ntOpNode:
-                    case WorkItemControl.EnumNodeType2.ntAtNode:
+                    case WorkItemControl.EnumNodeType.ntDiagramNode:
+                    case WorkItemControl.EnumNodeType.ntOpNode:
+                    case WorkItemControl.EnumNodeType.ntAtNode:
                         return listItems;
                     default:
                         EA.Element ele = GetElement(ElementID, nType);
@@ -1754,13 +1754,13 @@ namespace Vsip.VSIntegrate
                         return listItems;
                 }
             }
-            internal static bool CanHaveWorkItems(WorkItemControl.EnumNodeType2 nType)
+            internal static bool CanHaveWorkItems(WorkItemControl.EnumNodeType nType)
             {
                 switch (nType)
                 {
-                    case WorkItemControl.EnumNodeType2.ntDiagramNode:
-                    case WorkItemControl.EnumNodeType2.ntOpNode:
-                    case WorkItemControl.EnumNodeType2.ntAtNode:
+                    case WorkItemControl.EnumNodeType.ntDiagramNode:
+                    case WorkItemControl.EnumNodeType.ntOpNode:
+                    case WorkItemControl.EnumNodeType.ntAtNode:
                         return false;
                     default:
                         return true;
