@@ -303,8 +303,8 @@ namespace Vsip.VSIntegrate
                         {
                             string installDir = o as string;
 
-                            string soFilePath = Path.Combine(installDir, @"PrivateAssemblies");
-                            string fullPath = Path.Combine(soFilePath, assemblyName + ".dll");
+                            string assemblyDir = Path.Combine(installDir, @"PrivateAssemblies");
+                            string fullPath = Path.Combine(assemblyDir, assemblyName + ".dll");
 
                             try
                             {
@@ -313,8 +313,8 @@ namespace Vsip.VSIntegrate
                                 // ends in the catch below.
                                 if (!File.Exists(fullPath))
                                 {
-                                    soFilePath = Path.Combine(installDir, @"ReferenceAssemblies\v2.0");
-                                    fullPath = Path.Combine(soFilePath, assemblyName + ".dll");
+                                    assemblyDir = Path.Combine(installDir, @"ReferenceAssemblies\v2.0");
+                                    fullPath = Path.Combine(assemblyDir, assemblyName + ".dll");
                                 }
                                 result = System.Reflection.Assembly.LoadFile(fullPath);
                                 Trace.WriteLine("Loaded Assesmbly:" + fullPath);
@@ -567,24 +567,24 @@ namespace Vsip.VSIntegrate
 				return;
 			}
 
-			int j = 0;
+			int nIds = 0;
 			String strIds = "";
 			strLink = "select [system.id], [system.workitemtype], [system.assignedto], [system.createdby], [microsoft.vsts.common.priority], [system.title], [system.description] from workitems where [system.id] in (";
-			int i;
+			int nId;
 			foreach (EA.TaggedValue tag in listValues)
 			{
 				// Tag values must be numeric strings, because Convert.ToInt32 throws on anything
 				// else and that exception reaches the caller. A null value converts to 0, and zero
 				// ids are skipped. Tags "12", "0" and "7" give "... in (12,7)".
-				i = Convert.ToInt32(tag.Value);
-				if (i != 0)
+				nId = Convert.ToInt32(tag.Value);
+				if (nId != 0)
 				{
-					if (j != 0)
+					if (nIds != 0)
 					{
 						strIds += ",";
 					}
-					strIds += i.ToString();
-					j++;
+					strIds += nId.ToString();
+					nIds++;
 				}
 			}
 			// When every id was zero the grid is not reloaded and keeps showing the previous
@@ -1378,11 +1378,11 @@ namespace Vsip.VSIntegrate
             // Does nothing while disconnected, so the grid keeps its previous contents.
             if (TeamLink.theTeamLink.IsServerConnected())
             {
-                List<EA.TaggedValue> aryIDs = WorkItemIDStore.Get(EANodeID, (EnumNodeType)EANodeType);
-                if (aryIDs != null)
+                List<EA.TaggedValue> listIDs = WorkItemIDStore.Get(EANodeID, (EnumNodeType)EANodeType);
+                if (listIDs != null)
                 {
                     this.WVSetId(EANodeID, EANodeType);
-                    this.SetItem(aryIDs);
+                    this.SetItem(listIDs);
                     // Diagram, operation and attribute nodes get an empty list, which clears the
                     // grid, and their toolbar actions are disabled.
                     this.EnableDisableToolbarBtns(WorkItemIDStore.CanHaveWorkItems((EnumNodeType)EANodeType));
