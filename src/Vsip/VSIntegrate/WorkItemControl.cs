@@ -382,7 +382,7 @@ namespace Vsip.VSIntegrate
                 EA.Package pac = TeamLink.theTeamLink.m_Repository.GetPackageByID(m_nCurrentId);
                 if (pac != null)
                 {
-                    ele = pac.Element as EA.Element;
+                    ele = pac.Element;
                 }
             }
             else
@@ -1713,7 +1713,7 @@ namespace Vsip.VSIntegrate
                         EA.Package pac = WorkItemControl.EARepository.GetPackageByID(ElementID);
                         if (pac != null)
                         {
-                            ele = pac.Element as EA.Element;
+                            ele = pac.Element;
                         }
                         break;
                     default:
