@@ -434,7 +434,7 @@ namespace Vsip.VSIntegrate
         if (null != frame)
         {
           // The flag value is passed through to CloseFrame unchanged.
-          frame.CloseFrame(66048u);
+          frame.CloseFrame((uint)__FRAMECLOSE.FRAMECLOSE_SaveIfDirty);
         }
       }
       base.Dispose(disposing);
