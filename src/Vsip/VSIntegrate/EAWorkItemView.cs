@@ -94,7 +94,7 @@ namespace Vsip.VSIntegrate
       string strAssemblyName = strAssemblyParts[0];
       // A name without a version (a simple name) gives null here rather than throwing.
       Version objAssemblyVersion = new AssemblyName(strName).Version;
-      System.Reflection.Assembly objExecutingAssemblies = null;
+      System.Reflection.Assembly objResolvedAssembly = null;
 
       // Only the work-item client assemblies are redirected; for any other name the handler
       // returns null and binding fails as usual.
@@ -104,11 +104,11 @@ namespace Vsip.VSIntegrate
         case "Microsoft.TeamFoundation.Client":
         case "Microsoft.TeamFoundation.WorkItemTracking.Client":
         case "Microsoft.TeamFoundation.WorkItemTracking.Controls":
-          objExecutingAssemblies = LoadVSPrivateAssembly(strAssemblyName, objAssemblyVersion);
+          objResolvedAssembly = LoadVSPrivateAssembly(strAssemblyName, objAssemblyVersion);
           break;
       }
 
-      return objExecutingAssemblies;
+      return objResolvedAssembly;
     }
 
     /// <summary>
@@ -168,8 +168,8 @@ namespace Vsip.VSIntegrate
         {
           if ((objRegistryKey != null))
           {
-            object UseInterface2010 = objRegistryKey.GetValue("UseVsProductID"); // Retrieve value from key
-            if (UseInterface2010 != null && UseInterface2010 is int)
+            object UseVsProductID2010 = objRegistryKey.GetValue("UseVsProductID"); // Retrieve value from key
+            if (UseVsProductID2010 != null && UseVsProductID2010 is int)
             {
               bUseVsProductID2010 = true;
             }
@@ -191,9 +191,9 @@ namespace Vsip.VSIntegrate
 
           if ((objRegistryKey != null))
           {
-            object UseInterface2012 = objRegistryKey.GetValue("UseVsProductID"); // Retrieve value from key
+            object UseVsProductID2012 = objRegistryKey.GetValue("UseVsProductID"); // Retrieve value from key
             objRegistryKey.Close(); // the default key, opened above, is not the one the using disposes
-            if (UseInterface2012 != null && UseInterface2012 is int)
+            if (UseVsProductID2012 != null && UseVsProductID2012 is int)
             {
               bUseVsProductID2012 = true;
             }
@@ -215,9 +215,9 @@ namespace Vsip.VSIntegrate
 
           if ((objRegistryKey != null))
           {
-            object UseInterface2013 = objRegistryKey.GetValue("UseVsProductID"); // Retrieve value from key
+            object UseVsProductID2013 = objRegistryKey.GetValue("UseVsProductID"); // Retrieve value from key
             objRegistryKey.Close(); // the default key, opened above, is not the one the using disposes
-            if (UseInterface2013 != null && UseInterface2013 is int)
+            if (UseVsProductID2013 != null && UseVsProductID2013 is int)
             {
               bUseVsProductID2013 = true;
             }
