@@ -54,11 +54,11 @@ namespace Vsip.VSIntegrate {
         /// </summary>
         public void SetItemList(List<TaggedValue> listItems) {
             this.m_listTagValues = new List<TaggedValue>();
-            foreach (TaggedValue value3 in listItems) {
-                WorkItem item = TeamLink.theTeamLink.GetWorkItem(Convert.ToInt32(value3.Value));
+            foreach (TaggedValue tag in listItems) {
+                WorkItem item = TeamLink.theTeamLink.GetWorkItem(Convert.ToInt32(tag.Value));
                 if (item != null) {
                     this.lbWorkItems.Items.Add(item.Title);
-                    this.m_listTagValues.Add(value3);
+                    this.m_listTagValues.Add(tag);
                 }
             }
         }
