@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Reflection;
 using System.Diagnostics;
 using System.Windows.Forms;
-using EA;
 using System.IO;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.Win32;

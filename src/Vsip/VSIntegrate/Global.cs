@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Microsoft.TeamFoundation.WorkItemTracking.Client;
 
 
 namespace Vsip.VSIntegrate {

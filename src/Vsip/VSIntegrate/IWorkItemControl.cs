@@ -1,13 +1,6 @@
 namespace Vsip.VSIntegrate
 {
-    using System;
-    using System.Diagnostics.CodeAnalysis;
     using System.Runtime.InteropServices;
-    using System.Windows.Forms;
-    using EA;
-    using Microsoft.TeamFoundation.Client;
-    using Microsoft.TeamFoundation.WorkItemTracking.Client;
-    using Microsoft.TeamFoundation.WorkItemTracking.Controls;
 
     /// <summary>
     /// The GUID is the interface's COM identity, so changing it breaks clients registered against

@@ -1,26 +1,16 @@
-using Microsoft.TeamFoundation.Client;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
-using Microsoft.TeamFoundation.WorkItemTracking.Controls;
-using Microsoft.VisualStudio.Shell;
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Data;
 using System.Diagnostics;
-using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using EnvDTE;
 using EnvDTE80;
 using EA;
 using System.IO;
 using Microsoft.Win32;
-using System.Text;
 using System.Reflection;
 
-using VSIntegrateTS.Properties;
 
 // The Visual Integration, part of the Vsip.VSIntegrate namespace, handles
 // communication between Enterprise Architect and VSTS.
