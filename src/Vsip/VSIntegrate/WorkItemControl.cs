@@ -1099,11 +1099,11 @@ namespace Vsip.VSIntegrate
 								bool bFound = false;
 								// Skips ids already linked to the element. Tag names are compared
 								// case-sensitively here.
-								foreach (EA.TaggedValue v in parent.TaggedValues)
+								foreach (EA.TaggedValue tag in parent.TaggedValues)
 								{
-									if (v.Name == TagName)
+									if (tag.Name == TagName)
 									{
-										if (v.Value == strWId)
+										if (tag.Value == strWId)
 										{
 											bFound = true;
 										}
@@ -1118,11 +1118,11 @@ namespace Vsip.VSIntegrate
                                     // catch, so the remaining ids are still processed.
                                     if (TeamLink.theTeamLink.IsValidWorkItem( Convert.ToInt32(strWId) ))
 									{
-									    EA.TaggedValue v = null;
+									    EA.TaggedValue tag = null;
 									    // Add workitem information to the EA Element Table
-									    v = (EA.TaggedValue)parent.TaggedValues.AddNew(TagName, "");
-									    v.Value = strWId;
-									    v.Update();
+									    tag = (EA.TaggedValue)parent.TaggedValues.AddNew(TagName, "");
+									    tag.Value = strWId;
+									    tag.Update();
 									}
 								}
 							}
@@ -1172,15 +1172,15 @@ namespace Vsip.VSIntegrate
 				// Counts every tagged value, not only work item tags, because Delete takes a
 				// position in the whole collection.
 				short nTagIndex = 0;
-				foreach (EA.TaggedValue v in parent.TaggedValues)
+				foreach (EA.TaggedValue tag in parent.TaggedValues)
 				{
-					if (StringComparer.OrdinalIgnoreCase.Compare(v.Name, TagName) == 0)
+					if (StringComparer.OrdinalIgnoreCase.Compare(tag.Name, TagName) == 0)
 					{
 						short i = 0;
 						// Remove the tagged values that exist in the selected list
 						for (i = 0; i < listAvail.Count; i++)
 						{
-							if (listAvail[i].Value == v.Value)
+							if (listAvail[i].Value == tag.Value)
 							{
 								// Every tag whose value matches a selected id is marked, so
 								// several links to the same id are all removed.
