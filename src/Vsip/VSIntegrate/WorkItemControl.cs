@@ -1,26 +1,16 @@
-using Microsoft.TeamFoundation.Client;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
-using Microsoft.TeamFoundation.WorkItemTracking.Controls;
-using Microsoft.VisualStudio.Shell;
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Data;
 using System.Diagnostics;
-using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using EnvDTE;
 using EnvDTE80;
 using EA;
 using System.IO;
 using Microsoft.Win32;
-using System.Text;
 using System.Reflection;
 
-using VSIntegrateTS.Properties;
 
 // The Visual Integration, part of the Vsip.VSIntegrate namespace, handles
 // communication between Enterprise Architect and VSTS.
@@ -51,7 +41,7 @@ namespace Vsip.VSIntegrate
 
 
 		/// <summary>
-		/// Static, so every instance shares it. Set only by Init and read by WorkItemIDStore2,
+		/// Static, so every instance shares it. Set only by Init and read by WorkItemIDStore,
 		/// which therefore needs Init to have run.
 		/// </summary>
 		private static EA.Repository EARepository;
@@ -303,8 +293,8 @@ namespace Vsip.VSIntegrate
                         {
                             string installDir = o as string;
 
-                            string soFilePath = Path.Combine(installDir, @"PrivateAssemblies");
-                            string fullPath = Path.Combine(soFilePath, assemblyName + ".dll");
+                            string assemblyDir = Path.Combine(installDir, @"PrivateAssemblies");
+                            string fullPath = Path.Combine(assemblyDir, assemblyName + ".dll");
 
                             try
                             {
@@ -313,8 +303,8 @@ namespace Vsip.VSIntegrate
                                 // ends in the catch below.
                                 if (!File.Exists(fullPath))
                                 {
-                                    soFilePath = Path.Combine(installDir, @"ReferenceAssemblies\v2.0");
-                                    fullPath = Path.Combine(soFilePath, assemblyName + ".dll");
+                                    assemblyDir = Path.Combine(installDir, @"ReferenceAssemblies\v2.0");
+                                    fullPath = Path.Combine(assemblyDir, assemblyName + ".dll");
                                 }
                                 result = System.Reflection.Assembly.LoadFile(fullPath);
                                 Trace.WriteLine("Loaded Assesmbly:" + fullPath);
@@ -382,7 +372,7 @@ namespace Vsip.VSIntegrate
                 EA.Package pac = TeamLink.theTeamLink.m_Repository.GetPackageByID(m_nCurrentId);
                 if (pac != null)
                 {
-                    ele = pac.Element as EA.Element;
+                    ele = pac.Element;
                 }
             }
             else
@@ -567,24 +557,24 @@ namespace Vsip.VSIntegrate
 				return;
 			}
 
-			int j = 0;
+			int nIds = 0;
 			String strIds = "";
 			strLink = "select [system.id], [system.workitemtype], [system.assignedto], [system.createdby], [microsoft.vsts.common.priority], [system.title], [system.description] from workitems where [system.id] in (";
-			int i;
+			int nId;
 			foreach (EA.TaggedValue tag in listValues)
 			{
 				// Tag values must be numeric strings, because Convert.ToInt32 throws on anything
 				// else and that exception reaches the caller. A null value converts to 0, and zero
 				// ids are skipped. Tags "12", "0" and "7" give "... in (12,7)".
-				i = Convert.ToInt32(tag.Value);
-				if (i != 0)
+				nId = Convert.ToInt32(tag.Value);
+				if (nId != 0)
 				{
-					if (j != 0)
+					if (nIds != 0)
 					{
 						strIds += ",";
 					}
-					strIds += i.ToString();
-					j++;
+					strIds += nId.ToString();
+					nIds++;
 				}
 			}
 			// When every id was zero the grid is not reloaded and keeps showing the previous
@@ -1109,11 +1099,11 @@ namespace Vsip.VSIntegrate
 								bool bFound = false;
 								// Skips ids already linked to the element. Tag names are compared
 								// case-sensitively here.
-								foreach (EA.TaggedValue v in parent.TaggedValues)
+								foreach (EA.TaggedValue tag in parent.TaggedValues)
 								{
-									if (v.Name == TagName)
+									if (tag.Name == TagName)
 									{
-										if (v.Value == strWId)
+										if (tag.Value == strWId)
 										{
 											bFound = true;
 										}
@@ -1128,11 +1118,11 @@ namespace Vsip.VSIntegrate
                                     // catch, so the remaining ids are still processed.
                                     if (TeamLink.theTeamLink.IsValidWorkItem( Convert.ToInt32(strWId) ))
 									{
-									    EA.TaggedValue v = null;
+									    EA.TaggedValue tag = null;
 									    // Add workitem information to the EA Element Table
-									    v = (EA.TaggedValue)parent.TaggedValues.AddNew(TagName, "");
-									    v.Value = strWId;
-									    v.Update();
+									    tag = (EA.TaggedValue)parent.TaggedValues.AddNew(TagName, "");
+									    tag.Value = strWId;
+									    tag.Update();
 									}
 								}
 							}
@@ -1182,15 +1172,15 @@ namespace Vsip.VSIntegrate
 				// Counts every tagged value, not only work item tags, because Delete takes a
 				// position in the whole collection.
 				short nTagIndex = 0;
-				foreach (EA.TaggedValue v in parent.TaggedValues)
+				foreach (EA.TaggedValue tag in parent.TaggedValues)
 				{
-					if (StringComparer.OrdinalIgnoreCase.Compare(v.Name, TagName) == 0)
+					if (StringComparer.OrdinalIgnoreCase.Compare(tag.Name, TagName) == 0)
 					{
 						short i = 0;
 						// Remove the tagged values that exist in the selected list
 						for (i = 0; i < listAvail.Count; i++)
 						{
-							if (listAvail[i].Value == v.Value)
+							if (listAvail[i].Value == tag.Value)
 							{
 								// Every tag whose value matches a selected id is marked, so
 								// several links to the same id are all removed.
@@ -1339,9 +1329,9 @@ namespace Vsip.VSIntegrate
 
         /// <summary>
         /// The host passes these as plain integers. Values outside this list are treated as
-        /// elements by WVSetId and WorkItemIDStore2.
+        /// elements by WVSetId and WorkItemIDStore.
         /// </summary>
-        internal enum EnumNodeType2 : int
+        internal enum EnumNodeType : int
         {
             ntRootNode = 0,
             ntViewNode = 1,
@@ -1354,15 +1344,15 @@ namespace Vsip.VSIntegrate
 
         public void WVSetId(int ElementID, int nEleType)
         {
-            EnumNodeType2 eType = (EnumNodeType2)nEleType;
+            EnumNodeType eType = (EnumNodeType)nEleType;
 
             // Root, view and package nodes are looked up as packages. Every other type, diagrams
             // included, is stored as an element id.
             switch (eType)
             {
-                case EnumNodeType2.ntPackageNode:
-                case EnumNodeType2.ntRootNode:
-                case EnumNodeType2.ntViewNode:
+                case EnumNodeType.ntPackageNode:
+                case EnumNodeType.ntRootNode:
+                case EnumNodeType.ntViewNode:
 
                     this.SetPackageId(ElementID);
                     break;
@@ -1378,14 +1368,14 @@ namespace Vsip.VSIntegrate
             // Does nothing while disconnected, so the grid keeps its previous contents.
             if (TeamLink.theTeamLink.IsServerConnected())
             {
-                List<EA.TaggedValue> aryIDs = WorkItemIDStore2.Get(EANodeID, (EnumNodeType2)EANodeType);
-                if (aryIDs != null)
+                List<EA.TaggedValue> listIDs = WorkItemIDStore.Get(EANodeID, (EnumNodeType)EANodeType);
+                if (listIDs != null)
                 {
                     this.WVSetId(EANodeID, EANodeType);
-                    this.SetItem(aryIDs);
+                    this.SetItem(listIDs);
                     // Diagram, operation and attribute nodes get an empty list, which clears the
                     // grid, and their toolbar actions are disabled.
-                    this.EnableDisableToolbarBtns(WorkItemIDStore2.CanHaveWorkItems((EnumNodeType2)EANodeType));
+                    this.EnableDisableToolbarBtns(WorkItemIDStore.CanHaveWorkItems((EnumNodeType)EANodeType));
                 }
             }
 
@@ -1700,20 +1690,20 @@ namespace Vsip.VSIntegrate
         /// <summary>
         /// Reads through the static repository set by Init, not through TeamLink's repository.
         /// </summary>
-        internal static class WorkItemIDStore2
+        internal static class WorkItemIDStore
         {
-            internal static EA.Element GetElement(int ElementID, WorkItemControl.EnumNodeType2 nType)
+            internal static EA.Element GetElement(int ElementID, WorkItemControl.EnumNodeType nType)
             {
                 EA.Element ele = null;
                 switch (nType)
                 {
-                    case WorkItemControl.EnumNodeType2.ntPackageNode:
-                    case WorkItemControl.EnumNodeType2.ntRootNode:
-                    case WorkItemControl.EnumNodeType2.ntViewNode:
+                    case WorkItemControl.EnumNodeType.ntPackageNode:
+                    case WorkItemControl.EnumNodeType.ntRootNode:
+                    case WorkItemControl.EnumNodeType.ntViewNode:
                         EA.Package pac = WorkItemControl.EARepository.GetPackageByID(ElementID);
                         if (pac != null)
                         {
-                            ele = pac.Element as EA.Element;
+                            ele = pac.Element;
                         }
                         break;
                     default:
@@ -1722,7 +1712,7 @@ namespace Vsip.VSIntegrate
                 }
                 return ele;
             }
-            internal static List<EA.TaggedValue> Get(int ElementID, WorkItemControl.EnumNodeType2 nType)
+            internal static List<EA.TaggedValue> Get(int ElementID, WorkItemControl.EnumNodeType nType)
             {
                 List<EA.TaggedValue> listItems = new List<TaggedValue>();
                 // Zero means no node is selected and yields an empty list.
@@ -1733,9 +1723,9 @@ namespace Vsip.VSIntegrate
 
                 switch (nType)
                 {
-                    case WorkItemControl.EnumNodeType2.ntDiagramNode:
-                    case WorkItemControl.EnumNodeType2.ntOpNode:
-                    case WorkItemControl.EnumNodeType2.ntAtNode:
+                    case WorkItemControl.EnumNodeType.ntDiagramNode:
+                    case WorkItemControl.EnumNodeType.ntOpNode:
+                    case WorkItemControl.EnumNodeType.ntAtNode:
                         return listItems;
                     default:
                         EA.Element ele = GetElement(ElementID, nType);
@@ -1754,13 +1744,13 @@ namespace Vsip.VSIntegrate
                         return listItems;
                 }
             }
-            internal static bool CanHaveWorkItems(WorkItemControl.EnumNodeType2 nType)
+            internal static bool CanHaveWorkItems(WorkItemControl.EnumNodeType nType)
             {
                 switch (nType)
                 {
-                    case WorkItemControl.EnumNodeType2.ntDiagramNode:
-                    case WorkItemControl.EnumNodeType2.ntOpNode:
-                    case WorkItemControl.EnumNodeType2.ntAtNode:
+                    case WorkItemControl.EnumNodeType.ntDiagramNode:
+                    case WorkItemControl.EnumNodeType.ntOpNode:
+                    case WorkItemControl.EnumNodeType.ntAtNode:
                         return false;
                     default:
                         return true;
