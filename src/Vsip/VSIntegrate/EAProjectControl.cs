@@ -182,7 +182,7 @@ namespace Vsip.VSIntegrate
 				var bClass = false;
 				var bNode = false;
 				var bModel = false;
-				var bRoot = false;
+				var bDiagram = false;
 				var bRootNode = false;
 				var bProject = false;
 				var bOp = false;
@@ -213,7 +213,7 @@ namespace Vsip.VSIntegrate
                     // package or view root node
                     bModel = (node.EANodeType == EATreeNode.EnumNodeType.ntPackageNode) || (node.EANodeType == EATreeNode.EnumNodeType.ntViewNode);
                     // diagram (for properties)
-                    bRoot = node.EANodeType == EATreeNode.EnumNodeType.ntDiagramNode;
+                    bDiagram = node.EANodeType == EATreeNode.EnumNodeType.ntDiagramNode;
                     // node is the root of the tree
                     bRootNode = node.EANodeType == EATreeNode.EnumNodeType.ntRootNode;
                 }
@@ -262,7 +262,7 @@ namespace Vsip.VSIntegrate
                 toolStripSeparator6_VS.Visible = bClass || bModel || bOp || bAt;
                 toolStripSeparator14VS.Visible = bProject && (bClass || bModel);
                 toolStripSeparator13.Visible = bProject && bClass;
-                editUMLDiagramToolStripMenuItem.Visible = bRoot;
+                editUMLDiagramToolStripMenuItem.Visible = bDiagram;
                 enterpriseArchitectToolStripMenuItem.Visible = bModel || (bProject && bClass);
 
                 mnuViewClassDiagram.Visible = bProject && bClass;
@@ -273,7 +273,7 @@ namespace Vsip.VSIntegrate
                 locateinClassViewToolStripMenuItem1.Visible = bBranch;
                 locateinObjectBrowserToolStripMenuItem.Visible = bBranch;
                 locateinSolutionExplorerToolStripMenuItem.Visible = bProject && bClass;
-                openandEditinEAToolStripMenuItem.Visible = bNode && !bRoot;
+                openandEditinEAToolStripMenuItem.Visible = bNode && !bDiagram;
 
                 importBinaryModuleToolStripMenuItem.Visible = bModel;
                 generatePackageSourceToolStripMenuItem.Visible = bProject && bModel;
@@ -332,8 +332,8 @@ namespace Vsip.VSIntegrate
                 }
 
                 // branch updates
-                toolStripSeparator5.Visible = bProject || bRoot;
-                miEditDiagram.Visible = bTree && bRoot;
+                toolStripSeparator5.Visible = bProject || bDiagram;
+                miEditDiagram.Visible = bTree && bDiagram;
 
                 // Team Services Stuff...
                 var bTeamServer = true;
@@ -3181,7 +3181,7 @@ namespace Vsip.VSIntegrate
             if (treeView1 != null)
             {
                 var bModel = false;
-                var bPHS = false;
+                var bDiagram = false;
                 var bClass = false;
                 var bRoot = false;
                 var bOp = false;
@@ -3193,7 +3193,7 @@ namespace Vsip.VSIntegrate
                     // package or view root node
                     bModel = (EATreeNode.EnumNodeType.ntPackageNode == node.EANodeType) || (EATreeNode.EnumNodeType.ntViewNode == node.EANodeType);
                     // diagram (for properties)
-                    bPHS = (EATreeNode.EnumNodeType.ntDiagramNode == node.EANodeType);
+                    bDiagram = (EATreeNode.EnumNodeType.ntDiagramNode == node.EANodeType);
                     // node is a class.
                     bClass = (EATreeNode.EnumNodeType.ntClassNode == node.EANodeType);
                     // node is the root of the tree
@@ -3204,12 +3204,12 @@ namespace Vsip.VSIntegrate
                     bAt = (EATreeNode.EnumNodeType.ntAtNode == node.EANodeType);
                 }
 
-                tsbViewInEA.Enabled = bClass || bPHS || bModel || bRoot;
-                tsbViewUML.Enabled = bClass || bPHS;
+                tsbViewInEA.Enabled = bClass || bDiagram || bModel || bRoot;
+                tsbViewUML.Enabled = bClass || bDiagram;
                 tsbNewPackage.Enabled = bModel || bRoot;
                 tsbNewDiagram.Enabled = bClass || bModel;
                 tsbNewElement.Enabled = bClass || bModel;
-                tsbProperties.Enabled = bClass || bModel || bPHS || bOp || bAt;
+                tsbProperties.Enabled = bClass || bModel || bDiagram || bOp || bAt;
                 toolStripButtonHelp.Enabled = treeView1.Nodes.Count != 0;
                 tsbForum.Enabled = treeView1.Nodes.Count != 0;
                 tsbSearch.Enabled = treeView1.Nodes.Count != 0;
