@@ -2755,8 +2755,8 @@ namespace Vsip.VSIntegrate
                     {
                         if (theEAModelWatcher != null)
                         {
-                            var nODuplicates = 0;
-                            var nOElementType = 0;
+                            var nNodeID = 0;
+                            var nNodeType = 0;
                             string strXMLList = null;
                             // Don't know when it's changed but keep asking for anything new...
                             if (Convert.ToBoolean(theEAModelWatcher.GetRefreshXMI(out strXMLList)) && !string.IsNullOrEmpty(strXMLList))
@@ -2764,7 +2764,7 @@ namespace Vsip.VSIntegrate
                                 // <ROOT Name="Model" Tag="RefreshTree" RefreshType="Model"/>
                                 var xmldoc = new XmlDocument();
                                 xmldoc.LoadXml(strXMLList);
-                                XmlElement xmlRoot;
+                                XmlElement xmlItem;
                                 var oRefresh = ReloadType.rtNone;
                                 // A missing RefreshType gives an empty string, which falls to the
                                 // default case and leaves oRefresh at rtNone, so nothing is
@@ -2773,26 +2773,26 @@ namespace Vsip.VSIntegrate
                                 switch (strRefreshType)
                                 {
                                     case "Element":
-                                        xmlRoot = (xmldoc.DocumentElement.SelectSingleNode("ModelItem") as XmlElement);
-                                        if (null != xmlRoot)
+                                        xmlItem = (xmldoc.DocumentElement.SelectSingleNode("ModelItem") as XmlElement);
+                                        if (null != xmlItem)
                                         {
                                             // A missing NodeID or NodeType attribute gives an
                                             // empty string, and Convert.ToInt32 throws
                                             // FormatException on it. The outer catch logs that and
                                             // the tick ends without a reload.
-                                            nODuplicates = Convert.ToInt32(xmlRoot.GetAttribute("NodeID"));
-                                            nOElementType = Convert.ToInt32(xmlRoot.GetAttribute("NodeType"));
+                                            nNodeID = Convert.ToInt32(xmlItem.GetAttribute("NodeID"));
+                                            nNodeType = Convert.ToInt32(xmlItem.GetAttribute("NodeType"));
 
                                             oRefresh = ReloadType.rtElement;
                                         }
                                         break;
 
                                     case "Package":
-                                        xmlRoot = (xmldoc.DocumentElement.SelectSingleNode("ModelItem") as XmlElement);
-                                        if (null != xmlRoot)
+                                        xmlItem = (xmldoc.DocumentElement.SelectSingleNode("ModelItem") as XmlElement);
+                                        if (null != xmlItem)
                                         {
-                                            nODuplicates = Convert.ToInt32(xmlRoot.GetAttribute("NodeID"));
-                                            nOElementType = Convert.ToInt32(xmlRoot.GetAttribute("NodeType"));
+                                            nNodeID = Convert.ToInt32(xmlItem.GetAttribute("NodeID"));
+                                            nNodeType = Convert.ToInt32(xmlItem.GetAttribute("NodeType"));
                                             oRefresh = ReloadType.rtPackage;
                                         }
                                         break;
@@ -2817,8 +2817,8 @@ namespace Vsip.VSIntegrate
                                             // an element and a package with the same numeric id
                                             // map to different tree nodes.
                                             var key = new EATreeNode.NodeID();
-                                            key.ID = nODuplicates;
-                                            key.Type = (EATreeNode.EnumNodeType)nOElementType;
+                                            key.ID = nNodeID;
+                                            key.Type = (EATreeNode.EnumNodeType)nNodeType;
                                             EATreeNode nodeToLoad;
                                             // A node found in the lookup is reloaded as a branch.
                                             // If the open diagram editor shows the diagram that
@@ -2827,7 +2827,7 @@ namespace Vsip.VSIntegrate
                                             if (theTreeView.m_Lookup.TryGetValue(key, out nodeToLoad))
                                             {
                                                 treeView1.LoadModelBranch(nodeToLoad);
-                                                if (key.Type == EATreeNode.EnumNodeType.ntDiagramNode && EAEditDiagramView.m_thisObj != null && theTreeView.m_Lookup.TryGetValue(key, out nodeToLoad) && nODuplicates == EAEditDiagramView.m_thisObj.GetCurrentDiagramID())
+                                                if (key.Type == EATreeNode.EnumNodeType.ntDiagramNode && EAEditDiagramView.m_thisObj != null && theTreeView.m_Lookup.TryGetValue(key, out nodeToLoad) && nNodeID == EAEditDiagramView.m_thisObj.GetCurrentDiagramID())
                                                 {
                                                     EAEditDiagramView.m_thisObj.SetDiagramTitle(nodeToLoad.Text);
                                                 }
