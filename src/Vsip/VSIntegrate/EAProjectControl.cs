@@ -62,7 +62,7 @@ namespace Vsip.VSIntegrate
             // control constructed replaces them.
             theTreeView = treeView1;
             theInstance = this;
-            dlgOpts = new MDGIntegrateOptions { };
+            dlgOpts = new MDGIntegrateOptions();
 
             // Watch for when the project control loses focus - so it can close the context menu.
             treeView1.LostFocus += EAProjectControl_LostFocus;
@@ -630,19 +630,17 @@ namespace Vsip.VSIntegrate
                             var strPkgPath = strPkg.Replace("\\", "$");
                             var strCMD = "CodeCommand={cmd=ImportFile;path=" + strPkgPath + ";language=" + strLang + ";id=";
                             strCMD += nodePkg.EANodeID;
-                            var hwnd = (IntPtr)((_DTE)theDTE.Application).MainWindow.HWnd;
+                            var hwnd = ((_DTE)theDTE.Application).MainWindow.HWnd;
                             strCMD += ";hwnd=" + hwnd + ";progress=1;}";
 
                             treeView1.SelectedNode = nodePkg;
                             treeView1.ExecuteCommand(thePackage.GetBaseURL() + strCMD, nodePkg, false);
 
-                            var rect = new RECT
-                            {
-                            };
+                            var rect = new RECT();
                             // The three flags combine to 0x0181 (0x0001 | 0x0080 | 0x0100), asking
                             // for the main window and its children to be invalidated and repainted
                             // at once.
-                            RedrawWindow(hwnd, ref rect, (IntPtr)0, RDW_INVALIDATE | RDW_ALLCHILDREN | RDW_UPDATENOW);
+                            RedrawWindow(hwnd, ref rect, IntPtr.Zero, RDW_INVALIDATE | RDW_ALLCHILDREN | RDW_UPDATENOW);
                         }
 
                     }
@@ -860,7 +858,7 @@ namespace Vsip.VSIntegrate
                                         strCMD = "CodeCommand={cmd=ImportFile;path=" + strPkgPath + ";language=" + strLang + ";id=";
                                         strCMD += nodeChild.EANodeID;
 
-                                        hwnd = (IntPtr)((_DTE)theDTE.Application).MainWindow.HWnd;
+                                        hwnd = ((_DTE)theDTE.Application).MainWindow.HWnd;
 
                                         strCMD += ";hwnd=" + hwnd + ";progress=1;}";
                                         treeView1.ExecuteCommand(thePackage.GetBaseURL() + strCMD, nodeChild, false);
@@ -878,10 +876,8 @@ namespace Vsip.VSIntegrate
                                             }
                                         }
 
-                                        var rect = new RECT
-                                        {
-                                        };
-                                        RedrawWindow(hwnd, ref rect, (IntPtr)0, RDW_INVALIDATE | RDW_ALLCHILDREN | RDW_UPDATENOW);
+                                        var rect = new RECT();
+                                        RedrawWindow(hwnd, ref rect, IntPtr.Zero, RDW_INVALIDATE | RDW_ALLCHILDREN | RDW_UPDATENOW);
                                         break;
                                     }
                                 }
@@ -1157,7 +1153,7 @@ namespace Vsip.VSIntegrate
                 // still working on this request.
                 m_bEaProcessing = true;
                 //--- Get the MainWindow Hwnd 
-                var hwnd = (IntPtr)((_DTE)theDTE.Application).MainWindow.HWnd;
+                var hwnd = ((_DTE)theDTE.Application).MainWindow.HWnd;
                 // Replace changes every occurrence of "hwnd=;". A command without that exact empty
                 // slot keeps whatever hwnd value it already had.
                 command = command.Replace("hwnd=;", "hwnd=" + hwnd + ";");
@@ -1633,7 +1629,7 @@ namespace Vsip.VSIntegrate
                     // The last argument is false, so BuildProject returns without waiting for the
                     // build to finish.
                     if (prj != null)
-                        ((_Solution)theDTE.Solution).SolutionBuild.BuildProject(prj.ConfigurationManager.ActiveConfiguration.ConfigurationName, prj.UniqueName, false);
+                        theDTE.Solution.SolutionBuild.BuildProject(prj.ConfigurationManager.ActiveConfiguration.ConfigurationName, prj.UniqueName, false);
                 }
             }
             catch (Exception t)
@@ -1673,7 +1669,7 @@ namespace Vsip.VSIntegrate
                 }
                 else
                 {
-                    ((_Solution)theDTE.Solution).SolutionBuild.Run();
+                    theDTE.Solution.SolutionBuild.Run();
                 }
             }
             catch (Exception t)
