@@ -1263,8 +1263,8 @@ namespace Vsip.VSIntegrate
                             // the HTML window. Other XML is ignored.
                             var xmldoc = new XmlDocument();
                             xmldoc.LoadXml(strResults);
-                            var xmlWO = (XmlElement)xmldoc.SelectSingleNode("ROOT/ModelItem");
-                            if (xmlWO != null)
+                            var xmlItem = (XmlElement)xmldoc.SelectSingleNode("ROOT/ModelItem");
+                            if (xmlItem != null)
                             {
                                 theTreeView.RefreshNodeFromXML(xmldoc, (EATreeNode)theTreeView.SelectedNode);
                                 if (theTreeView != null)
@@ -1573,17 +1573,17 @@ namespace Vsip.VSIntegrate
                 if (node != null)
                 {
                     // Diff is a diagram view data so make sure it's open!
-                    VSToolWindow.IVsWindowFrame OutputWindowFrame = null;
+                    VSToolWindow.IVsWindowFrame diagramFrame = null;
                     var wp =
                         thePackage.FindToolWindow(typeof(EADiagramView),
                             0, false);
                     if (wp != null && wp.Frame != null)
                     {
-                        OutputWindowFrame = (VSToolWindow.IVsWindowFrame)wp.Frame;
+                        diagramFrame = (VSToolWindow.IVsWindowFrame)wp.Frame;
                     }
-                    if (OutputWindowFrame != null)
+                    if (diagramFrame != null)
                     {
-                        OutputWindowFrame.Show();
+                        diagramFrame.Show();
                     }
 
                     var strCmd = $"Form={{Dlg=DIFF;hwnd=;id={node.EANodeID};}}";
@@ -1706,7 +1706,7 @@ namespace Vsip.VSIntegrate
         {
             try
             {
-                var dlg = new Dictionary<string, string>();
+                var dictDiagrams = new Dictionary<string, string>();
                 var vsProj = treeView1.GetVSProject((EATreeNode)theTreeView.SelectedNode);
                 if (vsProj == null)
                 {
@@ -1724,7 +1724,7 @@ namespace Vsip.VSIntegrate
                             // extension, such as "Model.ad" becoming "Model". EnvDTE's FileNames
                             // collection is indexed from 1. Two diagrams whose names differ only
                             // in extension make Add throw, and the import stops with an error.
-                            dlg.Add(item.Name.Substring(0, item.Name.Length - 3), item.FileNames[1]);
+                            dictDiagrams.Add(item.Name.Substring(0, item.Name.Length - 3), item.FileNames[1]);
                             // Only the first .ad file found is offered.
                             break;
                         }
@@ -1736,12 +1736,12 @@ namespace Vsip.VSIntegrate
                     {
                         if (item.Name.EndsWith(".cd", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            dlg.Add(item.Name.Substring(0, item.Name.Length - 3), item.FileNames[1]);
+                            dictDiagrams.Add(item.Name.Substring(0, item.Name.Length - 3), item.FileNames[1]);
                         }
                     }
                 }
                 var chooser = new ProjectLink();
-                var fileNames = chooser.ChooseDiagram(LanguageMap.CHOOSE_DIAGRAM, LanguageMap.SELECT_A_VS_DIAGRAM_TO_IMPORT, dlg, false);
+                var fileNames = chooser.ChooseDiagram(LanguageMap.CHOOSE_DIAGRAM, LanguageMap.SELECT_A_VS_DIAGRAM_TO_IMPORT, dictDiagrams, false);
                 if (fileNames.Count == 0)
                 {
                     return;
@@ -1792,8 +1792,8 @@ namespace Vsip.VSIntegrate
                                 var elementName = se.GetAttribute("Name");
                                 // Elements are matched to the model by name through the tree.
                                 // Shapes with no node of that name are left off the diagram.
-                                var addIn = theTreeView.FindNodeByName(elementName);
-                                if (addIn != null)
+                                var nodeElement = theTreeView.FindNodeByName(elementName);
+                                if (nodeElement != null)
                                 {
                                     // calculate a position
                                     var position = (XmlElement)se.SelectSingleNode("Position");
@@ -1811,7 +1811,7 @@ namespace Vsip.VSIntegrate
                                     // shape is 40 units high, whatever its height in the source.
                                     newobj.top = -(int)(y * 50);
                                     newobj.bottom = newobj.top - 40;
-                                    newobj.ElementID = addIn.EANodeID;
+                                    newobj.ElementID = nodeElement.EANodeID;
                                     newobj.Update();
                                 }
                                 break;
@@ -2637,21 +2637,21 @@ namespace Vsip.VSIntegrate
                 var node = (EATreeNode)treeView1.SelectedNode;
                 if (node != null && node.EANodeType == EATreeNode.EnumNodeType.ntDiagramNode)
                 {
-                    VSToolWindow.IVsWindowFrame OutputWindowFrame = null;
+                    VSToolWindow.IVsWindowFrame diagramFrame = null;
                     var wp =
                         thePackage.FindToolWindow(typeof(EAEditDiagramView),
                             0, false);
                     if (wp != null && wp.Frame != null)
                     {
-                        OutputWindowFrame = (VSToolWindow.IVsWindowFrame)wp.Frame;
+                        diagramFrame = (VSToolWindow.IVsWindowFrame)wp.Frame;
                     }
                     // The editor is given the repository and the diagram id before its frame is
                     // shown.
-                    if (OutputWindowFrame != null)
+                    if (diagramFrame != null)
                     {
                         EAEditDiagramView.GetView().SetRepository(theEARepository);
                         EAEditDiagramView.GetView().SetCurrentDiagram(node.EANodeID);
-                        OutputWindowFrame.Show();
+                        diagramFrame.Show();
                     }
                 }
             }
