@@ -610,24 +610,24 @@ namespace Vsip.VSIntegrate
                         return;
                     }
 
-                    var vsPkg = treeView1.GetVSProject(nodePkg);
+                    var vsProj = treeView1.GetVSProject(nodePkg);
 
                     // Runs only on the package the project is linked to. A child package of a
                     // linked package gets the information message instead.
-                    if (vsPkg.m_EAPackageGuid == nodePkg.m_Guid)
+                    if (vsProj.m_EAPackageGuid == nodePkg.m_Guid)
                     {
                         // Previously fetched XML from PackageStats...
-                        var strPkg = GetAllProjectFileNames(vsPkg);
+                        var strFileNames = GetAllProjectFileNames(vsProj);
 
-                        if (!string.IsNullOrEmpty(strPkg))
+                        if (!string.IsNullOrEmpty(strFileNames))
                         {
-                            var strLang = vsPkg.Language;
+                            var strLang = vsProj.Language;
                             // "C#" becomes "CSharp". A '#' left in the URL would start the
                             // fragment and cut off the rest of the command.
                             strLang = strLang.Replace("#", "Sharp");
                             // Backslashes are replaced with '$' in the embedded path list, so
                             // "C:\src\a.cs" becomes "C:$src$a.cs".
-                            var strPkgPath = strPkg.Replace("\\", "$");
+                            var strPkgPath = strFileNames.Replace("\\", "$");
                             var strCMD = "CodeCommand={cmd=ImportFile;path=" + strPkgPath + ";language=" + strLang + ";id=";
                             strCMD += nodePkg.EANodeID;
                             var hwnd = ((_DTE)theDTE.Application).MainWindow.HWnd;
@@ -826,16 +826,16 @@ namespace Vsip.VSIntegrate
                         foreach (var strTitle in listProj)
                         {
                             // these are VS Projects...
-                            var vsPkg = dictVSProjects[strTitle];
-                            var strLang = vsPkg.Language;
+                            var vsProj = dictVSProjects[strTitle];
+                            var strLang = vsProj.Language;
                             strLang = strLang.Replace("#", "Sharp");
-                            var strPkgName = vsPkg.m_Project.FileName;
+                            var strPkgName = vsProj.m_Project.FileName;
                             var fileInfo = new FileInfo(strPkgName);
                             var strPkgPath = fileInfo.DirectoryName;
 
                             // Add the Package
                             var strCMD = "CodeCommand={cmd=AddPkg;id=" + NodeID + ";";
-                            strCMD += "name=" + vsPkg.m_Project.Name + ";}";
+                            strCMD += "name=" + vsProj.m_Project.Name + ";}";
 
                             treeView1.ExecuteCommand(thePackage.GetBaseURL() + strCMD, nodePkg, false);
 
@@ -843,18 +843,18 @@ namespace Vsip.VSIntegrate
                             foreach (EATreeNode nodeChild in nodePkg.Nodes)
                             {
                                 // search for the newly created node...
-                                if (nodeChild.ElementName.CompareTo(vsPkg.m_Project.Name) == 0)
+                                if (nodeChild.ElementName.CompareTo(vsProj.m_Project.Name) == 0)
                                 {
                                     // The new package is found by exact name among the selected
                                     // package's children, and the loop stops at the first match
                                     // that was imported.
                                     var bRes = false;
                                     var hwnd = IntPtr.Zero;
-                                    var strPkg = GetAllProjectFileNames(vsPkg);
+                                    var strFileNames = GetAllProjectFileNames(vsProj);
 
-                                    if (!string.IsNullOrEmpty(strPkg))
+                                    if (!string.IsNullOrEmpty(strFileNames))
                                     {
-                                        strPkgPath = strPkg.Replace("\\", "$");
+                                        strPkgPath = strFileNames.Replace("\\", "$");
                                         strCMD = "CodeCommand={cmd=ImportFile;path=" + strPkgPath + ";language=" + strLang + ";id=";
                                         strCMD += nodeChild.EANodeID;
 
@@ -868,9 +868,9 @@ namespace Vsip.VSIntegrate
                                     if (bRes)
                                     {
                                         nodeChild.m_Namespace = true;
-                                        if (dictVSProjects.ContainsKey(vsPkg.m_Project.UniqueName))
+                                        if (dictVSProjects.ContainsKey(vsProj.m_Project.UniqueName))
                                         {
-                                            if (dictVSProjects[vsPkg.m_Project.UniqueName].CreateConnection(nodeChild.m_Guid))
+                                            if (dictVSProjects[vsProj.m_Project.UniqueName].CreateConnection(nodeChild.m_Guid))
                                             {
                                                 nodeChild.SetOverlayImage(9);
                                             }
