@@ -4704,13 +4704,13 @@ namespace Vsip.VSIntegrate
         private struct RECT
         {
             // ReSharper disable once NotAccessedField.Local - Win32 API Struct
-            private int x;
+            private int left;
             // ReSharper disable once NotAccessedField.Local - Win32 API Struct
-            private int y;
+            private int top;
             // ReSharper disable once NotAccessedField.Local - Win32 API Struct
-            private int w;
+            private int right;
             // ReSharper disable once NotAccessedField.Local - Win32 API Struct
-            private int z;
+            private int bottom;
         }
     }
 }
