@@ -231,7 +231,7 @@ namespace Vsip.VSIntegrate
                 versionControlToolStripMenuItem.Visible = bModel && theLoader.m_bCanUseVC;
 
                 // reload options
-                reloadBranchToolStripMenuItem.Visible = true == bClass || bModel;
+                reloadBranchToolStripMenuItem.Visible = bClass || bModel;
                 // Both reload entries appear only on the root node. One passes false to
                 // GetXMLForModelTree and the other passes true.
                 reloadUMLModelToolStripMenuItem.Visible = bRootNode;
@@ -246,8 +246,8 @@ namespace Vsip.VSIntegrate
 
                 addToolStripMenuItem.Visible = bModel || bClass || bRootNode;
                 addNewPackageToolStripMenuItem.Visible = bModel || bRootNode;
-				addNewUMLElementToolStripMenuItem.Visible = bModel || bClass ? true : false;
-				newDiagramToolStripMenuItem.Visible = bModel || bClass ? true : false;
+				addNewUMLElementToolStripMenuItem.Visible = bModel || bClass;
+				newDiagramToolStripMenuItem.Visible = bModel || bClass;
                 addModelFromPatternToolStripMenuItem.Visible = bModel || bRootNode;
 
                 toolStripSeparator16.Visible = bModel || bRootNode;
@@ -371,11 +371,11 @@ namespace Vsip.VSIntegrate
 
                 // Work item import, query, sync and field mapping are offered only on packages and
                 // views, and only when team server support was found.
-                miTFSImportWorkItems.Visible = bModel ? bTeamServer : false;
+                miTFSImportWorkItems.Visible = bModel && bTeamServer;
 
-                manageTFSQueriesToolStripMenuItem.Visible = bModel ? bTeamServer : false;
-                miSynchronizeWorkItemsToolStripMenuItem.Visible = bModel ? bTeamServer : false;
-                manageMappedFieldsToolStripMenuItem.Visible = bModel ? bTeamServer : false;
+                manageTFSQueriesToolStripMenuItem.Visible = bModel && bTeamServer;
+                miSynchronizeWorkItemsToolStripMenuItem.Visible = bModel && bTeamServer;
+                manageMappedFieldsToolStripMenuItem.Visible = bModel && bTeamServer;
 
                 // option toggle...
                 mDGOptionsToolStripMenuItem.Visible = bTree;
@@ -1940,7 +1940,7 @@ namespace Vsip.VSIntegrate
                     var bSavePerm = theEARepository.CustomCommand("SecManager", "HasPermission", "{PermID=11;}") == "TRUE";
 
                     configurePackageToolStripMenuItem.Enabled = bCfgPerm;
-                    checkInBranchToolStripMenuItem.Enabled = bCfgPerm && (true == bUsesVC) && !bOffline;
+                    checkInBranchToolStripMenuItem.Enabled = bCfgPerm && bUsesVC && !bOffline;
                     checkInToolStripMenuItem.Enabled = bCfgPerm && !bOffline && (strStatus == "csIGotIt" || strStatus == "csOfflineIGotIt");
                     checkOutToolStripMenuItem.Enabled = bCfgPerm && (strStatus == "csCheckedIn" || strStatus == "csOfflineIAintGotIt");
                     undoCheckOutToolStripMenuItem.Enabled = bCfgPerm && !bOffline && strStatus == "csIGotIt";
