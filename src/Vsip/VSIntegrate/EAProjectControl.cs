@@ -11,7 +11,6 @@ using System.Windows.Forms;
 using System.Xml;
 using EA;
 using EnvDTE;
-using EnvDTE80;
 using VSToolWindow = Microsoft.VisualStudio.Shell.Interop;
 using static Vsip.VSIntegrate.VSIntegrate;
 
