@@ -11,7 +11,6 @@ using System.Windows.Forms;
 using System.Xml;
 using EA;
 using EnvDTE;
-using EnvDTE80;
 using VSToolWindow = Microsoft.VisualStudio.Shell.Interop;
 using static Vsip.VSIntegrate.VSIntegrate;
 
@@ -62,7 +61,7 @@ namespace Vsip.VSIntegrate
             // control constructed replaces them.
             theTreeView = treeView1;
             theInstance = this;
-            dlgOpts = new MDGIntegrateOptions { };
+            dlgOpts = new MDGIntegrateOptions();
 
             // Watch for when the project control loses focus - so it can close the context menu.
             treeView1.LostFocus += EAProjectControl_LostFocus;
@@ -182,7 +181,7 @@ namespace Vsip.VSIntegrate
 				var bClass = false;
 				var bNode = false;
 				var bModel = false;
-				var bRoot = false;
+				var bDiagram = false;
 				var bRootNode = false;
 				var bProject = false;
 				var bOp = false;
@@ -213,7 +212,7 @@ namespace Vsip.VSIntegrate
                     // package or view root node
                     bModel = (node.EANodeType == EATreeNode.EnumNodeType.ntPackageNode) || (node.EANodeType == EATreeNode.EnumNodeType.ntViewNode);
                     // diagram (for properties)
-                    bRoot = node.EANodeType == EATreeNode.EnumNodeType.ntDiagramNode;
+                    bDiagram = node.EANodeType == EATreeNode.EnumNodeType.ntDiagramNode;
                     // node is the root of the tree
                     bRootNode = node.EANodeType == EATreeNode.EnumNodeType.ntRootNode;
                 }
@@ -231,7 +230,7 @@ namespace Vsip.VSIntegrate
                 versionControlToolStripMenuItem.Visible = bModel && theLoader.m_bCanUseVC;
 
                 // reload options
-                reloadBranchToolStripMenuItem.Visible = true == bClass || bModel;
+                reloadBranchToolStripMenuItem.Visible = bClass || bModel;
                 // Both reload entries appear only on the root node. One passes false to
                 // GetXMLForModelTree and the other passes true.
                 reloadUMLModelToolStripMenuItem.Visible = bRootNode;
@@ -246,8 +245,8 @@ namespace Vsip.VSIntegrate
 
                 addToolStripMenuItem.Visible = bModel || bClass || bRootNode;
                 addNewPackageToolStripMenuItem.Visible = bModel || bRootNode;
-				addNewUMLElementToolStripMenuItem.Visible = bModel || bClass ? true : false;
-				newDiagramToolStripMenuItem.Visible = bModel || bClass ? true : false;
+				addNewUMLElementToolStripMenuItem.Visible = bModel || bClass;
+				newDiagramToolStripMenuItem.Visible = bModel || bClass;
                 addModelFromPatternToolStripMenuItem.Visible = bModel || bRootNode;
 
                 toolStripSeparator16.Visible = bModel || bRootNode;
@@ -262,7 +261,7 @@ namespace Vsip.VSIntegrate
                 toolStripSeparator6_VS.Visible = bClass || bModel || bOp || bAt;
                 toolStripSeparator14VS.Visible = bProject && (bClass || bModel);
                 toolStripSeparator13.Visible = bProject && bClass;
-                editUMLDiagramToolStripMenuItem.Visible = bRoot;
+                editUMLDiagramToolStripMenuItem.Visible = bDiagram;
                 enterpriseArchitectToolStripMenuItem.Visible = bModel || (bProject && bClass);
 
                 mnuViewClassDiagram.Visible = bProject && bClass;
@@ -273,7 +272,7 @@ namespace Vsip.VSIntegrate
                 locateinClassViewToolStripMenuItem1.Visible = bBranch;
                 locateinObjectBrowserToolStripMenuItem.Visible = bBranch;
                 locateinSolutionExplorerToolStripMenuItem.Visible = bProject && bClass;
-                openandEditinEAToolStripMenuItem.Visible = bNode && !bRoot;
+                openandEditinEAToolStripMenuItem.Visible = bNode && !bDiagram;
 
                 importBinaryModuleToolStripMenuItem.Visible = bModel;
                 generatePackageSourceToolStripMenuItem.Visible = bProject && bModel;
@@ -332,8 +331,8 @@ namespace Vsip.VSIntegrate
                 }
 
                 // branch updates
-                toolStripSeparator5.Visible = bProject || bRoot;
-                miEditDiagram.Visible = bTree && bRoot;
+                toolStripSeparator5.Visible = bProject || bDiagram;
+                miEditDiagram.Visible = bTree && bDiagram;
 
                 // Team Services Stuff...
                 var bTeamServer = true;
@@ -371,11 +370,11 @@ namespace Vsip.VSIntegrate
 
                 // Work item import, query, sync and field mapping are offered only on packages and
                 // views, and only when team server support was found.
-                miTFSImportWorkItems.Visible = bModel ? bTeamServer : false;
+                miTFSImportWorkItems.Visible = bModel && bTeamServer;
 
-                manageTFSQueriesToolStripMenuItem.Visible = bModel ? bTeamServer : false;
-                miSynchronizeWorkItemsToolStripMenuItem.Visible = bModel ? bTeamServer : false;
-                manageMappedFieldsToolStripMenuItem.Visible = bModel ? bTeamServer : false;
+                manageTFSQueriesToolStripMenuItem.Visible = bModel && bTeamServer;
+                miSynchronizeWorkItemsToolStripMenuItem.Visible = bModel && bTeamServer;
+                manageMappedFieldsToolStripMenuItem.Visible = bModel && bTeamServer;
 
                 // option toggle...
                 mDGOptionsToolStripMenuItem.Visible = bTree;
@@ -610,39 +609,37 @@ namespace Vsip.VSIntegrate
                         return;
                     }
 
-                    var vsPkg = treeView1.GetVSProject(nodePkg);
+                    var vsProj = treeView1.GetVSProject(nodePkg);
 
                     // Runs only on the package the project is linked to. A child package of a
                     // linked package gets the information message instead.
-                    if (vsPkg.m_EAPackageGuid == nodePkg.m_Guid)
+                    if (vsProj.m_EAPackageGuid == nodePkg.m_Guid)
                     {
                         // Previously fetched XML from PackageStats...
-                        var strPkg = GetAllProjectFileNames(vsPkg);
+                        var strFileNames = GetAllProjectFileNames(vsProj);
 
-                        if (!string.IsNullOrEmpty(strPkg))
+                        if (!string.IsNullOrEmpty(strFileNames))
                         {
-                            var strLang = vsPkg.Language;
+                            var strLang = vsProj.Language;
                             // "C#" becomes "CSharp". A '#' left in the URL would start the
                             // fragment and cut off the rest of the command.
                             strLang = strLang.Replace("#", "Sharp");
                             // Backslashes are replaced with '$' in the embedded path list, so
                             // "C:\src\a.cs" becomes "C:$src$a.cs".
-                            var strPkgPath = strPkg.Replace("\\", "$");
+                            var strPkgPath = strFileNames.Replace("\\", "$");
                             var strCMD = "CodeCommand={cmd=ImportFile;path=" + strPkgPath + ";language=" + strLang + ";id=";
                             strCMD += nodePkg.EANodeID;
-                            var hwnd = (IntPtr)((_DTE)theDTE.Application).MainWindow.HWnd;
+                            var hwnd = ((_DTE)theDTE.Application).MainWindow.HWnd;
                             strCMD += ";hwnd=" + hwnd + ";progress=1;}";
 
                             treeView1.SelectedNode = nodePkg;
                             treeView1.ExecuteCommand(thePackage.GetBaseURL() + strCMD, nodePkg, false);
 
-                            var rect = new RECT
-                            {
-                            };
+                            var rect = new RECT();
                             // The three flags combine to 0x0181 (0x0001 | 0x0080 | 0x0100), asking
                             // for the main window and its children to be invalidated and repainted
                             // at once.
-                            RedrawWindow(hwnd, ref rect, (IntPtr)0, RDW_INVALIDATE | RDW_ALLCHILDREN | RDW_UPDATENOW);
+                            RedrawWindow(hwnd, ref rect, IntPtr.Zero, RDW_INVALIDATE | RDW_ALLCHILDREN | RDW_UPDATENOW);
                         }
 
                     }
@@ -828,16 +825,16 @@ namespace Vsip.VSIntegrate
                         foreach (var strTitle in listProj)
                         {
                             // these are VS Projects...
-                            var vsPkg = dictVSProjects[strTitle];
-                            var strLang = vsPkg.Language;
+                            var vsProj = dictVSProjects[strTitle];
+                            var strLang = vsProj.Language;
                             strLang = strLang.Replace("#", "Sharp");
-                            var strPkgName = vsPkg.m_Project.FileName;
+                            var strPkgName = vsProj.m_Project.FileName;
                             var fileInfo = new FileInfo(strPkgName);
                             var strPkgPath = fileInfo.DirectoryName;
 
                             // Add the Package
                             var strCMD = "CodeCommand={cmd=AddPkg;id=" + NodeID + ";";
-                            strCMD += "name=" + vsPkg.m_Project.Name + ";}";
+                            strCMD += "name=" + vsProj.m_Project.Name + ";}";
 
                             treeView1.ExecuteCommand(thePackage.GetBaseURL() + strCMD, nodePkg, false);
 
@@ -845,22 +842,22 @@ namespace Vsip.VSIntegrate
                             foreach (EATreeNode nodeChild in nodePkg.Nodes)
                             {
                                 // search for the newly created node...
-                                if (nodeChild.ElementName.CompareTo(vsPkg.m_Project.Name) == 0)
+                                if (nodeChild.ElementName.CompareTo(vsProj.m_Project.Name) == 0)
                                 {
                                     // The new package is found by exact name among the selected
                                     // package's children, and the loop stops at the first match
                                     // that was imported.
                                     var bRes = false;
                                     var hwnd = IntPtr.Zero;
-                                    var strPkg = GetAllProjectFileNames(vsPkg);
+                                    var strFileNames = GetAllProjectFileNames(vsProj);
 
-                                    if (!string.IsNullOrEmpty(strPkg))
+                                    if (!string.IsNullOrEmpty(strFileNames))
                                     {
-                                        strPkgPath = strPkg.Replace("\\", "$");
+                                        strPkgPath = strFileNames.Replace("\\", "$");
                                         strCMD = "CodeCommand={cmd=ImportFile;path=" + strPkgPath + ";language=" + strLang + ";id=";
                                         strCMD += nodeChild.EANodeID;
 
-                                        hwnd = (IntPtr)((_DTE)theDTE.Application).MainWindow.HWnd;
+                                        hwnd = ((_DTE)theDTE.Application).MainWindow.HWnd;
 
                                         strCMD += ";hwnd=" + hwnd + ";progress=1;}";
                                         treeView1.ExecuteCommand(thePackage.GetBaseURL() + strCMD, nodeChild, false);
@@ -870,18 +867,16 @@ namespace Vsip.VSIntegrate
                                     if (bRes)
                                     {
                                         nodeChild.m_Namespace = true;
-                                        if (dictVSProjects.ContainsKey(vsPkg.m_Project.UniqueName))
+                                        if (dictVSProjects.ContainsKey(vsProj.m_Project.UniqueName))
                                         {
-                                            if (dictVSProjects[vsPkg.m_Project.UniqueName].CreateConnection(nodeChild.m_Guid))
+                                            if (dictVSProjects[vsProj.m_Project.UniqueName].CreateConnection(nodeChild.m_Guid))
                                             {
                                                 nodeChild.SetOverlayImage(9);
                                             }
                                         }
 
-                                        var rect = new RECT
-                                        {
-                                        };
-                                        RedrawWindow(hwnd, ref rect, (IntPtr)0, RDW_INVALIDATE | RDW_ALLCHILDREN | RDW_UPDATENOW);
+                                        var rect = new RECT();
+                                        RedrawWindow(hwnd, ref rect, IntPtr.Zero, RDW_INVALIDATE | RDW_ALLCHILDREN | RDW_UPDATENOW);
                                         break;
                                     }
                                 }
@@ -1157,7 +1152,7 @@ namespace Vsip.VSIntegrate
                 // still working on this request.
                 m_bEaProcessing = true;
                 //--- Get the MainWindow Hwnd 
-                var hwnd = (IntPtr)((_DTE)theDTE.Application).MainWindow.HWnd;
+                var hwnd = ((_DTE)theDTE.Application).MainWindow.HWnd;
                 // Replace changes every occurrence of "hwnd=;". A command without that exact empty
                 // slot keeps whatever hwnd value it already had.
                 command = command.Replace("hwnd=;", "hwnd=" + hwnd + ";");
@@ -1267,8 +1262,8 @@ namespace Vsip.VSIntegrate
                             // the HTML window. Other XML is ignored.
                             var xmldoc = new XmlDocument();
                             xmldoc.LoadXml(strResults);
-                            var xmlWO = (XmlElement)xmldoc.SelectSingleNode("ROOT/ModelItem");
-                            if (xmlWO != null)
+                            var xmlItem = (XmlElement)xmldoc.SelectSingleNode("ROOT/ModelItem");
+                            if (xmlItem != null)
                             {
                                 theTreeView.RefreshNodeFromXML(xmldoc, (EATreeNode)theTreeView.SelectedNode);
                                 if (theTreeView != null)
@@ -1577,17 +1572,17 @@ namespace Vsip.VSIntegrate
                 if (node != null)
                 {
                     // Diff is a diagram view data so make sure it's open!
-                    VSToolWindow.IVsWindowFrame OutputWindowFrame = null;
+                    VSToolWindow.IVsWindowFrame diagramFrame = null;
                     var wp =
                         thePackage.FindToolWindow(typeof(EADiagramView),
                             0, false);
                     if (wp != null && wp.Frame != null)
                     {
-                        OutputWindowFrame = (VSToolWindow.IVsWindowFrame)wp.Frame;
+                        diagramFrame = (VSToolWindow.IVsWindowFrame)wp.Frame;
                     }
-                    if (OutputWindowFrame != null)
+                    if (diagramFrame != null)
                     {
-                        OutputWindowFrame.Show();
+                        diagramFrame.Show();
                     }
 
                     var strCmd = $"Form={{Dlg=DIFF;hwnd=;id={node.EANodeID};}}";
@@ -1633,7 +1628,7 @@ namespace Vsip.VSIntegrate
                     // The last argument is false, so BuildProject returns without waiting for the
                     // build to finish.
                     if (prj != null)
-                        ((_Solution)theDTE.Solution).SolutionBuild.BuildProject(prj.ConfigurationManager.ActiveConfiguration.ConfigurationName, prj.UniqueName, false);
+                        theDTE.Solution.SolutionBuild.BuildProject(prj.ConfigurationManager.ActiveConfiguration.ConfigurationName, prj.UniqueName, false);
                 }
             }
             catch (Exception t)
@@ -1673,7 +1668,7 @@ namespace Vsip.VSIntegrate
                 }
                 else
                 {
-                    ((_Solution)theDTE.Solution).SolutionBuild.Run();
+                    theDTE.Solution.SolutionBuild.Run();
                 }
             }
             catch (Exception t)
@@ -1710,7 +1705,7 @@ namespace Vsip.VSIntegrate
         {
             try
             {
-                var dlg = new Dictionary<string, string>();
+                var dictDiagrams = new Dictionary<string, string>();
                 var vsProj = treeView1.GetVSProject((EATreeNode)theTreeView.SelectedNode);
                 if (vsProj == null)
                 {
@@ -1728,7 +1723,7 @@ namespace Vsip.VSIntegrate
                             // extension, such as "Model.ad" becoming "Model". EnvDTE's FileNames
                             // collection is indexed from 1. Two diagrams whose names differ only
                             // in extension make Add throw, and the import stops with an error.
-                            dlg.Add(item.Name.Substring(0, item.Name.Length - 3), item.FileNames[1]);
+                            dictDiagrams.Add(item.Name.Substring(0, item.Name.Length - 3), item.FileNames[1]);
                             // Only the first .ad file found is offered.
                             break;
                         }
@@ -1740,12 +1735,12 @@ namespace Vsip.VSIntegrate
                     {
                         if (item.Name.EndsWith(".cd", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            dlg.Add(item.Name.Substring(0, item.Name.Length - 3), item.FileNames[1]);
+                            dictDiagrams.Add(item.Name.Substring(0, item.Name.Length - 3), item.FileNames[1]);
                         }
                     }
                 }
                 var chooser = new ProjectLink();
-                var fileNames = chooser.ChooseDiagram(LanguageMap.CHOOSE_DIAGRAM, LanguageMap.SELECT_A_VS_DIAGRAM_TO_IMPORT, dlg, false);
+                var fileNames = chooser.ChooseDiagram(LanguageMap.CHOOSE_DIAGRAM, LanguageMap.SELECT_A_VS_DIAGRAM_TO_IMPORT, dictDiagrams, false);
                 if (fileNames.Count == 0)
                 {
                     return;
@@ -1796,8 +1791,8 @@ namespace Vsip.VSIntegrate
                                 var elementName = se.GetAttribute("Name");
                                 // Elements are matched to the model by name through the tree.
                                 // Shapes with no node of that name are left off the diagram.
-                                var addIn = theTreeView.FindNodeByName(elementName);
-                                if (addIn != null)
+                                var nodeElement = theTreeView.FindNodeByName(elementName);
+                                if (nodeElement != null)
                                 {
                                     // calculate a position
                                     var position = (XmlElement)se.SelectSingleNode("Position");
@@ -1815,7 +1810,7 @@ namespace Vsip.VSIntegrate
                                     // shape is 40 units high, whatever its height in the source.
                                     newobj.top = -(int)(y * 50);
                                     newobj.bottom = newobj.top - 40;
-                                    newobj.ElementID = addIn.EANodeID;
+                                    newobj.ElementID = nodeElement.EANodeID;
                                     newobj.Update();
                                 }
                                 break;
@@ -1944,7 +1939,7 @@ namespace Vsip.VSIntegrate
                     var bSavePerm = theEARepository.CustomCommand("SecManager", "HasPermission", "{PermID=11;}") == "TRUE";
 
                     configurePackageToolStripMenuItem.Enabled = bCfgPerm;
-                    checkInBranchToolStripMenuItem.Enabled = bCfgPerm && (true == bUsesVC) && !bOffline;
+                    checkInBranchToolStripMenuItem.Enabled = bCfgPerm && bUsesVC && !bOffline;
                     checkInToolStripMenuItem.Enabled = bCfgPerm && !bOffline && (strStatus == "csIGotIt" || strStatus == "csOfflineIGotIt");
                     checkOutToolStripMenuItem.Enabled = bCfgPerm && (strStatus == "csCheckedIn" || strStatus == "csOfflineIAintGotIt");
                     undoCheckOutToolStripMenuItem.Enabled = bCfgPerm && !bOffline && strStatus == "csIGotIt";
@@ -2641,21 +2636,21 @@ namespace Vsip.VSIntegrate
                 var node = (EATreeNode)treeView1.SelectedNode;
                 if (node != null && node.EANodeType == EATreeNode.EnumNodeType.ntDiagramNode)
                 {
-                    VSToolWindow.IVsWindowFrame OutputWindowFrame = null;
+                    VSToolWindow.IVsWindowFrame diagramFrame = null;
                     var wp =
                         thePackage.FindToolWindow(typeof(EAEditDiagramView),
                             0, false);
                     if (wp != null && wp.Frame != null)
                     {
-                        OutputWindowFrame = (VSToolWindow.IVsWindowFrame)wp.Frame;
+                        diagramFrame = (VSToolWindow.IVsWindowFrame)wp.Frame;
                     }
                     // The editor is given the repository and the diagram id before its frame is
                     // shown.
-                    if (OutputWindowFrame != null)
+                    if (diagramFrame != null)
                     {
                         EAEditDiagramView.GetView().SetRepository(theEARepository);
                         EAEditDiagramView.GetView().SetCurrentDiagram(node.EANodeID);
-                        OutputWindowFrame.Show();
+                        diagramFrame.Show();
                     }
                 }
             }
@@ -2755,8 +2750,8 @@ namespace Vsip.VSIntegrate
                     {
                         if (theEAModelWatcher != null)
                         {
-                            var nODuplicates = 0;
-                            var nOElementType = 0;
+                            var nNodeID = 0;
+                            var nNodeType = 0;
                             string strXMLList = null;
                             // Don't know when it's changed but keep asking for anything new...
                             if (Convert.ToBoolean(theEAModelWatcher.GetRefreshXMI(out strXMLList)) && !string.IsNullOrEmpty(strXMLList))
@@ -2764,7 +2759,7 @@ namespace Vsip.VSIntegrate
                                 // <ROOT Name="Model" Tag="RefreshTree" RefreshType="Model"/>
                                 var xmldoc = new XmlDocument();
                                 xmldoc.LoadXml(strXMLList);
-                                XmlElement xmlRoot;
+                                XmlElement xmlItem;
                                 var oRefresh = ReloadType.rtNone;
                                 // A missing RefreshType gives an empty string, which falls to the
                                 // default case and leaves oRefresh at rtNone, so nothing is
@@ -2773,26 +2768,26 @@ namespace Vsip.VSIntegrate
                                 switch (strRefreshType)
                                 {
                                     case "Element":
-                                        xmlRoot = (xmldoc.DocumentElement.SelectSingleNode("ModelItem") as XmlElement);
-                                        if (null != xmlRoot)
+                                        xmlItem = (xmldoc.DocumentElement.SelectSingleNode("ModelItem") as XmlElement);
+                                        if (null != xmlItem)
                                         {
                                             // A missing NodeID or NodeType attribute gives an
                                             // empty string, and Convert.ToInt32 throws
                                             // FormatException on it. The outer catch logs that and
                                             // the tick ends without a reload.
-                                            nODuplicates = Convert.ToInt32(xmlRoot.GetAttribute("NodeID"));
-                                            nOElementType = Convert.ToInt32(xmlRoot.GetAttribute("NodeType"));
+                                            nNodeID = Convert.ToInt32(xmlItem.GetAttribute("NodeID"));
+                                            nNodeType = Convert.ToInt32(xmlItem.GetAttribute("NodeType"));
 
                                             oRefresh = ReloadType.rtElement;
                                         }
                                         break;
 
                                     case "Package":
-                                        xmlRoot = (xmldoc.DocumentElement.SelectSingleNode("ModelItem") as XmlElement);
-                                        if (null != xmlRoot)
+                                        xmlItem = (xmldoc.DocumentElement.SelectSingleNode("ModelItem") as XmlElement);
+                                        if (null != xmlItem)
                                         {
-                                            nODuplicates = Convert.ToInt32(xmlRoot.GetAttribute("NodeID"));
-                                            nOElementType = Convert.ToInt32(xmlRoot.GetAttribute("NodeType"));
+                                            nNodeID = Convert.ToInt32(xmlItem.GetAttribute("NodeID"));
+                                            nNodeType = Convert.ToInt32(xmlItem.GetAttribute("NodeType"));
                                             oRefresh = ReloadType.rtPackage;
                                         }
                                         break;
@@ -2817,8 +2812,8 @@ namespace Vsip.VSIntegrate
                                             // an element and a package with the same numeric id
                                             // map to different tree nodes.
                                             var key = new EATreeNode.NodeID();
-                                            key.ID = nODuplicates;
-                                            key.Type = (EATreeNode.EnumNodeType)nOElementType;
+                                            key.ID = nNodeID;
+                                            key.Type = (EATreeNode.EnumNodeType)nNodeType;
                                             EATreeNode nodeToLoad;
                                             // A node found in the lookup is reloaded as a branch.
                                             // If the open diagram editor shows the diagram that
@@ -2827,7 +2822,7 @@ namespace Vsip.VSIntegrate
                                             if (theTreeView.m_Lookup.TryGetValue(key, out nodeToLoad))
                                             {
                                                 treeView1.LoadModelBranch(nodeToLoad);
-                                                if (key.Type == EATreeNode.EnumNodeType.ntDiagramNode && EAEditDiagramView.m_thisObj != null && theTreeView.m_Lookup.TryGetValue(key, out nodeToLoad) && nODuplicates == EAEditDiagramView.m_thisObj.GetCurrentDiagramID())
+                                                if (key.Type == EATreeNode.EnumNodeType.ntDiagramNode && EAEditDiagramView.m_thisObj != null && theTreeView.m_Lookup.TryGetValue(key, out nodeToLoad) && nNodeID == EAEditDiagramView.m_thisObj.GetCurrentDiagramID())
                                                 {
                                                     EAEditDiagramView.m_thisObj.SetDiagramTitle(nodeToLoad.Text);
                                                 }
@@ -3181,7 +3176,7 @@ namespace Vsip.VSIntegrate
             if (treeView1 != null)
             {
                 var bModel = false;
-                var bPHS = false;
+                var bDiagram = false;
                 var bClass = false;
                 var bRoot = false;
                 var bOp = false;
@@ -3193,7 +3188,7 @@ namespace Vsip.VSIntegrate
                     // package or view root node
                     bModel = (EATreeNode.EnumNodeType.ntPackageNode == node.EANodeType) || (EATreeNode.EnumNodeType.ntViewNode == node.EANodeType);
                     // diagram (for properties)
-                    bPHS = (EATreeNode.EnumNodeType.ntDiagramNode == node.EANodeType);
+                    bDiagram = (EATreeNode.EnumNodeType.ntDiagramNode == node.EANodeType);
                     // node is a class.
                     bClass = (EATreeNode.EnumNodeType.ntClassNode == node.EANodeType);
                     // node is the root of the tree
@@ -3204,12 +3199,12 @@ namespace Vsip.VSIntegrate
                     bAt = (EATreeNode.EnumNodeType.ntAtNode == node.EANodeType);
                 }
 
-                tsbViewInEA.Enabled = bClass || bPHS || bModel || bRoot;
-                tsbViewUML.Enabled = bClass || bPHS;
+                tsbViewInEA.Enabled = bClass || bDiagram || bModel || bRoot;
+                tsbViewUML.Enabled = bClass || bDiagram;
                 tsbNewPackage.Enabled = bModel || bRoot;
                 tsbNewDiagram.Enabled = bClass || bModel;
                 tsbNewElement.Enabled = bClass || bModel;
-                tsbProperties.Enabled = bClass || bModel || bPHS || bOp || bAt;
+                tsbProperties.Enabled = bClass || bModel || bDiagram || bOp || bAt;
                 toolStripButtonHelp.Enabled = treeView1.Nodes.Count != 0;
                 tsbForum.Enabled = treeView1.Nodes.Count != 0;
                 tsbSearch.Enabled = treeView1.Nodes.Count != 0;
@@ -4708,13 +4703,13 @@ namespace Vsip.VSIntegrate
         private struct RECT
         {
             // ReSharper disable once NotAccessedField.Local - Win32 API Struct
-            private int x;
+            private int left;
             // ReSharper disable once NotAccessedField.Local - Win32 API Struct
-            private int y;
+            private int top;
             // ReSharper disable once NotAccessedField.Local - Win32 API Struct
-            private int w;
+            private int right;
             // ReSharper disable once NotAccessedField.Local - Win32 API Struct
-            private int z;
+            private int bottom;
         }
     }
 }
