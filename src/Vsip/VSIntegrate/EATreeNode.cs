@@ -118,7 +118,7 @@ namespace Vsip.VSIntegrate
             {
                 // Builds a type marker plus name, e.g. '#' + "Foo" gives "#Foo". Ancestors' parts
                 // are prepended by recursion.
-                string CType = this.GetTypeChar() + ElementName;
+                string IDPart = this.GetTypeChar() + ElementName;
 
                 // The root node has no parent and adds nothing, so the recursion ends there.
                 if (this.Parent == null) return "";
@@ -128,7 +128,7 @@ namespace Vsip.VSIntegrate
                 if (m_Namespace)
                     return "";
                 else
-                    return ((EATreeNode)Parent).GetCodeID() + CType;
+                    return ((EATreeNode)Parent).GetCodeID() + IDPart;
             }
             catch (Exception ex)
             {
@@ -221,17 +221,17 @@ namespace Vsip.VSIntegrate
                         if (EANodeType == EATreeNode.EnumNodeType.ntOpNode)
                         {
                             bool bAddType = true;
-                            EA.Method ops = VSIntegrate.theEARepository.GetMethodByGuid(m_Guid);
+                            EA.Method method = VSIntegrate.theEARepository.GetMethodByGuid(m_Guid);
 
-                            if (ops != null)
+                            if (method != null)
                             {
-                                if (string.IsNullOrEmpty(ops.ReturnType))
+                                if (string.IsNullOrEmpty(method.ReturnType))
                                     bAddType = false;
 
                                 // A VB function gets its return type appended, e.g. "Calc() As
                                 // Integer". This is skipped when the return type is empty.
                                 if (bAddType == true)
-                                    CodeMember = CodeMember + " As " + ops.ReturnType;
+                                    CodeMember = CodeMember + " As " + method.ReturnType;
                             }
                         }
 
