@@ -385,7 +385,7 @@ namespace Vsip.VSIntegrate
             
             // The item must already have a native handle, because this.Handle and TreeView.Handle
             // are used directly.
-            SendMessage(this.TreeView.Handle, TVM_SETITEM, (uint)0, ref tvi);
+            SendMessage(this.TreeView.Handle, TVM_SETITEM, 0, ref tvi);
         }
 
         internal void SetPackageItemFlags()
@@ -402,7 +402,7 @@ namespace Vsip.VSIntegrate
             else
                 tvi.cChildren = I_CHILDRENCALLBACK;
 
-            SendMessage(this.TreeView.Handle, TVM_SETITEM, (uint)0, ref tvi);
+            SendMessage(this.TreeView.Handle, TVM_SETITEM, 0, ref tvi);
         }
     } // EA TreeNode Class
 } // namespace Vsip.VSIntegrate
