@@ -2,9 +2,7 @@
 
 using System;
 using System.Windows.Forms;
-using EA;
 using EnvDTE;
-using VSLangProj;
 using System.Runtime.InteropServices;
 
 
