@@ -2007,7 +2007,7 @@ namespace Vsip.VSIntegrate
         protected override void WndProc(ref Message m)
         {
             NMHDR h;
-            bool bCallBase = false;
+            bool bHandled = false;
             try
             {
                 switch (m.Msg)
@@ -2027,12 +2027,12 @@ namespace Vsip.VSIntegrate
                                 // child count written by OnDispInfoNotification is not
                                 // overwritten. Any exception here is swallowed, and in that case
                                 // the base handler never runs for the message.
-                                bCallBase = true;
+                                bHandled = true;
                                 break;
                         }
                         break;
                 }
-                if (!bCallBase)
+                if (!bHandled)
                 {
                     base.WndProc(ref m);
                 }
