@@ -1140,14 +1140,14 @@ namespace Vsip.VSIntegrate
 
             EA.Element currentElement = null;
 
-            string fileName;
+            string className;
 
             try
             {
                 // C++ full names use "::" as the separator, so they are converted to the dotted
                 // form the model search uses.
-                fileName = c.FullName.Replace("::", ".");
-                currentElement = Utils.FindObject(EACurrentPackage, fileName, c.ProjectItem.get_FileNames(1)) as EA.Element;
+                className = c.FullName.Replace("::", ".");
+                currentElement = Utils.FindObject(EACurrentPackage, className, c.ProjectItem.get_FileNames(1)) as EA.Element;
             }
             catch (Exception)
             {
