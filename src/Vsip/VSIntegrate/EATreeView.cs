@@ -80,7 +80,7 @@ namespace Vsip.VSIntegrate
         }
 
         [StructLayout(LayoutKind.Sequential)]
-        private struct NMLVDISPINFO
+        private struct NMTVDISPINFO
         {
             public UInt32 hwndFrom;
             public UInt32 idFrom;
@@ -2045,10 +2045,10 @@ namespace Vsip.VSIntegrate
 
         private void OnDispInfoNotification(ref Message m)
         {
-            // The lParam is read with the NMLVDISPINFO layout, which puts the item handle straight
+            // The lParam is read with the NMTVDISPINFO layout, which puts the item handle straight
             // after the header. The mask is compared for equality, so a request that asks for more
             // fields than the child flag alone is left untouched.
-            NMLVDISPINFO info = (NMLVDISPINFO)System.Runtime.InteropServices.Marshal.PtrToStructure(m.LParam, typeof(NMLVDISPINFO));
+            NMTVDISPINFO info = (NMTVDISPINFO)System.Runtime.InteropServices.Marshal.PtrToStructure(m.LParam, typeof(NMTVDISPINFO));
             if (info.mask == TVIF_CHILDREN)
             {
                 // Update the Specific Item. 
