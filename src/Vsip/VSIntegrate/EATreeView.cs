@@ -1183,11 +1183,11 @@ namespace Vsip.VSIntegrate
             try
             {
                 VSIntegrate.theDTE.Windows.Item(EnvDTE.Constants.vsWindowKindSolutionExplorer).Activate();
-                UIHierarchy soluctionTree = (UIHierarchy)VSIntegrate.theDTE.ActiveWindow.Object;
+                UIHierarchy solutionTree = (UIHierarchy)VSIntegrate.theDTE.ActiveWindow.Object;
 
                 // Item(1) is the solution node. A folder name picks one child below it, and only
                 // that level is searched, with no recursion.
-                UIHierarchyItem items = soluctionTree.UIHierarchyItems.Item(1);
+                UIHierarchyItem items = solutionTree.UIHierarchyItems.Item(1);
 
                 UIHierarchyItem folderItem = items;
 
@@ -1336,7 +1336,7 @@ namespace Vsip.VSIntegrate
         /// These replacements run before the placeholders are filled in, and so they do not touch
         /// the '#' marks of the placeholders.
         /// </summary>
-        internal void RefreshSingleFile(string strFileName, string strPkgId, string strLang, int nShowProgres)
+        internal void RefreshSingleFile(string strFileName, string strPkgId, string strLang, int nShowProgress)
         {
             try
             {
@@ -1349,7 +1349,7 @@ namespace Vsip.VSIntegrate
                 cross_cmd = cross_cmd.Replace("#id#", strPkgId);
                 strLang = strLang.Replace("#", "Sharp");
                 cross_cmd = cross_cmd.Replace("#language#", strLang);
-                cross_cmd = cross_cmd.Replace("#PROGRESS#", nShowProgres.ToString());
+                cross_cmd = cross_cmd.Replace("#PROGRESS#", nShowProgress.ToString());
 
                 ExecuteCommand(VSIntegrate.thePackage.GetBaseURL() + cross_cmd, (EATreeNode)SelectedNode, true);
             }
