@@ -177,7 +177,7 @@ namespace Vsip.VSIntegrate
         /// attributes. If any is missing or not a number, Convert throws, and the catch stops this
         /// node and its whole subtree.
         /// </summary>
-        private void AddItToTree(XmlElement SourceNode, TreeNodeCollection Nodes)
+        private void AddItToTree(XmlElement SourceNode, TreeNodeCollection ParentNodes)
         {
             try
             {
@@ -219,7 +219,7 @@ namespace Vsip.VSIntegrate
 
                 // The node is added to its collection before children are built, so Parent is
                 // already set when a child checks it further down.
-                Nodes.Add(newNode);
+                ParentNodes.Add(newNode);
 
                 UInt32 status = Convert.ToUInt32(SourceNode.GetAttribute("Status"));
 
@@ -637,7 +637,7 @@ namespace Vsip.VSIntegrate
         /// It returns false when nothing matches, and every failure is logged as a warning rather
         /// than thrown.
         /// </summary>
-        private bool GetVSWindowFromPoint(System.Drawing.Point e, out EnvDTE.Window wTarget, out string windowName, out IntPtr hWnd)
+        private bool GetVSWindowFromPoint(System.Drawing.Point ptClient, out EnvDTE.Window wTarget, out string windowName, out IntPtr hWnd)
         {
             wTarget = null;
             windowName = "";
@@ -645,7 +645,7 @@ namespace Vsip.VSIntegrate
 
             try
             {
-                System.Drawing.Point ptScreen = new System.Drawing.Point(e.X, e.Y);
+                System.Drawing.Point ptScreen = new System.Drawing.Point(ptClient.X, ptClient.Y);
                 ptScreen = PointToScreen(ptScreen);
 
                 IntPtr hwnd = WindowFromPoint(new POINT { X = ptScreen.X, Y = ptScreen.Y });
@@ -934,11 +934,11 @@ namespace Vsip.VSIntegrate
                 List<object> results = new List<object>();
 
                 // Add classes from any files that are selected
-                foreach (SelectedItem i in VSIntegrate.theDTE.SelectedItems)
+                foreach (SelectedItem item in VSIntegrate.theDTE.SelectedItems)
                 {
-                    if (i.ProjectItem != null && i.ProjectItem.FileCodeModel != null)
+                    if (item.ProjectItem != null && item.ProjectItem.FileCodeModel != null)
                     {
-                        AddClasses(choices, results, i.ProjectItem.FileCodeModel, contains);
+                        AddClasses(choices, results, item.ProjectItem.FileCodeModel, contains);
                     }
                 }
 
@@ -1178,7 +1178,7 @@ namespace Vsip.VSIntegrate
             }
         }
 
-        public bool SelectInSolutionView(string str, string folder, bool bBySuffixOnly)
+        public bool SelectInSolutionView(string strFileName, string folder, bool bBySuffixOnly)
         {
             try
             {
@@ -1199,7 +1199,7 @@ namespace Vsip.VSIntegrate
                 foreach (UIHierarchyItem hierItem in folderItem.UIHierarchyItems)
                 {
                     // If the suffix is all that matters
-                    if (bBySuffixOnly && hierItem.Name.EndsWith(str, StringComparison.OrdinalIgnoreCase))
+                    if (bBySuffixOnly && hierItem.Name.EndsWith(strFileName, StringComparison.OrdinalIgnoreCase))
                     {
                         hierItem.Select(vsUISelectionType.vsUISelectionTypeSelect);
                         return true;
@@ -1207,7 +1207,7 @@ namespace Vsip.VSIntegrate
 
                     // We need a case-insensitive compare here, as user input variables can differ in case to actual
                     // file name. MethodFileName != methodFileName
-                    if (hierItem.Name.Equals(str, StringComparison.OrdinalIgnoreCase))
+                    if (hierItem.Name.Equals(strFileName, StringComparison.OrdinalIgnoreCase))
                     {
                         hierItem.Select(vsUISelectionType.vsUISelectionTypeSelect);
                         return true;
@@ -1866,19 +1866,19 @@ namespace Vsip.VSIntegrate
 
                     if (bLookingInOpNode && !string.IsNullOrEmpty(OriginalName))
                     {
-                        EATreeNode e = (EATreeNode)n.FirstNode;
+                        EATreeNode child = (EATreeNode)n.FirstNode;
 
-                        for (; e != null; e = (EATreeNode)e.NextNode)
+                        for (; child != null; child = (EATreeNode)child.NextNode)
                         {
-                            if (e.Text == OriginalName)
+                            if (child.Text == OriginalName)
                             {
                                 break;
                             }
                         }
 
-                        if (e != null)
+                        if (child != null)
                         {
-                            SelectedNode = e;
+                            SelectedNode = child;
                         }
                     }
                     // The expansion list only has to last for this one refresh.
@@ -1978,14 +1978,14 @@ namespace Vsip.VSIntegrate
             EATreeNode ret = n;
 
             // Walk the tree...
-            foreach (string cmp in DottedClassName.Split('.'))
+            foreach (string segment in DottedClassName.Split('.'))
             {
                 EATreeNode node = (EATreeNode)ret.FirstNode;
 
                 for (; node != null; node = (EATreeNode)node.NextNode)
                 {
                     // Compare Case insensitive
-                    if (string.Compare(node.Text, cmp, StringComparison.OrdinalIgnoreCase) == 0)
+                    if (string.Compare(node.Text, segment, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         break;
                     }
@@ -2055,8 +2055,8 @@ namespace Vsip.VSIntegrate
                 TreeNode node = TreeNode.FromHandle(this, info.hItem);
                 if (node != null)
                 {
-                    EATreeNode eATreeNode = (EATreeNode)node;
-                    if (eATreeNode != null && !eATreeNode.m_bIsLoaded)
+                    EATreeNode eaNode = (EATreeNode)node;
+                    if (eaNode != null && !eaNode.m_bIsLoaded)
                     {
                         // A node whose children have not been fetched reports one child. The tree
                         // then draws an expand button, and the real children can be loaded when
