@@ -759,7 +759,7 @@ namespace Vsip.VSIntegrate
 
                     IVsClassView ivsCV = (IVsClassView)VSIntegrate.thePackage.GetAService(typeof(IVsClassView));
 
-                    int hrCV = ivsCV.NavigateTo(pObjInfo, (uint)0);
+                    int hrCV = ivsCV.NavigateTo(pObjInfo, 0);
 
                     return (hrCV == 0);
                 }
@@ -872,7 +872,7 @@ namespace Vsip.VSIntegrate
 
                     IVsObjBrowser ivsOB = (IVsObjBrowser)VSIntegrate.thePackage.GetAService(typeof(IVsObjBrowser));
 
-                    ivsOB.NavigateTo(pObjInfo, (uint)0);
+                    ivsOB.NavigateTo(pObjInfo, 0);
 
                     return true;
                 }
@@ -888,7 +888,7 @@ namespace Vsip.VSIntegrate
         {
             try
             {
-                VSIntegrate.theDTE.Windows.Item((object)EnvDTE.Constants.vsWindowKindClassView).Activate();
+                VSIntegrate.theDTE.Windows.Item(EnvDTE.Constants.vsWindowKindClassView).Activate();
                 UIHierarchy classViewTree = (UIHierarchy)VSIntegrate.theDTE.ActiveWindow.Object;
 
                 if (classViewTree != null)
@@ -1608,7 +1608,7 @@ namespace Vsip.VSIntegrate
 
                         cross_cmd = "CodeCommand={cmd=ImportDir;path=" + projFilePath + ";language=" + language + ";id=";
                         cross_cmd = cross_cmd + n.EANodeID.ToString();
-                        IntPtr parentHwnd = (IntPtr)((EnvDTE.DTE)VSIntegrate.theDTE.Application).MainWindow.HWnd;
+                        IntPtr parentHwnd = VSIntegrate.theDTE.Application.MainWindow.HWnd;
                         cross_cmd = cross_cmd + ";hwnd=" + parentHwnd.ToString() + ";}";
 
                         ExecuteCommand(VSIntegrate.thePackage.GetBaseURL() + cross_cmd, n, false);
@@ -1674,7 +1674,7 @@ namespace Vsip.VSIntegrate
                 return;
             }
 
-            IntPtr parentHwnd = (IntPtr)((EnvDTE.DTE)VSIntegrate.theDTE.Application).MainWindow.HWnd;
+            IntPtr parentHwnd = VSIntegrate.theDTE.Application.MainWindow.HWnd;
 
             string cross_cmd;
 
