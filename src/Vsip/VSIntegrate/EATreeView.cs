@@ -18,6 +18,7 @@ using Vsip.VSIntegrate;
 
 using EA;
 
+using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 
 using Microsoft.VisualStudio.Shell;
@@ -761,7 +762,7 @@ namespace Vsip.VSIntegrate
 
                     int hrCV = ivsCV.NavigateTo(pObjInfo, 0);
 
-                    return (hrCV == 0);
+                    return (hrCV == VSConstants.S_OK);
                 }
             }
             catch (Exception EG)
