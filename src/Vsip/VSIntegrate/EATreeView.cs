@@ -895,8 +895,7 @@ namespace Vsip.VSIntegrate
                 if (classViewTree != null)
                 {
                     // This searches for the selected node, not the node argument.
-                    UIHierarchyItem selectedItem = ((EATreeNode)SelectedNode).FindClassViewEntry(classViewTree);
-                    return selectedItem;
+                    return ((EATreeNode)SelectedNode).FindClassViewEntry(classViewTree);
                 }
             }
             catch (Exception E)
@@ -1188,9 +1187,7 @@ namespace Vsip.VSIntegrate
 
                 // Item(1) is the solution node. A folder name picks one child below it, and only
                 // that level is searched, with no recursion.
-                UIHierarchyItem items = solutionTree.UIHierarchyItems.Item(1);
-
-                UIHierarchyItem folderItem = items;
+                UIHierarchyItem folderItem = solutionTree.UIHierarchyItems.Item(1);
 
                 if (!string.IsNullOrEmpty(folder))
                 {
