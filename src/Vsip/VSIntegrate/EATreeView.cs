@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data;
 using System.Drawing;
-using System.Diagnostics;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
@@ -12,11 +10,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 
 using EnvDTE;
-using EnvDTE80;
-
-using Vsip.VSIntegrate;
-
-using EA;
 
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
