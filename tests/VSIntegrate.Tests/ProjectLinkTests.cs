@@ -81,7 +81,7 @@ namespace VSIntegrate.Tests
                 Assert.Equal(new[] { "29", added.EANodeID.ToString() }, requests.Select(r => r["id"]));
                 Assert.Equal("CSharp", requests[1]["language"]);
                 Assert.Contains(Path.Combine(session.Folder, "Sample", "Customer.cs"), requests[1]["path"].Split('*'));
-                Assert.True(added.m_Namespace);
+                Assert.True(added.m_bIsNamespace);
                 Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(link), added.m_Guid + ".xml")));
             }
         }

@@ -869,7 +869,7 @@ namespace Vsip.VSIntegrate
 
                                     if (bRes)
                                     {
-                                        nodeChild.m_Namespace = true;
+                                        nodeChild.m_bIsNamespace = true;
                                         if (dictVSProjects.ContainsKey(vsPkg.m_Project.UniqueName))
                                         {
                                             if (dictVSProjects[vsPkg.m_Project.UniqueName].CreateConnection(nodeChild.m_Guid))

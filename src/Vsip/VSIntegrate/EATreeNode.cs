@@ -72,7 +72,7 @@ namespace Vsip.VSIntegrate
         #endregion
 
         NodeID      m_NodeID;
-        public bool m_Namespace = false;
+        public bool m_bIsNamespace = false;
         internal string m_Guid;   //  element guid (for items and diagrams)
         private string m_strOrigName = "";
         /// <summary>
@@ -123,7 +123,7 @@ namespace Vsip.VSIntegrate
 
                 // A namespace node resets the path to empty, so the ID starts below the nearest
                 // namespace node.
-                if (m_Namespace)
+                if (m_bIsNamespace)
                     return "";
                 else
                     return ((EATreeNode)Parent).GetCodeID() + IDPart;
@@ -155,7 +155,7 @@ namespace Vsip.VSIntegrate
                         case EATreeNode.EnumNodeType.ntViewNode:
                         case EATreeNode.EnumNodeType.ntPackageNode:
 
-                            if (ThisNode.m_Namespace == true)
+                            if (ThisNode.m_bIsNamespace == true)
                                 FoundNamespace = true;
                             else if (string.IsNullOrEmpty(Namespace))
                                 Namespace = ThisNode.Text;
@@ -302,7 +302,7 @@ namespace Vsip.VSIntegrate
 
             // Text is prepended up to the nearest namespace node. The result keeps a trailing dot
             // when the node itself added no name.
-            while ((Node != null)  && (Node.m_Namespace == false))
+            while ((Node != null)  && (Node.m_bIsNamespace == false))
             {
                 if (bSkip == false)
                     Namespace = Node.Text + "." + Namespace;
@@ -357,7 +357,7 @@ namespace Vsip.VSIntegrate
         {
             EATreeNode Node = this;
 
-            while ((Node != null) && (Node.m_Namespace == false))
+            while ((Node != null) && (Node.m_bIsNamespace == false))
                 Node = (EATreeNode)Node.Parent;
 
             return Node;

@@ -198,7 +198,7 @@ namespace Vsip.VSIntegrate
                 newNode.m_Guid = SourceNode.GetAttribute("GUID");
 
                 newNode.SelectedImageIndex = newNode.ImageIndex;
-                newNode.m_Namespace = SourceNode.GetAttribute("IsNamespace") == "1";
+                newNode.m_bIsNamespace = SourceNode.GetAttribute("IsNamespace") == "1";
 
                 // A repeated type and id pair replaces the earlier entry, so the lookup always
                 // points at the node added most recently.
@@ -224,7 +224,7 @@ namespace Vsip.VSIntegrate
 
                 // A namespace node gets overlay 9 when its connected project is linked to this
                 // exact package GUID. Otherwise it gets overlay 10.
-                if (newNode.m_Namespace) // No package
+                if (newNode.m_bIsNamespace) // No package
                 {
                     VSProject proj = newNode.GetConnectedVSProject();
 
@@ -1837,9 +1837,9 @@ namespace Vsip.VSIntegrate
                     n.SelectedImageIndex = n.ImageIndex;
                     n.m_Guid = x.GetAttribute("GUID");
 
-                    n.m_Namespace = x.GetAttribute("IsNamespace") == "1";
+                    n.m_bIsNamespace = x.GetAttribute("IsNamespace") == "1";
 
-                    if (n.m_Namespace)
+                    if (n.m_bIsNamespace)
                     {
                         VSProject proj = n.GetConnectedVSProject();
 
