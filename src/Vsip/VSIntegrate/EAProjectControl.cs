@@ -866,7 +866,7 @@ namespace Vsip.VSIntegrate
 
                                     if (bRes)
                                     {
-                                        nodeChild.m_Namespace = true;
+                                        nodeChild.m_bIsNamespace = true;
                                         if (dictVSProjects.ContainsKey(vsProj.m_Project.UniqueName))
                                         {
                                             if (dictVSProjects[vsProj.m_Project.UniqueName].CreateConnection(nodeChild.m_Guid))

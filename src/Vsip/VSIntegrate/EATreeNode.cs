@@ -2,9 +2,7 @@
 
 using System;
 using System.Windows.Forms;
-using EA;
 using EnvDTE;
-using VSLangProj;
 using System.Runtime.InteropServices;
 
 
@@ -74,7 +72,7 @@ namespace Vsip.VSIntegrate
         #endregion
 
         NodeID      m_NodeID;
-        public bool m_Namespace = false;
+        public bool m_bIsNamespace = false;
         internal string m_Guid;   //  element guid (for items and diagrams)
         private string m_strOrigName = "";
         /// <summary>
@@ -118,17 +116,17 @@ namespace Vsip.VSIntegrate
             {
                 // Builds a type marker plus name, e.g. '#' + "Foo" gives "#Foo". Ancestors' parts
                 // are prepended by recursion.
-                string CType = this.GetTypeChar() + ElementName;
+                string IDPart = this.GetTypeChar() + ElementName;
 
                 // The root node has no parent and adds nothing, so the recursion ends there.
                 if (this.Parent == null) return "";
 
                 // A namespace node resets the path to empty, so the ID starts below the nearest
                 // namespace node.
-                if (m_Namespace)
+                if (m_bIsNamespace)
                     return "";
                 else
-                    return ((EATreeNode)Parent).GetCodeID() + CType;
+                    return ((EATreeNode)Parent).GetCodeID() + IDPart;
             }
             catch (Exception ex)
             {
@@ -157,7 +155,7 @@ namespace Vsip.VSIntegrate
                         case EATreeNode.EnumNodeType.ntViewNode:
                         case EATreeNode.EnumNodeType.ntPackageNode:
 
-                            if (ThisNode.m_Namespace == true)
+                            if (ThisNode.m_bIsNamespace == true)
                                 FoundNamespace = true;
                             else if (string.IsNullOrEmpty(Namespace))
                                 Namespace = ThisNode.Text;
@@ -221,17 +219,17 @@ namespace Vsip.VSIntegrate
                         if (EANodeType == EATreeNode.EnumNodeType.ntOpNode)
                         {
                             bool bAddType = true;
-                            EA.Method ops = VSIntegrate.theEARepository.GetMethodByGuid(m_Guid);
+                            EA.Method method = VSIntegrate.theEARepository.GetMethodByGuid(m_Guid);
 
-                            if (ops != null)
+                            if (method != null)
                             {
-                                if (string.IsNullOrEmpty(ops.ReturnType))
+                                if (string.IsNullOrEmpty(method.ReturnType))
                                     bAddType = false;
 
                                 // A VB function gets its return type appended, e.g. "Calc() As
                                 // Integer". This is skipped when the return type is empty.
                                 if (bAddType == true)
-                                    CodeMember = CodeMember + " As " + ops.ReturnType;
+                                    CodeMember = CodeMember + " As " + method.ReturnType;
                             }
                         }
 
@@ -304,7 +302,7 @@ namespace Vsip.VSIntegrate
 
             // Text is prepended up to the nearest namespace node. The result keeps a trailing dot
             // when the node itself added no name.
-            while ((Node != null)  && (Node.m_Namespace == false))
+            while ((Node != null)  && (Node.m_bIsNamespace == false))
             {
                 if (bSkip == false)
                     Namespace = Node.Text + "." + Namespace;
@@ -359,7 +357,7 @@ namespace Vsip.VSIntegrate
         {
             EATreeNode Node = this;
 
-            while ((Node != null) && (Node.m_Namespace == false))
+            while ((Node != null) && (Node.m_bIsNamespace == false))
                 Node = (EATreeNode)Node.Parent;
 
             return Node;
@@ -385,7 +383,7 @@ namespace Vsip.VSIntegrate
             
             // The item must already have a native handle, because this.Handle and TreeView.Handle
             // are used directly.
-            SendMessage(this.TreeView.Handle, TVM_SETITEM, (uint)0, ref tvi);
+            SendMessage(this.TreeView.Handle, TVM_SETITEM, 0, ref tvi);
         }
 
         internal void SetPackageItemFlags()
@@ -402,7 +400,7 @@ namespace Vsip.VSIntegrate
             else
                 tvi.cChildren = I_CHILDRENCALLBACK;
 
-            SendMessage(this.TreeView.Handle, TVM_SETITEM, (uint)0, ref tvi);
+            SendMessage(this.TreeView.Handle, TVM_SETITEM, 0, ref tvi);
         }
     } // EA TreeNode Class
 } // namespace Vsip.VSIntegrate

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data;
 using System.Drawing;
-using System.Diagnostics;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
@@ -12,12 +10,8 @@ using System.IO;
 using System.Runtime.InteropServices;
 
 using EnvDTE;
-using EnvDTE80;
 
-using Vsip.VSIntegrate;
-
-using EA;
-
+using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 
 using Microsoft.VisualStudio.Shell;
@@ -80,7 +74,7 @@ namespace Vsip.VSIntegrate
         }
 
         [StructLayout(LayoutKind.Sequential)]
-        private struct NMLVDISPINFO
+        private struct NMTVDISPINFO
         {
             public UInt32 hwndFrom;
             public UInt32 idFrom;
@@ -177,7 +171,7 @@ namespace Vsip.VSIntegrate
         /// attributes. If any is missing or not a number, Convert throws, and the catch stops this
         /// node and its whole subtree.
         /// </summary>
-        private void AddItToTree(XmlElement SourceNode, TreeNodeCollection Nodes)
+        private void AddItToTree(XmlElement SourceNode, TreeNodeCollection ParentNodes)
         {
             try
             {
@@ -204,7 +198,7 @@ namespace Vsip.VSIntegrate
                 newNode.m_Guid = SourceNode.GetAttribute("GUID");
 
                 newNode.SelectedImageIndex = newNode.ImageIndex;
-                newNode.m_Namespace = SourceNode.GetAttribute("IsNamespace") == "1";
+                newNode.m_bIsNamespace = SourceNode.GetAttribute("IsNamespace") == "1";
 
                 // A repeated type and id pair replaces the earlier entry, so the lookup always
                 // points at the node added most recently.
@@ -219,7 +213,7 @@ namespace Vsip.VSIntegrate
 
                 // The node is added to its collection before children are built, so Parent is
                 // already set when a child checks it further down.
-                Nodes.Add(newNode);
+                ParentNodes.Add(newNode);
 
                 UInt32 status = Convert.ToUInt32(SourceNode.GetAttribute("Status"));
 
@@ -230,7 +224,7 @@ namespace Vsip.VSIntegrate
 
                 // A namespace node gets overlay 9 when its connected project is linked to this
                 // exact package GUID. Otherwise it gets overlay 10.
-                if (newNode.m_Namespace) // No package
+                if (newNode.m_bIsNamespace) // No package
                 {
                     VSProject proj = newNode.GetConnectedVSProject();
 
@@ -637,7 +631,7 @@ namespace Vsip.VSIntegrate
         /// It returns false when nothing matches, and every failure is logged as a warning rather
         /// than thrown.
         /// </summary>
-        private bool GetVSWindowFromPoint(System.Drawing.Point e, out EnvDTE.Window wTarget, out string windowName, out IntPtr hWnd)
+        private bool GetVSWindowFromPoint(System.Drawing.Point ptClient, out EnvDTE.Window wTarget, out string windowName, out IntPtr hWnd)
         {
             wTarget = null;
             windowName = "";
@@ -645,7 +639,7 @@ namespace Vsip.VSIntegrate
 
             try
             {
-                System.Drawing.Point ptScreen = new System.Drawing.Point(e.X, e.Y);
+                System.Drawing.Point ptScreen = new System.Drawing.Point(ptClient.X, ptClient.Y);
                 ptScreen = PointToScreen(ptScreen);
 
                 IntPtr hwnd = WindowFromPoint(new POINT { X = ptScreen.X, Y = ptScreen.Y });
@@ -759,9 +753,9 @@ namespace Vsip.VSIntegrate
 
                     IVsClassView ivsCV = (IVsClassView)VSIntegrate.thePackage.GetAService(typeof(IVsClassView));
 
-                    int hrCV = ivsCV.NavigateTo(pObjInfo, (uint)0);
+                    int hrCV = ivsCV.NavigateTo(pObjInfo, 0);
 
-                    return (hrCV == 0);
+                    return (hrCV == VSConstants.S_OK);
                 }
             }
             catch (Exception EG)
@@ -872,7 +866,7 @@ namespace Vsip.VSIntegrate
 
                     IVsObjBrowser ivsOB = (IVsObjBrowser)VSIntegrate.thePackage.GetAService(typeof(IVsObjBrowser));
 
-                    ivsOB.NavigateTo(pObjInfo, (uint)0);
+                    ivsOB.NavigateTo(pObjInfo, 0);
 
                     return true;
                 }
@@ -888,14 +882,13 @@ namespace Vsip.VSIntegrate
         {
             try
             {
-                VSIntegrate.theDTE.Windows.Item((object)EnvDTE.Constants.vsWindowKindClassView).Activate();
+                VSIntegrate.theDTE.Windows.Item(EnvDTE.Constants.vsWindowKindClassView).Activate();
                 UIHierarchy classViewTree = (UIHierarchy)VSIntegrate.theDTE.ActiveWindow.Object;
 
                 if (classViewTree != null)
                 {
                     // This searches for the selected node, not the node argument.
-                    UIHierarchyItem selectedItem = ((EATreeNode)SelectedNode).FindClassViewEntry(classViewTree);
-                    return selectedItem;
+                    return ((EATreeNode)SelectedNode).FindClassViewEntry(classViewTree);
                 }
             }
             catch (Exception E)
@@ -934,11 +927,11 @@ namespace Vsip.VSIntegrate
                 List<object> results = new List<object>();
 
                 // Add classes from any files that are selected
-                foreach (SelectedItem i in VSIntegrate.theDTE.SelectedItems)
+                foreach (SelectedItem item in VSIntegrate.theDTE.SelectedItems)
                 {
-                    if (i.ProjectItem != null && i.ProjectItem.FileCodeModel != null)
+                    if (item.ProjectItem != null && item.ProjectItem.FileCodeModel != null)
                     {
-                        AddClasses(choices, results, i.ProjectItem.FileCodeModel, contains);
+                        AddClasses(choices, results, item.ProjectItem.FileCodeModel, contains);
                     }
                 }
 
@@ -1140,14 +1133,14 @@ namespace Vsip.VSIntegrate
 
             EA.Element currentElement = null;
 
-            string fileName;
+            string className;
 
             try
             {
                 // C++ full names use "::" as the separator, so they are converted to the dotted
                 // form the model search uses.
-                fileName = c.FullName.Replace("::", ".");
-                currentElement = Utils.FindObject(EACurrentPackage, fileName, c.ProjectItem.get_FileNames(1)) as EA.Element;
+                className = c.FullName.Replace("::", ".");
+                currentElement = Utils.FindObject(EACurrentPackage, className, c.ProjectItem.get_FileNames(1)) as EA.Element;
             }
             catch (Exception)
             {
@@ -1178,18 +1171,16 @@ namespace Vsip.VSIntegrate
             }
         }
 
-        public bool SelectInSolutionView(string str, string folder, bool bBySuffixOnly)
+        public bool SelectInSolutionView(string strFileName, string folder, bool bBySuffixOnly)
         {
             try
             {
                 VSIntegrate.theDTE.Windows.Item(EnvDTE.Constants.vsWindowKindSolutionExplorer).Activate();
-                UIHierarchy soluctionTree = (UIHierarchy)VSIntegrate.theDTE.ActiveWindow.Object;
+                UIHierarchy solutionTree = (UIHierarchy)VSIntegrate.theDTE.ActiveWindow.Object;
 
                 // Item(1) is the solution node. A folder name picks one child below it, and only
                 // that level is searched, with no recursion.
-                UIHierarchyItem items = soluctionTree.UIHierarchyItems.Item(1);
-
-                UIHierarchyItem folderItem = items;
+                UIHierarchyItem folderItem = solutionTree.UIHierarchyItems.Item(1);
 
                 if (!string.IsNullOrEmpty(folder))
                 {
@@ -1199,7 +1190,7 @@ namespace Vsip.VSIntegrate
                 foreach (UIHierarchyItem hierItem in folderItem.UIHierarchyItems)
                 {
                     // If the suffix is all that matters
-                    if (bBySuffixOnly && hierItem.Name.EndsWith(str, StringComparison.OrdinalIgnoreCase))
+                    if (bBySuffixOnly && hierItem.Name.EndsWith(strFileName, StringComparison.OrdinalIgnoreCase))
                     {
                         hierItem.Select(vsUISelectionType.vsUISelectionTypeSelect);
                         return true;
@@ -1207,7 +1198,7 @@ namespace Vsip.VSIntegrate
 
                     // We need a case-insensitive compare here, as user input variables can differ in case to actual
                     // file name. MethodFileName != methodFileName
-                    if (hierItem.Name.Equals(str, StringComparison.OrdinalIgnoreCase))
+                    if (hierItem.Name.Equals(strFileName, StringComparison.OrdinalIgnoreCase))
                     {
                         hierItem.Select(vsUISelectionType.vsUISelectionTypeSelect);
                         return true;
@@ -1336,7 +1327,7 @@ namespace Vsip.VSIntegrate
         /// These replacements run before the placeholders are filled in, and so they do not touch
         /// the '#' marks of the placeholders.
         /// </summary>
-        internal void RefreshSingleFile(string strFileName, string strPkgId, string strLang, int nShowProgres)
+        internal void RefreshSingleFile(string strFileName, string strPkgId, string strLang, int nShowProgress)
         {
             try
             {
@@ -1349,7 +1340,7 @@ namespace Vsip.VSIntegrate
                 cross_cmd = cross_cmd.Replace("#id#", strPkgId);
                 strLang = strLang.Replace("#", "Sharp");
                 cross_cmd = cross_cmd.Replace("#language#", strLang);
-                cross_cmd = cross_cmd.Replace("#PROGRESS#", nShowProgres.ToString());
+                cross_cmd = cross_cmd.Replace("#PROGRESS#", nShowProgress.ToString());
 
                 ExecuteCommand(VSIntegrate.thePackage.GetBaseURL() + cross_cmd, (EATreeNode)SelectedNode, true);
             }
@@ -1608,7 +1599,7 @@ namespace Vsip.VSIntegrate
 
                         cross_cmd = "CodeCommand={cmd=ImportDir;path=" + projFilePath + ";language=" + language + ";id=";
                         cross_cmd = cross_cmd + n.EANodeID.ToString();
-                        IntPtr parentHwnd = (IntPtr)((EnvDTE.DTE)VSIntegrate.theDTE.Application).MainWindow.HWnd;
+                        IntPtr parentHwnd = VSIntegrate.theDTE.Application.MainWindow.HWnd;
                         cross_cmd = cross_cmd + ";hwnd=" + parentHwnd.ToString() + ";}";
 
                         ExecuteCommand(VSIntegrate.thePackage.GetBaseURL() + cross_cmd, n, false);
@@ -1674,7 +1665,7 @@ namespace Vsip.VSIntegrate
                 return;
             }
 
-            IntPtr parentHwnd = (IntPtr)((EnvDTE.DTE)VSIntegrate.theDTE.Application).MainWindow.HWnd;
+            IntPtr parentHwnd = VSIntegrate.theDTE.Application.MainWindow.HWnd;
 
             string cross_cmd;
 
@@ -1846,9 +1837,9 @@ namespace Vsip.VSIntegrate
                     n.SelectedImageIndex = n.ImageIndex;
                     n.m_Guid = x.GetAttribute("GUID");
 
-                    n.m_Namespace = x.GetAttribute("IsNamespace") == "1";
+                    n.m_bIsNamespace = x.GetAttribute("IsNamespace") == "1";
 
-                    if (n.m_Namespace)
+                    if (n.m_bIsNamespace)
                     {
                         VSProject proj = n.GetConnectedVSProject();
 
@@ -1866,19 +1857,19 @@ namespace Vsip.VSIntegrate
 
                     if (bLookingInOpNode && !string.IsNullOrEmpty(OriginalName))
                     {
-                        EATreeNode e = (EATreeNode)n.FirstNode;
+                        EATreeNode child = (EATreeNode)n.FirstNode;
 
-                        for (; e != null; e = (EATreeNode)e.NextNode)
+                        for (; child != null; child = (EATreeNode)child.NextNode)
                         {
-                            if (e.Text == OriginalName)
+                            if (child.Text == OriginalName)
                             {
                                 break;
                             }
                         }
 
-                        if (e != null)
+                        if (child != null)
                         {
-                            SelectedNode = e;
+                            SelectedNode = child;
                         }
                     }
                     // The expansion list only has to last for this one refresh.
@@ -1978,14 +1969,14 @@ namespace Vsip.VSIntegrate
             EATreeNode ret = n;
 
             // Walk the tree...
-            foreach (string cmp in DottedClassName.Split('.'))
+            foreach (string segment in DottedClassName.Split('.'))
             {
                 EATreeNode node = (EATreeNode)ret.FirstNode;
 
                 for (; node != null; node = (EATreeNode)node.NextNode)
                 {
                     // Compare Case insensitive
-                    if (string.Compare(node.Text, cmp, StringComparison.OrdinalIgnoreCase) == 0)
+                    if (string.Compare(node.Text, segment, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         break;
                     }
@@ -2007,7 +1998,7 @@ namespace Vsip.VSIntegrate
         protected override void WndProc(ref Message m)
         {
             NMHDR h;
-            bool bCallBase = false;
+            bool bHandled = false;
             try
             {
                 switch (m.Msg)
@@ -2027,12 +2018,12 @@ namespace Vsip.VSIntegrate
                                 // child count written by OnDispInfoNotification is not
                                 // overwritten. Any exception here is swallowed, and in that case
                                 // the base handler never runs for the message.
-                                bCallBase = true;
+                                bHandled = true;
                                 break;
                         }
                         break;
                 }
-                if (!bCallBase)
+                if (!bHandled)
                 {
                     base.WndProc(ref m);
                 }
@@ -2045,18 +2036,18 @@ namespace Vsip.VSIntegrate
 
         private void OnDispInfoNotification(ref Message m)
         {
-            // The lParam is read with the NMLVDISPINFO layout, which puts the item handle straight
+            // The lParam is read with the NMTVDISPINFO layout, which puts the item handle straight
             // after the header. The mask is compared for equality, so a request that asks for more
             // fields than the child flag alone is left untouched.
-            NMLVDISPINFO info = (NMLVDISPINFO)System.Runtime.InteropServices.Marshal.PtrToStructure(m.LParam, typeof(NMLVDISPINFO));
+            NMTVDISPINFO info = (NMTVDISPINFO)System.Runtime.InteropServices.Marshal.PtrToStructure(m.LParam, typeof(NMTVDISPINFO));
             if (info.mask == TVIF_CHILDREN)
             {
                 // Update the Specific Item. 
                 TreeNode node = TreeNode.FromHandle(this, info.hItem);
                 if (node != null)
                 {
-                    EATreeNode eATreeNode = (EATreeNode)node;
-                    if (eATreeNode != null && !eATreeNode.m_bIsLoaded)
+                    EATreeNode eaNode = (EATreeNode)node;
+                    if (eaNode != null && !eaNode.m_bIsLoaded)
                     {
                         // A node whose children have not been fetched reports one child. The tree
                         // then draws an expand button, and the real children can be loaded when
