@@ -1,12 +1,9 @@
 using System;
 using System.Windows.Forms;
-using System.Drawing;
 using System.Xml;
-using EA;
 using System.Runtime.CompilerServices;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using System.Runtime.InteropServices;
-using System.Collections.Generic;
 
 
 namespace VSIntegrateTS

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -10,7 +9,6 @@ using System.Reflection;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using System.Xml;
 using System.Threading;
-using System.Runtime.ExceptionServices;
 using System.Security;
 
 using Vsip.VSIntegrate;

@@ -3,11 +3,9 @@ namespace VSIntegrateTS
     using System;
     using System.Collections;
     using System.ComponentModel;
-    using System.Drawing;
     using System.Runtime.InteropServices;
     using System.Windows.Forms;
     using Microsoft.TeamFoundation.WorkItemTracking.Client;
-    using Microsoft.VisualStudio.Shell;
 
     [ComVisible(false)]
     public class TFSQuerySelect : Form
