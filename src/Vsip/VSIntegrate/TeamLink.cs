@@ -632,13 +632,13 @@ namespace Vsip.VSIntegrate
                 // back to the default entry. The metatype is put straight into the XPath, so a
                 // quote in it breaks the query.
                 string strXMLPath = @"/XML/MappingConfig[@ea_type=""" + ele.MetaType + @"""]";
-                System.Xml.XmlNode nMapType = m_xmlDoc.SelectSingleNode(strXMLPath);
-                if (nMapType == null || nMapType.ChildNodes.Count == 0)
+                System.Xml.XmlNode nodeMapType = m_xmlDoc.SelectSingleNode(strXMLPath);
+                if (nodeMapType == null || nodeMapType.ChildNodes.Count == 0)
                 {
-                    nMapType = m_xmlDoc.SelectSingleNode(@"/XML/MappingConfig[@wi_type=""ea_default_wi""]");
+                    nodeMapType = m_xmlDoc.SelectSingleNode(@"/XML/MappingConfig[@wi_type=""ea_default_wi""]");
                 }
 
-                if (nMapType == null)
+                if (nodeMapType == null)
                 {
                     System.Windows.Forms.MessageBox.Show(VSIntegrateTS.Properties.Resources.INVALID_XML_DATA,
                             VSIntegrateTS.Properties.Resources.INVALID_XML_DATA,
@@ -646,10 +646,10 @@ namespace Vsip.VSIntegrate
                     return;
                 }
 
-                System.Xml.XmlNode nWI_Type = nMapType.Attributes.GetNamedItem("wi_type");
-                if (nWI_Type != null)
+                System.Xml.XmlNode nodeWIType = nodeMapType.Attributes.GetNamedItem("wi_type");
+                if (nodeWIType != null)
                 {
-                    string strWIType = nWI_Type.Value;
+                    string strWIType = nodeWIType.Value;
                     if (string.IsNullOrEmpty(strWIType))
                     {
                         // Both an empty type and the default placeholder create a Bug.
