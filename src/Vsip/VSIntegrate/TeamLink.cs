@@ -508,9 +508,7 @@ namespace Vsip.VSIntegrate
             {
                 // Throws NullReferenceException, which the catch turns into null, when the store
                 // has not been loaded.
-                WorkItem item = m_WorkItemStore.GetWorkItem(WorkItemID);
-                return item;
-                
+                return m_WorkItemStore.GetWorkItem(WorkItemID);
             }
             catch
             {
@@ -736,7 +734,6 @@ namespace Vsip.VSIntegrate
                     EA.TaggedValue tg = null;
                     foreach (string item in query.m_arySelQueries)
                     {
-                        tg = null;
                         tg = ele.TaggedValues.AddNew("TeamSystemStoredQuery", "") as EA.TaggedValue;
                         tg.Value = item;
                         tg.Update();
@@ -796,7 +793,6 @@ namespace Vsip.VSIntegrate
                     EA.TaggedValue tg = null;
                     foreach (string item in query.m_arySelQueries)
                     {
-                        tg = null;
                         tg = ele.TaggedValues.AddNew("TeamSystemStoredQuery", "") as EA.TaggedValue;
                         tg.Value = item;
                         tg.Update();
