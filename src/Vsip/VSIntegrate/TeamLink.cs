@@ -914,13 +914,13 @@ namespace Vsip.VSIntegrate
         /// Removes every stored-query tagged value from the element so the current selection can be
         /// written back without duplicates.
         /// </summary>
-        private void ClearTaggedValues(EA.Element e)
+        private void ClearTaggedValues(EA.Element ele)
         {
             // Holds the positions of matching tagged values. The key is a short, so the element's
             // tagged value count is assumed to fit in that range.
             SortedList<short, short> arrDelete = new SortedList<short, short>();
             short nCount = 0;
-            foreach (EA.TaggedValue tg in e.TaggedValues)
+            foreach (EA.TaggedValue tg in ele.TaggedValues)
             {
                 // Matches the name in any letter case, while GetTaggedValueList matches it
                 // exactly, so differently cased entries are removed here but never listed there.
@@ -934,7 +934,7 @@ namespace Vsip.VSIntegrate
             {
                 // Indexes were collected in ascending order and are deleted from the highest down,
                 // so each deletion leaves the positions still waiting to be deleted unchanged.
-                e.TaggedValues.Delete(arrDelete.Keys[i]);
+                ele.TaggedValues.Delete(arrDelete.Keys[i]);
             }
         }
     }
