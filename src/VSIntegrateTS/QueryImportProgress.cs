@@ -328,13 +328,13 @@ namespace VSIntegrateTS
             ctrl.Invoke(d, new object[] { ctrl, val, null });
         }
         /// <summary>
-        /// propName must name a public parameterless void method, because it is bound as a
+        /// methodName must name a public parameterless void method, because it is bound as a
         /// CallMethodDelegate.
         /// </summary>
-        public void SetControlMethod(Control ctrl, string propName, object val)
+        public void SetControlMethod(Control ctrl, string methodName, object val)
         {
-            MethodInfo propertyInfo = ctrl.GetType().GetMethod(propName);
-            Delegate d = Delegate.CreateDelegate(typeof(CallMethodDelegate), ctrl, propertyInfo);                        
+            MethodInfo methodInfo = ctrl.GetType().GetMethod(methodName);
+            Delegate d = Delegate.CreateDelegate(typeof(CallMethodDelegate), ctrl, methodInfo);                        
             ctrl.Invoke(d);
         }
 
