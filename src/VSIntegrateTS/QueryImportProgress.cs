@@ -185,8 +185,8 @@ namespace VSIntegrateTS
                     // Only Notes may be set to an empty value, so clearing the description clears
                     // the notes. For every other field, an empty work item value leaves the
                     // element's current value unchanged.
-                    bool bEmptyFieldValues = strEAField == "Notes";
-                    bool bHasValue = SetFieldValue(nodeField, wi, ref strEleField, bEmptyFieldValues);
+                    bool bAllowBlank = strEAField == "Notes";
+                    bool bHasValue = GetFieldValue(nodeField, wi, ref strEleField, bAllowBlank);
                     if (bHasValue)
                     {
                         switch (strEAField)
@@ -275,7 +275,7 @@ namespace VSIntegrateTS
         
         // gets the field value from the drill down, we need to dig down into the myriad of possible
         // customised names
-        bool SetFieldValue(System.Xml.XmlNode nodeField, WorkItem wi, ref string strEleField, bool bAllowBlank)
+        bool GetFieldValue(System.Xml.XmlNode nodeField, WorkItem wi, ref string strEleField, bool bAllowBlank)
         {
             // The output is cleared first, so a false return never leaves a value from an earlier
             // mapping.
