@@ -487,8 +487,7 @@ namespace VSIntegrateTS
                                              
                                                 if (null != ele)
                                                 {
-                                                    EA.TaggedValue tg = null;
-                                                    tg = ele.TaggedValues.AddNew("TeamSystemWorkOrder", "") as EA.TaggedValue;
+                                                    EA.TaggedValue tg = ele.TaggedValues.AddNew("TeamSystemWorkOrder", "") as EA.TaggedValue;
                                                     tg.Value = wi.Id.ToString();
                                                     tg.Update();
                                                 }
@@ -500,9 +499,9 @@ namespace VSIntegrateTS
                                     }
 
                                 }
-                                catch(Exception creation)
+                                catch(Exception exc)
                                 {
-                                    Vsip.VSIntegrate.Exceptions.Error(creation);
+                                    Vsip.VSIntegrate.Exceptions.Error(exc);
                                 }
                             }
                         }
