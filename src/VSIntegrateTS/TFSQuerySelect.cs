@@ -42,17 +42,17 @@ namespace VSIntegrateTS
             }
             else
             {
-                ListViewItem item2 = this.lvQueries.Items.Add(queryItem.Name);
-                if (item2 != null)
+                ListViewItem lvItem = this.lvQueries.Items.Add(queryItem.Name);
+                if (lvItem != null)
                 {
                     // Sub-item 1 holds the query id; btnOK_Click reads it back from there.
-                    item2.SubItems.Add(queryItem.Id.ToString());
+                    lvItem.SubItems.Add(queryItem.Id.ToString());
                     // Pre-ticks queries whose id is already in m_arySelQueries, so callers must
                     // fill that list before the form loads. Ids are compared as strings, the same
                     // form that OK saves.
                     if (this.m_arySelQueries.Contains(queryItem.Id.ToString()))
                     {
-                        item2.Checked = true;
+                        lvItem.Checked = true;
                     }
                 }
             }
