@@ -61,9 +61,9 @@ namespace VSIntegrateTS
 			if (!string.IsNullOrEmpty(barMetatypes))
 			{
 				string[] availableMetatypeArray = barMetatypes.Split(',');
-				foreach (string str_baretype in availableMetatypeArray)
+				foreach (string str_metatype in availableMetatypeArray)
 				{
-					cbEaElement.Items.Add(str_baretype);
+					cbEaElement.Items.Add(str_metatype);
 				}
 				cbEaElement.SelectedIndex = 0;
 			}
@@ -97,9 +97,9 @@ namespace VSIntegrateTS
 			if (!string.IsNullOrEmpty(barStereotypes))
 			{
 				string[] availableStereotypeArray = barStereotypes.Split(',');
-				foreach (string str_baretype in availableStereotypeArray)
+				foreach (string str_stereotype in availableStereotypeArray)
 				{
-					cbEleStereotype.Items.Add(str_baretype);
+					cbEleStereotype.Items.Add(str_stereotype);
 				}
 			}
 			ConstructXmlDocument();
