@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Xml;
-using System.Runtime.CompilerServices;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using System.Runtime.InteropServices;
 

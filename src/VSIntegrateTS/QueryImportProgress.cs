@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using EA;
@@ -9,7 +7,6 @@ using System.Reflection;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using System.Xml;
 using System.Threading;
-using System.Security;
 
 using Vsip.VSIntegrate;
 

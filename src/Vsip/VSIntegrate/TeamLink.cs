@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Microsoft.VisualStudio.Shell;
 using EnvDTE80;
 using System.Runtime.InteropServices;
 using System.Collections;
