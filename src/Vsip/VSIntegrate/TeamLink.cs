@@ -356,13 +356,13 @@ namespace Vsip.VSIntegrate
                     {
                         // Starts as Cancel so that, when a project name is already set, no project
                         // dialog is shown and the dialog's selection is not applied.
-                        DialogResult dRes1 = System.Windows.Forms.DialogResult.Cancel;
+                        DialogResult dResProject = System.Windows.Forms.DialogResult.Cancel;
                         if (string.IsNullOrEmpty(m_ProjectName))
                         {
                             dlg.SetServerProjectName(m_TeamServerName, string.Empty);
-                            dRes1 = dlg.Prompt(strProjectMsg, true);
+                            dResProject = dlg.Prompt(strProjectMsg, true);
                         }
-                        if (dRes1 == DialogResult.OK)
+                        if (dResProject == DialogResult.OK)
                         {
                             if (dlg.SetDefault())
                             {
