@@ -475,9 +475,7 @@ namespace Vsip.VSIntegrate
             WorkItemType workItemType = m_Project.WorkItemTypes[WorkItemType];
 
             // create the new work item
-            WorkItem workItem = new WorkItem(workItemType);
-
-            return workItem;
+            return new WorkItem(workItemType);
         }
 
         public String[] WorkItemTypes()
