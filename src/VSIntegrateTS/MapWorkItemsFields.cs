@@ -1,12 +1,8 @@
 using System;
 using System.Windows.Forms;
-using System.Drawing;
 using System.Xml;
-using EA;
-using System.Runtime.CompilerServices;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using System.Runtime.InteropServices;
-using System.Collections.Generic;
 
 
 namespace VSIntegrateTS
@@ -64,9 +60,9 @@ namespace VSIntegrateTS
 			if (!string.IsNullOrEmpty(barMetatypes))
 			{
 				string[] availableMetatypeArray = barMetatypes.Split(',');
-				foreach (string str_baretype in availableMetatypeArray)
+				foreach (string str_metatype in availableMetatypeArray)
 				{
-					cbEaElement.Items.Add(str_baretype);
+					cbEaElement.Items.Add(str_metatype);
 				}
 				cbEaElement.SelectedIndex = 0;
 			}
@@ -100,9 +96,9 @@ namespace VSIntegrateTS
 			if (!string.IsNullOrEmpty(barStereotypes))
 			{
 				string[] availableStereotypeArray = barStereotypes.Split(',');
-				foreach (string str_baretype in availableStereotypeArray)
+				foreach (string str_stereotype in availableStereotypeArray)
 				{
-					cbEleStereotype.Items.Add(str_baretype);
+					cbEleStereotype.Items.Add(str_stereotype);
 				}
 			}
 			ConstructXmlDocument();

@@ -1,8 +1,5 @@
 using System;
 using System.Collections;
-using System.ComponentModel;
-using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using EA;
@@ -10,8 +7,6 @@ using System.Reflection;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using System.Xml;
 using System.Threading;
-using System.Runtime.ExceptionServices;
-using System.Security;
 
 using Vsip.VSIntegrate;
 
@@ -187,8 +182,8 @@ namespace VSIntegrateTS
                     // Only Notes may be set to an empty value, so clearing the description clears
                     // the notes. For every other field, an empty work item value leaves the
                     // element's current value unchanged.
-                    bool bEmptyFieldValues = strEAField == "Notes";
-                    bool bHasValue = SetFieldValue(nodeField, wi, ref strEleField, bEmptyFieldValues);
+                    bool bAllowBlank = strEAField == "Notes";
+                    bool bHasValue = GetFieldValue(nodeField, wi, ref strEleField, bAllowBlank);
                     if (bHasValue)
                     {
                         switch (strEAField)
@@ -277,7 +272,7 @@ namespace VSIntegrateTS
         
         // gets the field value from the drill down, we need to dig down into the myriad of possible
         // customised names
-        bool SetFieldValue(System.Xml.XmlNode nodeField, WorkItem wi, ref string strEleField, bool bAllowBlank)
+        bool GetFieldValue(System.Xml.XmlNode nodeField, WorkItem wi, ref string strEleField, bool bAllowBlank)
         {
             // The output is cleared first, so a false return never leaves a value from an earlier
             // mapping.
@@ -330,13 +325,13 @@ namespace VSIntegrateTS
             ctrl.Invoke(d, new object[] { ctrl, val, null });
         }
         /// <summary>
-        /// propName must name a public parameterless void method, because it is bound as a
+        /// methodName must name a public parameterless void method, because it is bound as a
         /// CallMethodDelegate.
         /// </summary>
-        public void SetControlMethod(Control ctrl, string propName, object val)
+        public void SetControlMethod(Control ctrl, string methodName, object val)
         {
-            MethodInfo propertyInfo = ctrl.GetType().GetMethod(propName);
-            Delegate d = Delegate.CreateDelegate(typeof(CallMethodDelegate), ctrl, propertyInfo);                        
+            MethodInfo methodInfo = ctrl.GetType().GetMethod(methodName);
+            Delegate d = Delegate.CreateDelegate(typeof(CallMethodDelegate), ctrl, methodInfo);                        
             ctrl.Invoke(d);
         }
 
@@ -489,8 +484,7 @@ namespace VSIntegrateTS
                                              
                                                 if (null != ele)
                                                 {
-                                                    EA.TaggedValue tg = null;
-                                                    tg = ele.TaggedValues.AddNew("TeamSystemWorkOrder", "") as EA.TaggedValue;
+                                                    EA.TaggedValue tg = ele.TaggedValues.AddNew("TeamSystemWorkOrder", "") as EA.TaggedValue;
                                                     tg.Value = wi.Id.ToString();
                                                     tg.Update();
                                                 }
@@ -502,9 +496,9 @@ namespace VSIntegrateTS
                                     }
 
                                 }
-                                catch(Exception creation)
+                                catch(Exception exc)
                                 {
-                                    Vsip.VSIntegrate.Exceptions.Error(creation);
+                                    Vsip.VSIntegrate.Exceptions.Error(exc);
                                 }
                             }
                         }

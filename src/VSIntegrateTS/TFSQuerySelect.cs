@@ -3,11 +3,9 @@ namespace VSIntegrateTS
     using System;
     using System.Collections;
     using System.ComponentModel;
-    using System.Drawing;
     using System.Runtime.InteropServices;
     using System.Windows.Forms;
     using Microsoft.TeamFoundation.WorkItemTracking.Client;
-    using Microsoft.VisualStudio.Shell;
 
     [ComVisible(false)]
     public class TFSQuerySelect : Form
@@ -44,17 +42,17 @@ namespace VSIntegrateTS
             }
             else
             {
-                ListViewItem item2 = this.lvQueries.Items.Add(queryItem.Name);
-                if (item2 != null)
+                ListViewItem lvItem = this.lvQueries.Items.Add(queryItem.Name);
+                if (lvItem != null)
                 {
                     // Sub-item 1 holds the query id; btnOK_Click reads it back from there.
-                    item2.SubItems.Add(queryItem.Id.ToString());
+                    lvItem.SubItems.Add(queryItem.Id.ToString());
                     // Pre-ticks queries whose id is already in m_arySelQueries, so callers must
                     // fill that list before the form loads. Ids are compared as strings, the same
                     // form that OK saves.
                     if (this.m_arySelQueries.Contains(queryItem.Id.ToString()))
                     {
-                        item2.Checked = true;
+                        lvItem.Checked = true;
                     }
                 }
             }

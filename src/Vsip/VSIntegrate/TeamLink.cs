@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Microsoft.VisualStudio.Shell.Interop;
-using Microsoft.VisualStudio.Shell;
 using EnvDTE80;
 using System.Runtime.InteropServices;
 using System.Collections;
@@ -358,13 +356,13 @@ namespace Vsip.VSIntegrate
                     {
                         // Starts as Cancel so that, when a project name is already set, no project
                         // dialog is shown and the dialog's selection is not applied.
-                        DialogResult dRes1 = System.Windows.Forms.DialogResult.Cancel;
+                        DialogResult dResProject = System.Windows.Forms.DialogResult.Cancel;
                         if (string.IsNullOrEmpty(m_ProjectName))
                         {
                             dlg.SetServerProjectName(m_TeamServerName, string.Empty);
-                            dRes1 = dlg.Prompt(strProjectMsg, true);
+                            dResProject = dlg.Prompt(strProjectMsg, true);
                         }
-                        if (dRes1 == DialogResult.OK)
+                        if (dResProject == DialogResult.OK)
                         {
                             if (dlg.SetDefault())
                             {
@@ -477,9 +475,7 @@ namespace Vsip.VSIntegrate
             WorkItemType workItemType = m_Project.WorkItemTypes[WorkItemType];
 
             // create the new work item
-            WorkItem workItem = new WorkItem(workItemType);
-
-            return workItem;
+            return new WorkItem(workItemType);
         }
 
         public String[] WorkItemTypes()
@@ -509,9 +505,7 @@ namespace Vsip.VSIntegrate
             {
                 // Throws NullReferenceException, which the catch turns into null, when the store
                 // has not been loaded.
-                WorkItem item = m_WorkItemStore.GetWorkItem(WorkItemID);
-                return item;
-                
+                return m_WorkItemStore.GetWorkItem(WorkItemID);
             }
             catch
             {
@@ -633,13 +627,13 @@ namespace Vsip.VSIntegrate
                 // back to the default entry. The metatype is put straight into the XPath, so a
                 // quote in it breaks the query.
                 string strXMLPath = @"/XML/MappingConfig[@ea_type=""" + ele.MetaType + @"""]";
-                System.Xml.XmlNode nMapType = m_xmlDoc.SelectSingleNode(strXMLPath);
-                if (nMapType == null || nMapType.ChildNodes.Count == 0)
+                System.Xml.XmlNode nodeMapType = m_xmlDoc.SelectSingleNode(strXMLPath);
+                if (nodeMapType == null || nodeMapType.ChildNodes.Count == 0)
                 {
-                    nMapType = m_xmlDoc.SelectSingleNode(@"/XML/MappingConfig[@wi_type=""ea_default_wi""]");
+                    nodeMapType = m_xmlDoc.SelectSingleNode(@"/XML/MappingConfig[@wi_type=""ea_default_wi""]");
                 }
 
-                if (nMapType == null)
+                if (nodeMapType == null)
                 {
                     System.Windows.Forms.MessageBox.Show(VSIntegrateTS.Properties.Resources.INVALID_XML_DATA,
                             VSIntegrateTS.Properties.Resources.INVALID_XML_DATA,
@@ -647,10 +641,10 @@ namespace Vsip.VSIntegrate
                     return;
                 }
 
-                System.Xml.XmlNode nWI_Type = nMapType.Attributes.GetNamedItem("wi_type");
-                if (nWI_Type != null)
+                System.Xml.XmlNode nodeWIType = nodeMapType.Attributes.GetNamedItem("wi_type");
+                if (nodeWIType != null)
                 {
-                    string strWIType = nWI_Type.Value;
+                    string strWIType = nodeWIType.Value;
                     if (string.IsNullOrEmpty(strWIType))
                     {
                         // Both an empty type and the default placeholder create a Bug.
@@ -737,7 +731,6 @@ namespace Vsip.VSIntegrate
                     EA.TaggedValue tg = null;
                     foreach (string item in query.m_arySelQueries)
                     {
-                        tg = null;
                         tg = ele.TaggedValues.AddNew("TeamSystemStoredQuery", "") as EA.TaggedValue;
                         tg.Value = item;
                         tg.Update();
@@ -797,7 +790,6 @@ namespace Vsip.VSIntegrate
                     EA.TaggedValue tg = null;
                     foreach (string item in query.m_arySelQueries)
                     {
-                        tg = null;
                         tg = ele.TaggedValues.AddNew("TeamSystemStoredQuery", "") as EA.TaggedValue;
                         tg.Value = item;
                         tg.Update();
@@ -919,13 +911,13 @@ namespace Vsip.VSIntegrate
         /// Removes every stored-query tagged value from the element so the current selection can be
         /// written back without duplicates.
         /// </summary>
-        private void ClearTaggedValues(EA.Element e)
+        private void ClearTaggedValues(EA.Element ele)
         {
             // Holds the positions of matching tagged values. The key is a short, so the element's
             // tagged value count is assumed to fit in that range.
             SortedList<short, short> arrDelete = new SortedList<short, short>();
             short nCount = 0;
-            foreach (EA.TaggedValue tg in e.TaggedValues)
+            foreach (EA.TaggedValue tg in ele.TaggedValues)
             {
                 // Matches the name in any letter case, while GetTaggedValueList matches it
                 // exactly, so differently cased entries are removed here but never listed there.
@@ -939,7 +931,7 @@ namespace Vsip.VSIntegrate
             {
                 // Indexes were collected in ascending order and are deleted from the highest down,
                 // so each deletion leaves the positions still waiting to be deleted unchanged.
-                e.TaggedValues.Delete(arrDelete.Keys[i]);
+                ele.TaggedValues.Delete(arrDelete.Keys[i]);
             }
         }
     }
