@@ -61,17 +61,17 @@ namespace Vsip.VSIntegrate
             {
                 if(EAEditDiagramView.m_thisObj.m_Control.axDiagramView1.IsModified)
                 {
-                    bool bAutoSave = true;
+                    bool bAskSaveDialog = true;
                     System.Windows.Forms.DialogResult dlgResult = System.Windows.Forms.DialogResult.Yes;
                     RegistryKey regKey = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Soltavex Systems\EA400\EA\OPTIONS");
                     if(regKey != null)
                     {
                         // DGM_AUTOSAVE equal to 0 means the user is asked. Any other value saves
                         // without a prompt, because dlgResult defaults to Yes.
-                        bAutoSave = (Convert.ToInt32(regKey.GetValue("DGM_AUTOSAVE", "0")) == 0);
+                        bAskSaveDialog = (Convert.ToInt32(regKey.GetValue("DGM_AUTOSAVE", "0")) == 0);
                         regKey.Close();
                     }
-                    if(bAutoSave)
+                    if(bAskSaveDialog)
                     {
                         dlgResult = System.Windows.Forms.MessageBox.Show(LanguageMap.DIAGRAM_MOD_SAVE, LanguageMap.SAVE_MODIFIED, MessageBoxButtons.YesNoCancel);
                     }
