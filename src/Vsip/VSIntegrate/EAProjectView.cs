@@ -48,7 +48,7 @@ namespace Vsip.VSIntegrate
                     IVsWindowFrame windowFrame = (IVsWindowFrame)Frame;
 
                     if (windowFrame != null)
-                        windowFrame.CloseFrame(0x10200u);
+                        windowFrame.CloseFrame((uint)__FRAMECLOSE.FRAMECLOSE_SaveIfDirty);
                 }
                 base.Dispose(disposing);
             }
