@@ -10,6 +10,7 @@ using EnvDTE80;
 
 using Microsoft.Win32;
 
+using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 
@@ -52,11 +53,10 @@ namespace Vsip.VSIntegrate
 						while (hierarchies.Next((uint)1, hs, out pceltRequested) == 0)
 						{
 							Guid pg;
-							// The item id and property ids are passed as raw numbers; the GUID
-							// read here becomes the dictionary key.
-							hs[0].GetGuidProperty(4294967294,-2059,out pg);
+							// The GUID read here becomes the dictionary key.
+							hs[0].GetGuidProperty((uint)VSConstants.VSITEMID.Root,(int)__VSHPROPID.VSHPROPID_ProjectIDGuid,out pg);
 							object pvar;
-							hs[0].GetProperty(4294967294,-2027,out pvar);
+							hs[0].GetProperty((uint)VSConstants.VSITEMID.Root,(int)__VSHPROPID.VSHPROPID_ExtObject,out pvar);
 							// A hierarchy whose property is not an EnvDTE Project is passed over,
 							// and the enumeration goes on.
 							Project p = pvar as Project;
