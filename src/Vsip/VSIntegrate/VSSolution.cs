@@ -32,8 +32,7 @@ namespace Vsip.VSIntegrate
 
 		internal void RefreshProjects()
 		{
-			uint pceltRequested = 0;
-			Guid g = Guid.Empty;
+			uint pceltFetched = 0;
 			Guid vGuid = System.Guid.Empty;
 			IEnumHierarchies hierarchies = null;
 			
@@ -50,7 +49,7 @@ namespace Vsip.VSIntegrate
 					{
 						// Next returns 0 only while it fetches the requested single item, so the
 						// loop ends on the first short fetch.
-						while (hierarchies.Next((uint)1, hs, out pceltRequested) == 0)
+						while (hierarchies.Next(1, hs, out pceltFetched) == 0)
 						{
 							Guid pg;
 							// The GUID read here becomes the dictionary key.
