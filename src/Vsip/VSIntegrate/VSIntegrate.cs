@@ -202,9 +202,9 @@ namespace Vsip.VSIntegrate
                     // The Team Foundation client is detected from either of two registry locations
                     // keyed by the running Visual Studio version; if neither exists, the work item
                     // window is never created.
-                    Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\DevDiv\vstf\Servicing\\" + ((EnvDTE.DTE)theDTE).Version + @"\TFC");
+                    Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\DevDiv\vstf\Servicing\\" + theDTE.Version + @"\TFC");
                     if (key == null)
-                        key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\" + ((EnvDTE.DTE)theDTE).Version + @"\InstalledProducts\Team Explorer");
+                        key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\" + theDTE.Version + @"\InstalledProducts\Team Explorer");
                     if (key != null)
                     {
                         key.Close();
@@ -659,7 +659,7 @@ namespace Vsip.VSIntegrate
                                 id.Type = EATreeNode.EnumNodeType.ntPackageNode;
                                 if (theTreeView.m_Lookup.ContainsKey(id))
                                 {
-                                    EATreeNode oTreeItem = (EATreeNode)theTreeView.m_Lookup[id];
+                                    EATreeNode oTreeItem = theTreeView.m_Lookup[id];
                                     // Image index 4 marks the package node in the model tree as no
                                     // longer connected to a project.
                                     oTreeItem.ImageIndex = 4;
@@ -803,7 +803,7 @@ namespace Vsip.VSIntegrate
                                     id.ID = modelpackage.PackageID;
                                     id.Type = EATreeNode.EnumNodeType.ntPackageNode;
                                     if (theTreeView.m_Lookup.ContainsKey(id))
-                                        theTreeView.SelectedNode = (TreeNode)theTreeView.m_Lookup[id];
+                                        theTreeView.SelectedNode = theTreeView.m_Lookup[id];
 
                                     string theName = ProjectItem.Name;
                                     try
@@ -1022,7 +1022,7 @@ namespace Vsip.VSIntegrate
                                 id.ID = modelpackage.PackageID;
                                 id.Type = EATreeNode.EnumNodeType.ntPackageNode;
                                 if (theTreeView.m_Lookup.ContainsKey(id))
-                                    theTreeView.SelectedNode = (TreeNode)theTreeView.m_Lookup[id];
+                                    theTreeView.SelectedNode = theTreeView.m_Lookup[id];
 
                                 // For C++ projects only headers are synchronised, since source
                                 // files hold no declarations for the model; other languages sync
@@ -1071,7 +1071,7 @@ namespace Vsip.VSIntegrate
         // Returns the resource ID of the product presplash bitmap if one is available. 
         public int IdBmpSplash(out uint pIdBmp)
         {
-            pIdBmp = (uint)0;
+            pIdBmp = 0;
             return VSConstants.S_OK;
         }
 
