@@ -160,27 +160,27 @@ namespace Vsip.VSIntegrate
         {
             try
             {
-                ToolWindowPane pane2 = FindToolWindow(typeof(EAProjectView), 0, true);
+                ToolWindowPane pane = FindToolWindow(typeof(EAProjectView), 0, true);
 
-                if (pane2 != null)
-                    if (pane2.Frame != null)
-                        m_ProjectViewFrame = (IVsWindowFrame)(pane2.Frame);
+                if (pane != null)
+                    if (pane.Frame != null)
+                        m_ProjectViewFrame = (IVsWindowFrame)pane.Frame;
 
                 if (m_ProjectViewFrame != null)
                     m_ProjectViewFrame.Show();
 
-                pane2 = FindToolWindow(typeof(EADiagramView), 0, true);
+                pane = FindToolWindow(typeof(EADiagramView), 0, true);
 
-                if (pane2 != null)
-                    if (pane2.Frame != null)
-                        m_DiagramViewFrame = (IVsWindowFrame)(pane2.Frame);
+                if (pane != null)
+                    if (pane.Frame != null)
+                        m_DiagramViewFrame = (IVsWindowFrame)pane.Frame;
 
                 try
                 {
-                    pane2 = FindToolWindow(typeof(EAEditDiagramView), 0, true);
-                    if (pane2 != null)
-                        if (pane2.Frame != null)
-                            m_EditDiagViewFrame = (IVsWindowFrame)(pane2.Frame);
+                    pane = FindToolWindow(typeof(EAEditDiagramView), 0, true);
+                    if (pane != null)
+                        if (pane.Frame != null)
+                            m_EditDiagViewFrame = (IVsWindowFrame)pane.Frame;
 
                     if (m_EditDiagViewFrame != null)
                     {
@@ -225,10 +225,10 @@ namespace Vsip.VSIntegrate
                 {
                     try
                     {
-                        pane2 = FindToolWindow(typeof(EAWorkItemView), 0, true);
-                        if (pane2 != null)
-                            if (pane2.Frame != null)
-                                m_WorkItemViewFrame = (IVsWindowFrame)(pane2.Frame);
+                        pane = FindToolWindow(typeof(EAWorkItemView), 0, true);
+                        if (pane != null)
+                            if (pane.Frame != null)
+                                m_WorkItemViewFrame = (IVsWindowFrame)pane.Frame;
 
                         if (m_WorkItemViewFrame != null)
                         {
@@ -271,10 +271,10 @@ namespace Vsip.VSIntegrate
         {
             try
             {
-                ToolWindowPane pane2 = FindToolWindow(typeof(EAWorkItemView), 0, false);
-                if (pane2 != null)
-                    if (pane2.Frame != null)
-                        m_WorkItemViewFrame = (IVsWindowFrame)(pane2.Frame);
+                ToolWindowPane pane = FindToolWindow(typeof(EAWorkItemView), 0, false);
+                if (pane != null)
+                    if (pane.Frame != null)
+                        m_WorkItemViewFrame = (IVsWindowFrame)pane.Frame;
 
                 if (m_WorkItemViewFrame != null)
                     m_WorkItemViewFrame.Show();
