@@ -187,8 +187,7 @@ namespace Vsip.VSIntegrate
                         // The frame is created hidden so it exists for later diagram editing, and
                         // the view helper sink is attached to react to its frame events.
                         m_EditDiagViewFrame.Hide();
-                        WindowFrameSink3 winSink = new WindowFrameSink3();
-                        m_EditDiagViewFrame.SetProperty((int)__VSFPROPID.VSFPROPID_ViewHelper, winSink);
+                        m_EditDiagViewFrame.SetProperty((int)__VSFPROPID.VSFPROPID_ViewHelper, new WindowFrameSink3());
                     }
                 }
                 catch (System.Exception)
@@ -235,8 +234,7 @@ namespace Vsip.VSIntegrate
                             // The work item window is likewise created hidden, and shown on demand
                             // by ShowWorkItemWindow.
                             m_WorkItemViewFrame.Hide();
-                            WindowFrameSinkTFS winSink = new WindowFrameSinkTFS();
-                            m_WorkItemViewFrame.SetProperty((int)__VSFPROPID.VSFPROPID_ViewHelper, winSink);
+                            m_WorkItemViewFrame.SetProperty((int)__VSFPROPID.VSFPROPID_ViewHelper, new WindowFrameSinkTFS());
                         }
                     }
                     catch (System.Exception)
@@ -1001,8 +999,7 @@ namespace Vsip.VSIntegrate
             // The port is set by the loader once it connects to the modelling tool; a port of 0
             // means no connection, and the URL built from it would point nowhere.
             Exceptions.Assert(theLoader.m_EASocketPort != 0);
-            string strResult = "http://127.0.0.1:" + theLoader.m_EASocketPort + "/";
-            return strResult;
+            return "http://127.0.0.1:" + theLoader.m_EASocketPort + "/";
         }
 
         private void OnDocumentSaved(EnvDTE.Document Document)
