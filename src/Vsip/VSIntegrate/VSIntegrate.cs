@@ -649,11 +649,11 @@ namespace Vsip.VSIntegrate
                             string strPackageGuid = proj.m_EAPackageGuid;
                             proj.DeleteConnection();
 
-                            EA.Package Package = theEARepository?.GetPackageByGuid(strPackageGuid);
-                            if (Package != null)
+                            EA.Package modelpackage = theEARepository?.GetPackageByGuid(strPackageGuid);
+                            if (modelpackage != null)
                             {
                                 EATreeNode.NodeID id = new EATreeNode.NodeID();
-                                id.ID = Package.PackageID;
+                                id.ID = modelpackage.PackageID;
                                 id.Type = EATreeNode.EnumNodeType.ntPackageNode;
                                 if (theTreeView.m_Lookup.ContainsKey(id))
                                 {
