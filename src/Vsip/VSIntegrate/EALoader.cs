@@ -308,7 +308,7 @@ namespace Vsip.VSIntegrate
                     else
                     {
                         // Only reload if we've got a new EAPFilepath
-                        if (StringComparer.OrdinalIgnoreCase.Compare(((EA.IDualRepository)VSIntegrate.theEARepository).ConnectionString, m_EAPFilePath)!=0)
+                        if (StringComparer.OrdinalIgnoreCase.Compare(VSIntegrate.theEARepository.ConnectionString, m_EAPFilePath)!=0)
                         {
                             // A result of 0 leaves m_Destination set, so the same load is
                             // attempted again on the next pass.
@@ -446,17 +446,17 @@ namespace Vsip.VSIntegrate
                     foreach(object oEa in oEaObjects)
                     {
                         EA.App apl = (EA.App) oEa;
-                        if( ((EA.IDualApp)apl).WebServerPort != 0)
+                        if( apl.WebServerPort != 0)
                         {
-                            if(!PortList.ContainsKey(((EA.IDualApp)apl).WebServerPort))
+                            if(!PortList.ContainsKey(apl.WebServerPort))
                             {
-                                PortList.Add( ((EA.IDualApp)apl).WebServerPort, ((EA.IDualApp)apl).WebServerPort);
+                                PortList.Add( apl.WebServerPort, apl.WebServerPort);
                             }
                             if(bFoundNonInitialisedEaInstance)
                             {
                                 VSIntegrate.theEAApp        = apl;
-                                VSIntegrate.theEARepository = ((EA.IDualApp)apl).Repository;
-                                m_EASocketPort  = ((EA.IDualApp)apl).WebServerPort;
+                                VSIntegrate.theEARepository = apl.Repository;
+                                m_EASocketPort  = apl.WebServerPort;
                                 break;
                             }
                         }
@@ -538,7 +538,7 @@ namespace Vsip.VSIntegrate
                             {
                                 try
                                 {
-                                    ((EA.IDualApp)eaApp).InitWebServer(port, VSIntegrate.WebFileFolder, "{F181C35B-4081-436b-B742-6CCCD5931EC5}" );
+                                    eaApp.InitWebServer(port, VSIntegrate.WebFileFolder, "{F181C35B-4081-436b-B742-6CCCD5931EC5}" );
                                     m_EASocketPort = port;
                                 }
                                 catch(Exception )
@@ -556,14 +556,14 @@ namespace Vsip.VSIntegrate
                         // This is the minimum LibraryVersion accepted. Older libraries report a
                         // connect failure.
                         int nVersion = 841;
-                        m_nEAVersionNum = ((EA.IDualRepository)((EA.IDualApp)eaApp).Repository).LibraryVersion;
+                        m_nEAVersionNum = eaApp.Repository.LibraryVersion;
                         if (m_nEAVersionNum >= nVersion)
                         {
                             #region EA Version is OK
                             // The repository is published before CheckLicence because CheckLicence
                             // reads VSIntegrate.theEARepository.
                             VSIntegrate.theEAApp        = eaApp;
-                            VSIntegrate.theEARepository = ((EA.IDualApp)eaApp).Repository;
+                            VSIntegrate.theEARepository = eaApp.Repository;
                             int ValidLicence = CheckLicence();
 
                             // The branch order follows CheckLicence's return codes. -2 cannot
@@ -644,9 +644,9 @@ namespace Vsip.VSIntegrate
             {
                 // An already open model is closed first. A failure is reported but does not stop
                 // the new file from loading.
-                if( ! string.IsNullOrEmpty(((EA.IDualRepository)VSIntegrate.theEARepository).ConnectionString))
+                if( ! string.IsNullOrEmpty(VSIntegrate.theEARepository.ConnectionString))
                 {
-                    ((EA.IDualRepository)VSIntegrate.theEARepository).CloseFile();
+                    VSIntegrate.theEARepository.CloseFile();
                 }
             }
             catch(Exception ex)
@@ -673,7 +673,7 @@ namespace Vsip.VSIntegrate
 					// string is reused below for the ModelUsesVC query.
 					string	sInput = string.Concat("{hwnd=", hWnd.ToString(), ";FilePath=", m_EAPFilePath, ";}");
 
-                    string  sReturn = ((EA.IDualRepository)VSIntegrate.theEARepository).CustomCommand("Repository", "VSCCOpenFile", sInput);
+                    string  sReturn = VSIntegrate.theEARepository.CustomCommand("Repository", "VSCCOpenFile", sInput);
                     // When EA reports an error, the views are closed and the destination is
                     // cleared, so Proceed does not retry the load.
                     if(sReturn.StartsWith("Error:"))
@@ -687,7 +687,7 @@ namespace Vsip.VSIntegrate
                     // check if user had enabled visual studio link addin as based on our instructions for Reporter in UG
                     if (!m_UserWarnedOfMissingLink)
                     {
-                        if (((EA.IDualRepository)VSIntegrate.theEARepository).CustomCommand("AddinManager", "IsAddinLoaded", "Visual Studio") == "False")
+                        if (VSIntegrate.theEARepository.CustomCommand("AddinManager", "IsAddinLoaded", "Visual Studio") == "False")
                         {
                             Utils.Exclamation(LanguageMap.VSLINK_NOT_LOADED);
                         }
@@ -705,7 +705,7 @@ namespace Vsip.VSIntegrate
                     if (strm != null)
                     {
                     oXml.Load(strm);
-                    ((EA.IDualRepository)VSIntegrate.theEARepository).AddDefinedSearches(oXml.OuterXml);
+                    VSIntegrate.theEARepository.AddDefinedSearches(oXml.OuterXml);
                     }
 
                     Microsoft.Win32.RegistryKey    regKey = null;
@@ -713,9 +713,9 @@ namespace Vsip.VSIntegrate
                     {
                         // Determine if current user has permission to init use of Version Control window
 
-                        VSIntegrate.theLoader.m_bCanUseVC = "TRUE" == ((EA.IDualRepository)VSIntegrate.theEARepository).CustomCommand("SecManager", "HasPermission", "{PermID=29;}");
+                        VSIntegrate.theLoader.m_bCanUseVC = "TRUE" == VSIntegrate.theEARepository.CustomCommand("SecManager", "HasPermission", "{PermID=29;}");
 
-                        VSIntegrate.theLoader.m_bEnableVersions = "TRUE" == ((EA.IDualRepository)VSIntegrate.theEARepository).CustomCommand("VCManager", "ModelUsesVC", sInput);
+                        VSIntegrate.theLoader.m_bEnableVersions = "TRUE" == VSIntegrate.theEARepository.CustomCommand("VCManager", "ModelUsesVC", sInput);
                     }
                     catch (Exception ex)
                     {
@@ -752,7 +752,7 @@ namespace Vsip.VSIntegrate
                             // one is reused on reload.
                             if(VSIntegrate.theEAModelWatcher == null)
                             {
-                                VSIntegrate.theEAModelWatcher = ((EA.IDualRepository)VSIntegrate.theEARepository).CreateModelWatcher();
+                                VSIntegrate.theEAModelWatcher = VSIntegrate.theEARepository.CreateModelWatcher();
                             }
                         }
                     }
