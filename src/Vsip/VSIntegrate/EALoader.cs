@@ -445,18 +445,18 @@ namespace Vsip.VSIntegrate
                     // true in this method, so existing instances are never adopted here.
                     foreach(object oEa in oEaObjects)
                     {
-                        EA.App apl = (EA.App) oEa;
-                        if( apl.WebServerPort != 0)
+                        EA.App app = (EA.App) oEa;
+                        if( app.WebServerPort != 0)
                         {
-                            if(!PortList.ContainsKey(apl.WebServerPort))
+                            if(!PortList.ContainsKey(app.WebServerPort))
                             {
-                                PortList.Add( apl.WebServerPort, apl.WebServerPort);
+                                PortList.Add( app.WebServerPort, app.WebServerPort);
                             }
                             if(bFoundNonInitialisedEaInstance)
                             {
-                                VSIntegrate.theEAApp        = apl;
-                                VSIntegrate.theEARepository = apl.Repository;
-                                m_EASocketPort  = apl.WebServerPort;
+                                VSIntegrate.theEAApp        = app;
+                                VSIntegrate.theEARepository = app.Repository;
+                                m_EASocketPort  = app.WebServerPort;
                                 break;
                             }
                         }
