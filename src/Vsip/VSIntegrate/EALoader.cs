@@ -232,8 +232,7 @@ namespace Vsip.VSIntegrate
                 process.Refresh();
                 if(IntPtr.Zero != process.MainWindowHandle)
                 {
-                    int ret = IsWindowVisible((int)process.MainWindowHandle);
-                    bVisible = !(ret == 0);
+                    bVisible = !(IsWindowVisible((int)process.MainWindowHandle) == 0);
                     bVisibleShow = true;
                 }
                 else
