@@ -662,7 +662,7 @@ namespace Vsip.VSIntegrate
                 // file is reported once per path rather than on every request.
                 if(m_EAPFilePath != m_LastEAPFilePath)
                 {
-                    m_bShowFileNotFoundMessgae = true;
+                    m_bShowFileNotFoundMessage = true;
                     m_LastEAPFilePath = m_EAPFilePath;
                 }
                 if(Microsoft.VisualBasic.FileIO.FileSystem.FileExists(m_EAPFilePath))
@@ -763,9 +763,9 @@ namespace Vsip.VSIntegrate
                 {
                     // A missing file ends the load each time; only the message is shown once per path.
                     m_Destination = Destination.dstNone;
-                    if(m_bShowFileNotFoundMessgae)
+                    if(m_bShowFileNotFoundMessage)
                     {
-                        m_bShowFileNotFoundMessgae = false;
+                        m_bShowFileNotFoundMessage = false;
                         MessageBox.Show(String.Format(LanguageMap.FILE_NOT_FOUND, m_EAPFilePath));
                         VSIntegrate.thePackage.CloseEAWindows();
                     }
@@ -984,7 +984,7 @@ namespace Vsip.VSIntegrate
     #endregion
 
     #region Member variables
-        internal bool m_bShowFileNotFoundMessgae = false;
+        internal bool m_bShowFileNotFoundMessage = false;
         internal bool m_bIsLicensed = false;
         private bool m_UserWarnedOfMissingLink = true;
         private string m_EAInstanceGuid;
