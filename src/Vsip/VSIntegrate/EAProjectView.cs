@@ -2,12 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-using EnvDTE;
-
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
-
-using AxEAViewer;
 
 namespace Vsip.VSIntegrate
 {

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using EnvDTE;
-using System.Windows.Forms;
 
 
 namespace Vsip.VSIntegrate

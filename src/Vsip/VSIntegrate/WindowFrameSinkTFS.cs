@@ -1,7 +1,6 @@
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 using System.Windows.Forms;
-using EA;
 
 namespace Vsip.VSIntegrate
 {
