@@ -22,7 +22,7 @@ namespace Vsip.VSIntegrate
         {
             if (!ExpectedValue)
             {
-                WriteErrorDetailsToLog("Assert failure: " + Environment.StackTrace.ToString());
+                WriteErrorDetailsToLog("Assert failure: " + Environment.StackTrace);
             }
         }
 
