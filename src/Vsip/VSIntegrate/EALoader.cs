@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using System.IO;
 using System.Xml;
 using System.Reflection;
 using Microsoft.Win32;
@@ -9,8 +8,6 @@ using Microsoft.VisualStudio.OLE.Interop;
 using System.Diagnostics;
 using System.Threading;
 using System.Collections.Generic;
-using System.Xml.XPath;
-using Microsoft.VisualBasic.FileIO;
 
 namespace Vsip.VSIntegrate
 {

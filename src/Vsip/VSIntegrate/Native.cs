@@ -1,11 +1,5 @@
 using System;
-using System.ComponentModel;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
-
-using Microsoft.VisualStudio.OLE.Interop;
-using Microsoft.VisualStudio.Shell;
-using Microsoft.VisualStudio.Shell.Interop;
 
 namespace Vsip.VSIntegrate
 {

@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 
-using System.Runtime.InteropServices;
-
 using EnvDTE;
-using EnvDTE80;
 
 using Microsoft.Win32;
 
 using Microsoft.VisualStudio;
-using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 
 namespace Vsip.VSIntegrate
