@@ -324,7 +324,7 @@ namespace Vsip.VSIntegrate
             try
             {
                 // Is this a solution folder, if so then it may hold an EAP file as a Project item
-                if (Project.Kind == "{66A26720-8FB5-11D2-AA7E-00C04F688DDE}")
+                if (Project.Kind == EnvDTE80.ProjectKinds.vsProjectKindSolutionFolder)
                 {
                     foreach (EnvDTE.ProjectItem item in Project.ProjectItems)
                     {
