@@ -113,24 +113,21 @@ namespace Vsip.VSIntegrate
 
             if (pPane != null && pPane.Window != null)
             {
-                IntPtr hHandle = pPane.Window.Handle;
                 // A zero handle means the control has not been created yet, so the window counts
                 // as not open.
-                if (hHandle.ToInt32() != 0)
+                if (pPane.Window.Handle.ToInt32() != 0)
                     bProject = true;
             }
             pPane = FindToolWindow(typeof(EADiagramView), 0, false);
             if (pPane != null && pPane.Window != null)
             {
-                IntPtr hHandle = pPane.Window.Handle;
-                if (hHandle.ToInt32() != 0)
+                if (pPane.Window.Handle.ToInt32() != 0)
                     bDiagram = true;
             }
             pPane = FindToolWindow(typeof(EAEditDiagramView), 0, false);
             if (pPane != null && pPane.Window != null)
             {
-                IntPtr hHandle = pPane.Window.Handle;
-                if (hHandle.ToInt32() != 0)
+                if (pPane.Window.Handle.ToInt32() != 0)
                     bEditDiagram = true;
             }
             if (bProject && bDiagram && bEditDiagram)
