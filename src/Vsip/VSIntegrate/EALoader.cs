@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using System.IO;
 using System.Xml;
 using System.Reflection;
 using Microsoft.Win32;
@@ -9,8 +8,6 @@ using Microsoft.VisualStudio.OLE.Interop;
 using System.Diagnostics;
 using System.Threading;
 using System.Collections.Generic;
-using System.Xml.XPath;
-using Microsoft.VisualBasic.FileIO;
 
 namespace Vsip.VSIntegrate
 {
@@ -61,17 +58,17 @@ namespace Vsip.VSIntegrate
             {
                 if(EAEditDiagramView.m_thisObj.m_Control.axDiagramView1.IsModified)
                 {
-                    bool bAutoSave = true;
+                    bool bAskSaveDialog = true;
                     System.Windows.Forms.DialogResult dlgResult = System.Windows.Forms.DialogResult.Yes;
                     RegistryKey regKey = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Soltavex Systems\EA400\EA\OPTIONS");
                     if(regKey != null)
                     {
                         // DGM_AUTOSAVE equal to 0 means the user is asked. Any other value saves
                         // without a prompt, because dlgResult defaults to Yes.
-                        bAutoSave = (Convert.ToInt32(regKey.GetValue("DGM_AUTOSAVE", "0")) == 0);
+                        bAskSaveDialog = (Convert.ToInt32(regKey.GetValue("DGM_AUTOSAVE", "0")) == 0);
                         regKey.Close();
                     }
-                    if(bAutoSave)
+                    if(bAskSaveDialog)
                     {
                         dlgResult = System.Windows.Forms.MessageBox.Show(LanguageMap.DIAGRAM_MOD_SAVE, LanguageMap.SAVE_MODIFIED, MessageBoxButtons.YesNoCancel);
                     }
@@ -232,8 +229,7 @@ namespace Vsip.VSIntegrate
                 process.Refresh();
                 if(IntPtr.Zero != process.MainWindowHandle)
                 {
-                    int ret = IsWindowVisible((int)process.MainWindowHandle);
-                    bVisible = !(ret == 0);
+                    bVisible = !(IsWindowVisible((int)process.MainWindowHandle) == 0);
                     bVisibleShow = true;
                 }
                 else
@@ -308,7 +304,7 @@ namespace Vsip.VSIntegrate
                     else
                     {
                         // Only reload if we've got a new EAPFilepath
-                        if (StringComparer.OrdinalIgnoreCase.Compare(((EA.IDualRepository)VSIntegrate.theEARepository).ConnectionString, m_EAPFilePath)!=0)
+                        if (StringComparer.OrdinalIgnoreCase.Compare(VSIntegrate.theEARepository.ConnectionString, m_EAPFilePath)!=0)
                         {
                             // A result of 0 leaves m_Destination set, so the same load is
                             // attempted again on the next pass.
@@ -445,18 +441,18 @@ namespace Vsip.VSIntegrate
                     // true in this method, so existing instances are never adopted here.
                     foreach(object oEa in oEaObjects)
                     {
-                        EA.App apl = (EA.App) oEa;
-                        if( ((EA.IDualApp)apl).WebServerPort != 0)
+                        EA.App app = (EA.App) oEa;
+                        if( app.WebServerPort != 0)
                         {
-                            if(!PortList.ContainsKey(((EA.IDualApp)apl).WebServerPort))
+                            if(!PortList.ContainsKey(app.WebServerPort))
                             {
-                                PortList.Add( ((EA.IDualApp)apl).WebServerPort, ((EA.IDualApp)apl).WebServerPort);
+                                PortList.Add( app.WebServerPort, app.WebServerPort);
                             }
                             if(bFoundNonInitialisedEaInstance)
                             {
-                                VSIntegrate.theEAApp        = apl;
-                                VSIntegrate.theEARepository = ((EA.IDualApp)apl).Repository;
-                                m_EASocketPort  = ((EA.IDualApp)apl).WebServerPort;
+                                VSIntegrate.theEAApp        = app;
+                                VSIntegrate.theEARepository = app.Repository;
+                                m_EASocketPort  = app.WebServerPort;
                                 break;
                             }
                         }
@@ -538,7 +534,7 @@ namespace Vsip.VSIntegrate
                             {
                                 try
                                 {
-                                    ((EA.IDualApp)eaApp).InitWebServer(port, VSIntegrate.WebFileFolder, "{F181C35B-4081-436b-B742-6CCCD5931EC5}" );
+                                    eaApp.InitWebServer(port, VSIntegrate.WebFileFolder, "{F181C35B-4081-436b-B742-6CCCD5931EC5}" );
                                     m_EASocketPort = port;
                                 }
                                 catch(Exception )
@@ -556,14 +552,14 @@ namespace Vsip.VSIntegrate
                         // This is the minimum LibraryVersion accepted. Older libraries report a
                         // connect failure.
                         int nVersion = 841;
-                        m_nEAVersionNum = ((EA.IDualRepository)((EA.IDualApp)eaApp).Repository).LibraryVersion;
+                        m_nEAVersionNum = eaApp.Repository.LibraryVersion;
                         if (m_nEAVersionNum >= nVersion)
                         {
                             #region EA Version is OK
                             // The repository is published before CheckLicence because CheckLicence
                             // reads VSIntegrate.theEARepository.
                             VSIntegrate.theEAApp        = eaApp;
-                            VSIntegrate.theEARepository = ((EA.IDualApp)eaApp).Repository;
+                            VSIntegrate.theEARepository = eaApp.Repository;
                             int ValidLicence = CheckLicence();
 
                             // The branch order follows CheckLicence's return codes. -2 cannot
@@ -644,9 +640,9 @@ namespace Vsip.VSIntegrate
             {
                 // An already open model is closed first. A failure is reported but does not stop
                 // the new file from loading.
-                if( ! string.IsNullOrEmpty(((EA.IDualRepository)VSIntegrate.theEARepository).ConnectionString))
+                if( ! string.IsNullOrEmpty(VSIntegrate.theEARepository.ConnectionString))
                 {
-                    ((EA.IDualRepository)VSIntegrate.theEARepository).CloseFile();
+                    VSIntegrate.theEARepository.CloseFile();
                 }
             }
             catch(Exception ex)
@@ -663,7 +659,7 @@ namespace Vsip.VSIntegrate
                 // file is reported once per path rather than on every request.
                 if(m_EAPFilePath != m_LastEAPFilePath)
                 {
-                    m_bShowFileNotFoundMessgae = true;
+                    m_bShowFileNotFoundMessage = true;
                     m_LastEAPFilePath = m_EAPFilePath;
                 }
                 if(Microsoft.VisualBasic.FileIO.FileSystem.FileExists(m_EAPFilePath))
@@ -673,7 +669,7 @@ namespace Vsip.VSIntegrate
 					// string is reused below for the ModelUsesVC query.
 					string	sInput = string.Concat("{hwnd=", hWnd.ToString(), ";FilePath=", m_EAPFilePath, ";}");
 
-                    string  sReturn = ((EA.IDualRepository)VSIntegrate.theEARepository).CustomCommand("Repository", "VSCCOpenFile", sInput);
+                    string  sReturn = VSIntegrate.theEARepository.CustomCommand("Repository", "VSCCOpenFile", sInput);
                     // When EA reports an error, the views are closed and the destination is
                     // cleared, so Proceed does not retry the load.
                     if(sReturn.StartsWith("Error:"))
@@ -687,7 +683,7 @@ namespace Vsip.VSIntegrate
                     // check if user had enabled visual studio link addin as based on our instructions for Reporter in UG
                     if (!m_UserWarnedOfMissingLink)
                     {
-                        if (((EA.IDualRepository)VSIntegrate.theEARepository).CustomCommand("AddinManager", "IsAddinLoaded", "Visual Studio") == "False")
+                        if (VSIntegrate.theEARepository.CustomCommand("AddinManager", "IsAddinLoaded", "Visual Studio") == "False")
                         {
                             Utils.Exclamation(LanguageMap.VSLINK_NOT_LOADED);
                         }
@@ -705,7 +701,7 @@ namespace Vsip.VSIntegrate
                     if (strm != null)
                     {
                     oXml.Load(strm);
-                    ((EA.IDualRepository)VSIntegrate.theEARepository).AddDefinedSearches(oXml.OuterXml);
+                    VSIntegrate.theEARepository.AddDefinedSearches(oXml.OuterXml);
                     }
 
                     Microsoft.Win32.RegistryKey    regKey = null;
@@ -713,9 +709,9 @@ namespace Vsip.VSIntegrate
                     {
                         // Determine if current user has permission to init use of Version Control window
 
-                        VSIntegrate.theLoader.m_bCanUseVC = "TRUE" == ((EA.IDualRepository)VSIntegrate.theEARepository).CustomCommand("SecManager", "HasPermission", "{PermID=29;}");
+                        VSIntegrate.theLoader.m_bCanUseVC = "TRUE" == VSIntegrate.theEARepository.CustomCommand("SecManager", "HasPermission", "{PermID=29;}");
 
-                        VSIntegrate.theLoader.m_bEnableVersions = "TRUE" == ((EA.IDualRepository)VSIntegrate.theEARepository).CustomCommand("VCManager", "ModelUsesVC", sInput);
+                        VSIntegrate.theLoader.m_bEnableVersions = "TRUE" == VSIntegrate.theEARepository.CustomCommand("VCManager", "ModelUsesVC", sInput);
                     }
                     catch (Exception ex)
                     {
@@ -752,7 +748,7 @@ namespace Vsip.VSIntegrate
                             // one is reused on reload.
                             if(VSIntegrate.theEAModelWatcher == null)
                             {
-                                VSIntegrate.theEAModelWatcher = ((EA.IDualRepository)VSIntegrate.theEARepository).CreateModelWatcher();
+                                VSIntegrate.theEAModelWatcher = VSIntegrate.theEARepository.CreateModelWatcher();
                             }
                         }
                     }
@@ -764,9 +760,9 @@ namespace Vsip.VSIntegrate
                 {
                     // A missing file ends the load each time; only the message is shown once per path.
                     m_Destination = Destination.dstNone;
-                    if(m_bShowFileNotFoundMessgae)
+                    if(m_bShowFileNotFoundMessage)
                     {
-                        m_bShowFileNotFoundMessgae = false;
+                        m_bShowFileNotFoundMessage = false;
                         MessageBox.Show(String.Format(LanguageMap.FILE_NOT_FOUND, m_EAPFilePath));
                         VSIntegrate.thePackage.CloseEAWindows();
                     }
@@ -985,7 +981,7 @@ namespace Vsip.VSIntegrate
     #endregion
 
     #region Member variables
-        internal bool m_bShowFileNotFoundMessgae = false;
+        internal bool m_bShowFileNotFoundMessage = false;
         internal bool m_bIsLicensed = false;
         private bool m_UserWarnedOfMissingLink = true;
         private string m_EAInstanceGuid;

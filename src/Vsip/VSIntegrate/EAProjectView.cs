@@ -2,12 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-using EnvDTE;
-
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
-
-using AxEAViewer;
 
 namespace Vsip.VSIntegrate
 {
@@ -48,7 +44,7 @@ namespace Vsip.VSIntegrate
                     IVsWindowFrame windowFrame = (IVsWindowFrame)Frame;
 
                     if (windowFrame != null)
-                        windowFrame.CloseFrame(0x10200u);
+                        windowFrame.CloseFrame((uint)__FRAMECLOSE.FRAMECLOSE_SaveIfDirty);
                 }
                 base.Dispose(disposing);
             }

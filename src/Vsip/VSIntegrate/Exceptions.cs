@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using EnvDTE;
-using System.Windows.Forms;
 
 
 namespace Vsip.VSIntegrate
@@ -24,7 +22,7 @@ namespace Vsip.VSIntegrate
         {
             if (!ExpectedValue)
             {
-                WriteErrorDetailsToLog("Assert failure: " + Environment.StackTrace.ToString());
+                WriteErrorDetailsToLog("Assert failure: " + Environment.StackTrace);
             }
         }
 

@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Text;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Shell;
-using System.Resources;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Windows.Forms;
@@ -115,24 +113,21 @@ namespace Vsip.VSIntegrate
 
             if (pPane != null && pPane.Window != null)
             {
-                IntPtr hHandle = pPane.Window.Handle;
                 // A zero handle means the control has not been created yet, so the window counts
                 // as not open.
-                if (hHandle.ToInt32() != 0)
+                if (pPane.Window.Handle.ToInt32() != 0)
                     bProject = true;
             }
             pPane = FindToolWindow(typeof(EADiagramView), 0, false);
             if (pPane != null && pPane.Window != null)
             {
-                IntPtr hHandle = pPane.Window.Handle;
-                if (hHandle.ToInt32() != 0)
+                if (pPane.Window.Handle.ToInt32() != 0)
                     bDiagram = true;
             }
             pPane = FindToolWindow(typeof(EAEditDiagramView), 0, false);
             if (pPane != null && pPane.Window != null)
             {
-                IntPtr hHandle = pPane.Window.Handle;
-                if (hHandle.ToInt32() != 0)
+                if (pPane.Window.Handle.ToInt32() != 0)
                     bEditDiagram = true;
             }
             if (bProject && bDiagram && bEditDiagram)
@@ -160,35 +155,34 @@ namespace Vsip.VSIntegrate
         {
             try
             {
-                ToolWindowPane pane2 = FindToolWindow(typeof(EAProjectView), 0, true);
+                ToolWindowPane pane = FindToolWindow(typeof(EAProjectView), 0, true);
 
-                if (pane2 != null)
-                    if (pane2.Frame != null)
-                        m_ProjectViewFrame = (IVsWindowFrame)(pane2.Frame);
+                if (pane != null)
+                    if (pane.Frame != null)
+                        m_ProjectViewFrame = (IVsWindowFrame)pane.Frame;
 
                 if (m_ProjectViewFrame != null)
                     m_ProjectViewFrame.Show();
 
-                pane2 = FindToolWindow(typeof(EADiagramView), 0, true);
+                pane = FindToolWindow(typeof(EADiagramView), 0, true);
 
-                if (pane2 != null)
-                    if (pane2.Frame != null)
-                        m_DiagramViewFrame = (IVsWindowFrame)(pane2.Frame);
+                if (pane != null)
+                    if (pane.Frame != null)
+                        m_DiagramViewFrame = (IVsWindowFrame)pane.Frame;
 
                 try
                 {
-                    pane2 = FindToolWindow(typeof(EAEditDiagramView), 0, true);
-                    if (pane2 != null)
-                        if (pane2.Frame != null)
-                            m_EditDiagViewFrame = (IVsWindowFrame)(pane2.Frame);
+                    pane = FindToolWindow(typeof(EAEditDiagramView), 0, true);
+                    if (pane != null)
+                        if (pane.Frame != null)
+                            m_EditDiagViewFrame = (IVsWindowFrame)pane.Frame;
 
                     if (m_EditDiagViewFrame != null)
                     {
                         // The frame is created hidden so it exists for later diagram editing, and
                         // the view helper sink is attached to react to its frame events.
                         m_EditDiagViewFrame.Hide();
-                        WindowFrameSink3 winSink = new WindowFrameSink3();
-                        m_EditDiagViewFrame.SetProperty((int)__VSFPROPID.VSFPROPID_ViewHelper, winSink);
+                        m_EditDiagViewFrame.SetProperty((int)__VSFPROPID.VSFPROPID_ViewHelper, new WindowFrameSink3());
                     }
                 }
                 catch (System.Exception)
@@ -202,9 +196,9 @@ namespace Vsip.VSIntegrate
                     // The Team Foundation client is detected from either of two registry locations
                     // keyed by the running Visual Studio version; if neither exists, the work item
                     // window is never created.
-                    Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\DevDiv\vstf\Servicing\\" + ((EnvDTE.DTE)theDTE).Version + @"\TFC");
+                    Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\DevDiv\vstf\Servicing\\" + theDTE.Version + @"\TFC");
                     if (key == null)
-                        key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\" + ((EnvDTE.DTE)theDTE).Version + @"\InstalledProducts\Team Explorer");
+                        key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\" + theDTE.Version + @"\InstalledProducts\Team Explorer");
                     if (key != null)
                     {
                         key.Close();
@@ -225,18 +219,17 @@ namespace Vsip.VSIntegrate
                 {
                     try
                     {
-                        pane2 = FindToolWindow(typeof(EAWorkItemView), 0, true);
-                        if (pane2 != null)
-                            if (pane2.Frame != null)
-                                m_WorkItemViewFrame = (IVsWindowFrame)(pane2.Frame);
+                        pane = FindToolWindow(typeof(EAWorkItemView), 0, true);
+                        if (pane != null)
+                            if (pane.Frame != null)
+                                m_WorkItemViewFrame = (IVsWindowFrame)pane.Frame;
 
                         if (m_WorkItemViewFrame != null)
                         {
                             // The work item window is likewise created hidden, and shown on demand
                             // by ShowWorkItemWindow.
                             m_WorkItemViewFrame.Hide();
-                            WindowFrameSinkTFS winSink = new WindowFrameSinkTFS();
-                            m_WorkItemViewFrame.SetProperty((int)__VSFPROPID.VSFPROPID_ViewHelper, winSink);
+                            m_WorkItemViewFrame.SetProperty((int)__VSFPROPID.VSFPROPID_ViewHelper, new WindowFrameSinkTFS());
                         }
                     }
                     catch (System.Exception)
@@ -271,10 +264,10 @@ namespace Vsip.VSIntegrate
         {
             try
             {
-                ToolWindowPane pane2 = FindToolWindow(typeof(EAWorkItemView), 0, false);
-                if (pane2 != null)
-                    if (pane2.Frame != null)
-                        m_WorkItemViewFrame = (IVsWindowFrame)(pane2.Frame);
+                ToolWindowPane pane = FindToolWindow(typeof(EAWorkItemView), 0, false);
+                if (pane != null)
+                    if (pane.Frame != null)
+                        m_WorkItemViewFrame = (IVsWindowFrame)pane.Frame;
 
                 if (m_WorkItemViewFrame != null)
                     m_WorkItemViewFrame.Show();
@@ -328,7 +321,7 @@ namespace Vsip.VSIntegrate
             try
             {
                 // Is this a solution folder, if so then it may hold an EAP file as a Project item
-                if (Project.Kind == "{66A26720-8FB5-11D2-AA7E-00C04F688DDE}")
+                if (Project.Kind == EnvDTE80.ProjectKinds.vsProjectKindSolutionFolder)
                 {
                     foreach (EnvDTE.ProjectItem item in Project.ProjectItems)
                     {
@@ -651,15 +644,15 @@ namespace Vsip.VSIntegrate
                             string strPackageGuid = proj.m_EAPackageGuid;
                             proj.DeleteConnection();
 
-                            EA.Package Package = theEARepository?.GetPackageByGuid(strPackageGuid);
-                            if (Package != null)
+                            EA.Package modelpackage = theEARepository?.GetPackageByGuid(strPackageGuid);
+                            if (modelpackage != null)
                             {
                                 EATreeNode.NodeID id = new EATreeNode.NodeID();
-                                id.ID = Package.PackageID;
+                                id.ID = modelpackage.PackageID;
                                 id.Type = EATreeNode.EnumNodeType.ntPackageNode;
                                 if (theTreeView.m_Lookup.ContainsKey(id))
                                 {
-                                    EATreeNode oTreeItem = (EATreeNode)theTreeView.m_Lookup[id];
+                                    EATreeNode oTreeItem = theTreeView.m_Lookup[id];
                                     // Image index 4 marks the package node in the model tree as no
                                     // longer connected to a project.
                                     oTreeItem.ImageIndex = 4;
@@ -803,7 +796,7 @@ namespace Vsip.VSIntegrate
                                     id.ID = modelpackage.PackageID;
                                     id.Type = EATreeNode.EnumNodeType.ntPackageNode;
                                     if (theTreeView.m_Lookup.ContainsKey(id))
-                                        theTreeView.SelectedNode = (TreeNode)theTreeView.m_Lookup[id];
+                                        theTreeView.SelectedNode = theTreeView.m_Lookup[id];
 
                                     string theName = ProjectItem.Name;
                                     try
@@ -1001,8 +994,7 @@ namespace Vsip.VSIntegrate
             // The port is set by the loader once it connects to the modelling tool; a port of 0
             // means no connection, and the URL built from it would point nowhere.
             Exceptions.Assert(theLoader.m_EASocketPort != 0);
-            string strResult = "http://127.0.0.1:" + theLoader.m_EASocketPort + "/";
-            return strResult;
+            return "http://127.0.0.1:" + theLoader.m_EASocketPort + "/";
         }
 
         private void OnDocumentSaved(EnvDTE.Document Document)
@@ -1022,7 +1014,7 @@ namespace Vsip.VSIntegrate
                                 id.ID = modelpackage.PackageID;
                                 id.Type = EATreeNode.EnumNodeType.ntPackageNode;
                                 if (theTreeView.m_Lookup.ContainsKey(id))
-                                    theTreeView.SelectedNode = (TreeNode)theTreeView.m_Lookup[id];
+                                    theTreeView.SelectedNode = theTreeView.m_Lookup[id];
 
                                 // For C++ projects only headers are synchronised, since source
                                 // files hold no declarations for the model; other languages sync
@@ -1071,7 +1063,7 @@ namespace Vsip.VSIntegrate
         // Returns the resource ID of the product presplash bitmap if one is available. 
         public int IdBmpSplash(out uint pIdBmp)
         {
-            pIdBmp = (uint)0;
+            pIdBmp = 0;
             return VSConstants.S_OK;
         }
 

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 
-using System.Runtime.InteropServices;
-
 using EnvDTE;
-using EnvDTE80;
 
 using Microsoft.Win32;
 
-using Microsoft.VisualStudio.Shell;
+using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 
 namespace Vsip.VSIntegrate
@@ -31,8 +28,7 @@ namespace Vsip.VSIntegrate
 
 		internal void RefreshProjects()
 		{
-			uint pceltRequested = 0;
-			Guid g = Guid.Empty;
+			uint pceltFetched = 0;
 			Guid vGuid = System.Guid.Empty;
 			IEnumHierarchies hierarchies = null;
 			
@@ -49,14 +45,13 @@ namespace Vsip.VSIntegrate
 					{
 						// Next returns 0 only while it fetches the requested single item, so the
 						// loop ends on the first short fetch.
-						while (hierarchies.Next((uint)1, hs, out pceltRequested) == 0)
+						while (hierarchies.Next(1, hs, out pceltFetched) == 0)
 						{
 							Guid pg;
-							// The item id and property ids are passed as raw numbers; the GUID
-							// read here becomes the dictionary key.
-							hs[0].GetGuidProperty(4294967294,-2059,out pg);
+							// The GUID read here becomes the dictionary key.
+							hs[0].GetGuidProperty((uint)VSConstants.VSITEMID.Root,(int)__VSHPROPID.VSHPROPID_ProjectIDGuid,out pg);
 							object pvar;
-							hs[0].GetProperty(4294967294,-2027,out pvar);
+							hs[0].GetProperty((uint)VSConstants.VSITEMID.Root,(int)__VSHPROPID.VSHPROPID_ExtObject,out pvar);
 							// A hierarchy whose property is not an EnvDTE Project is passed over,
 							// and the enumeration goes on.
 							Project p = pvar as Project;
