@@ -137,7 +137,7 @@ namespace Vsip.VSIntegrate{
 			if ( disposing ){
 				// The frame is closed before the hosted control is disposed.
 				var windowFrame = (IVsWindowFrame)Frame;
-				if (windowFrame != null) { windowFrame.CloseFrame(66048u); }
+				if (windowFrame != null) { windowFrame.CloseFrame((uint)__FRAMECLOSE.FRAMECLOSE_SaveIfDirty); }
 				m_Control.Dispose();
 			}
 			base.Dispose(disposing);
