@@ -2,10 +2,7 @@ using System;
 using System.Windows.Forms;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
-using EnvDTE;
-using VSLangProj;
 using System.Runtime.InteropServices;
-using System.Windows.Forms.Design;
 
 namespace Vsip.VSIntegrate{
 	[ComVisible(true)]
