@@ -166,8 +166,7 @@ namespace Vsip.VSIntegrate{
 			// The diagram is only reloaded when the window has a created handle and is visible.
 			// Hidden windows keep their stale contents until shown.
 			if (wnd != null && wnd.Window != null){
-				System.IntPtr ptr = wnd.Window.Handle;
-				if (ptr.ToInt32() != 0){
+				if (wnd.Window.Handle.ToInt32() != 0){
 					if (IsWindowVisible(wnd.Window.Handle.ToInt32()) != 0){
 						// This reloads the same diagram, so unsaved edits go through the save
 						// prompt first.
