@@ -93,18 +93,17 @@ namespace Vsip.VSIntegrate
 
 		public void SetRefreshOption(int nValue)
 		{
-			int num = nValue;
-			if (num == 1)
+			if (nValue == 1)
 			{
 				this.rbRefreshEntireModel.Checked = true;
 				return;
 			}
-			if (num == 2)
+			if (nValue == 2)
 			{
 				this.rbRefreshCurrentPackage.Checked = true;
 				return;
 			}
-			if (num != 3)
+			if (nValue != 3)
 			{
 				return;
 			}
@@ -143,13 +142,12 @@ namespace Vsip.VSIntegrate
 
 		public void SetSyncOption(int nValue)
 		{
-			int num = nValue;
-			if (num == 1)
+			if (nValue == 1)
 			{
 				this.rbSyncManual.Checked = true;
 				return;
 			}
-			if (num != 2)
+			if (nValue != 2)
 			{
 				return;
 			}
