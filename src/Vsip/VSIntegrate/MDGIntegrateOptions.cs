@@ -93,17 +93,17 @@ namespace Vsip.VSIntegrate
 
 		public void SetRefreshOption(int nValue)
 		{
-			if (nValue == 1)
+			if (nValue == (int)eRefreshOptions.eEntireModel)
 			{
 				this.rbRefreshEntireModel.Checked = true;
 				return;
 			}
-			if (nValue == 2)
+			if (nValue == (int)eRefreshOptions.eCurrPackage)
 			{
 				this.rbRefreshCurrentPackage.Checked = true;
 				return;
 			}
-			if (nValue != 3)
+			if (nValue != (int)eRefreshOptions.eNothing)
 			{
 				return;
 			}
@@ -142,12 +142,12 @@ namespace Vsip.VSIntegrate
 
 		public void SetSyncOption(int nValue)
 		{
-			if (nValue == 1)
+			if (nValue == (int)eSyncOptions.eManual)
 			{
 				this.rbSyncManual.Checked = true;
 				return;
 			}
-			if (nValue != 2)
+			if (nValue != (int)eSyncOptions.eAuto)
 			{
 				return;
 			}
