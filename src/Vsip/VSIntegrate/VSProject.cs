@@ -743,8 +743,8 @@ namespace Vsip.VSIntegrate
 				options.AppendChild(tmp);
 				// The file is named after the package guid in the solution's app data folder;
 				// DeleteConnection builds the same path to remove it.
-				string dir = VSSolution.GetAppDataFolder() + EAPackageGuid + ".xml";
-				xmldoc.Save(dir);
+				string ConnectionFile = VSSolution.GetAppDataFolder() + EAPackageGuid + ".xml";
+				xmldoc.Save(ConnectionFile);
 				// The guid is recorded only after the file is saved, so a failed save leaves the
 				// project unconnected.
 				m_EAPackageGuid = EAPackageGuid;
@@ -769,8 +769,8 @@ namespace Vsip.VSIntegrate
 		{
 			try
 			{
-				string dir = VSSolution.GetAppDataFolder() + m_EAPackageGuid + ".xml";
-				File.Delete(dir);
+				string ConnectionFile = VSSolution.GetAppDataFolder() + m_EAPackageGuid + ".xml";
+				File.Delete(ConnectionFile);
 				object args;
 				args = "SetMDGConnection={Connect=0;PackageGuid=" + m_EAPackageGuid + "}";
 				VSIntegrate.theTreeView.ExecuteCommand(VSIntegrate.thePackage.GetBaseURL() + args, null, false);
