@@ -335,7 +335,7 @@ namespace Vsip.VSIntegrate
 					{
 						CodeType t = (CodeType)Parts.Item(i);
 						if ((t.ProjectItem != null)
-							&& (string.Compare(FilePath, (string)t.ProjectItem.get_FileNames(1), System.StringComparison.OrdinalIgnoreCase) == 0)
+							&& (string.Compare(FilePath, t.ProjectItem.get_FileNames(1), System.StringComparison.OrdinalIgnoreCase) == 0)
 							)
 						{
 							//override this item
