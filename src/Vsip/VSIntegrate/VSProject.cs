@@ -748,7 +748,7 @@ namespace Vsip.VSIntegrate
 				// The guid is recorded only after the file is saved, so a failed save leaves the
 				// project unconnected.
 				m_EAPackageGuid = EAPackageGuid;
-				object args = "SetMDGConnection={Connect=1;PackageGuid=" + EAPackageGuid + "}";
+				string args = "SetMDGConnection={Connect=1;PackageGuid=" + EAPackageGuid + "}";
 				VSIntegrate.theTreeView.ExecuteCommand(VSIntegrate.thePackage.GetBaseURL() + args, null, false);
 				return true;
 			}
@@ -771,7 +771,7 @@ namespace Vsip.VSIntegrate
 			{
 				string ConnectionFile = VSSolution.GetAppDataFolder() + m_EAPackageGuid + ".xml";
 				File.Delete(ConnectionFile);
-				object args;
+				string args;
 				args = "SetMDGConnection={Connect=0;PackageGuid=" + m_EAPackageGuid + "}";
 				VSIntegrate.theTreeView.ExecuteCommand(VSIntegrate.thePackage.GetBaseURL() + args, null, false);
 				// The guid is cleared last, so if the delete or the notification throws, the
