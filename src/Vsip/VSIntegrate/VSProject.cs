@@ -58,10 +58,10 @@ namespace Vsip.VSIntegrate
 			{
 				// Website names can be paths, for example "C:\Sites\Shop\" splits into a last
 				// empty part, so the part before it, "Shop", is used.
-				string[] tgt = m_Project.Name.Split(new char[] { '/', '\\' });
-				string theName = tgt[(tgt.GetUpperBound(0))];
+				string[] NameParts = m_Project.Name.Split(new char[] { '/', '\\' });
+				string theName = NameParts[(NameParts.GetUpperBound(0))];
 				if (string.IsNullOrEmpty(theName))
-					theName = tgt[(tgt.GetUpperBound(0) - 1)];
+					theName = NameParts[(NameParts.GetUpperBound(0) - 1)];
 				return theName;
 			}
 			else
