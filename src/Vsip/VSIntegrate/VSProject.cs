@@ -571,7 +571,6 @@ namespace Vsip.VSIntegrate
 
         private EnvDTE.UIHierarchyItem FindSolutionItem(EnvDTE.UIHierarchyItem h, string strFile)
         {
-            UIHierarchyItem t = null;
             UIHierarchyItem hChild;
             bool Expanded;
             foreach (EnvDTE.UIHierarchyItem uihChild in h.UIHierarchyItems)
@@ -591,7 +590,7 @@ namespace Vsip.VSIntegrate
                 catch { }
             }
 
-            return t;
+            return null;
         }
 
 		/// <summary>
