@@ -228,10 +228,10 @@ namespace Vsip.VSIntegrate
 		/// <summary>
 		/// Gets the closest CodeElement signature that matches the marked EA-Id
 		/// </summary>
-		/// <param name="f">The EnvDTE CodeFunction whose name and parameter signature will be used as a basis for comparison.</param>
+		/// <param name="Prop">The EnvDTE CodeFunction whose name and parameter signature will be used as a basis for comparison.</param>
 		/// <param name="Member">The name and parameter signature of the Enterprise Architect code element that was marked with the EA-Id.</param>
 		/// <returns>Name and parameter signature of the CodeFunction if it matches, or achievee the closest match. If not found, it will return the name with empty parentheses.</returns>
-		private string GetPropertySignature(EnvDTE.CodeProperty f, string Member)
+		private string GetPropertySignature(EnvDTE.CodeProperty Prop, string Member)
 		{
 			try
 			{
@@ -240,25 +240,25 @@ namespace Vsip.VSIntegrate
 				{
 					if (i == 1)
 					{
-						cf = f.Getter;
+						cf = Prop.Getter;
 					}
 					else if (i == 2)
 					{
-						cf = f.Setter;
+						cf = Prop.Setter;
 					}
 					if (cf != null)
 					{
 						string name = GetFunctionSignature(cf, false);
 						// The accessor name is replaced with the property name while its parameter
 						// list is kept, so a setter gives "Prop(value type)".
-						name = f.Name + name.Substring(cf.Name.Length);
+						name = Prop.Name + name.Substring(cf.Name.Length);
 						if (name == Member)
 							return Member;
 					}
 				}
 				// When neither accessor matches, "Name()" is returned, so a Member written as
 				// "Name()" still matches the property.
-				return (f.Name + "()");
+				return (Prop.Name + "()");
 			}
 			catch (Exception e)
 			{
