@@ -166,11 +166,9 @@ namespace Vsip.VSIntegrate.ApplicationDiagramImport
                 //we have to create it
                 if (EADiagram == null)
                 {
-                    string FindIfDiagramType = LanguageMap.APPLICATION_DIAGRAM;
-
                     // A new diagram is given the file's GUID so a later import updates it rather
                     // than adding another.
-                    EADiagram = (EA.Diagram)EAPackage.Diagrams.AddNew(FindIfDiagramType, "Component");
+                    EADiagram = (EA.Diagram)EAPackage.Diagrams.AddNew(LanguageMap.APPLICATION_DIAGRAM, "Component");
                     EADiagram.ShowDetails = 0; // don't show detail 
                     EADiagram.DiagramGUID = m_Id.ToString("B");
                     EADiagram.Update();
