@@ -35,13 +35,13 @@ namespace Vsip.VSIntegrate.ApplicationDiagramImport
     {
         internal bool Load(string FilePath)
         {
-            System.Xml.XmlReaderSettings neSettings = new System.Xml.XmlReaderSettings();
+            System.Xml.XmlReaderSettings settings = new System.Xml.XmlReaderSettings();
             // We do not check whether the file complies with its schema
-            neSettings.IgnoreComments = true;
-            neSettings.IgnoreProcessingInstructions = true;
-            neSettings.IgnoreWhitespace = true;
-            neSettings.ValidationType = System.Xml.ValidationType.None; // no validation against a schema or DTD
-            using System.Xml.XmlReader reader = System.Xml.XmlReader.Create(FilePath, neSettings);
+            settings.IgnoreComments = true;
+            settings.IgnoreProcessingInstructions = true;
+            settings.IgnoreWhitespace = true;
+            settings.ValidationType = System.Xml.ValidationType.None; // no validation against a schema or DTD
+            using System.Xml.XmlReader reader = System.Xml.XmlReader.Create(FilePath, settings);
 
             // Only solution diagrams are read
             if (!reader.ReadToDescendant("Solution")) 
