@@ -530,9 +530,9 @@ namespace Vsip.VSIntegrate.ApplicationDiagramImport
 
     class ExistingEAObjects
     {
-        internal void Add(ExistingEAObject NewComponent)
+        internal void Add(ExistingEAObject NewObject)
         {
-            m_Obs.Add(NewComponent);
+            m_Obs.Add(NewObject);
         }
 
         public List<ExistingEAObject>.Enumerator GetEnumerator()
