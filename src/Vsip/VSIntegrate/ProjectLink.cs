@@ -90,10 +90,10 @@ namespace Vsip.VSIntegrate
 							break;
 					}
 				}
-				System.Windows.Forms.ListViewItem x = this.listView1.Items.Add(PROJ.GetDisplayName(), img);
+				System.Windows.Forms.ListViewItem litem = this.listView1.Items.Add(PROJ.GetDisplayName(), img);
 				// Tag keeps the project so the result can use its UniqueName rather than the
 				// display text.
-				x.Tag = PROJ;
+				litem.Tag = PROJ;
 			}
 			// Cancel gives an empty list, as does OK with nothing checked or selected.
 			if (this.ShowDialog() == DialogResult.OK)
