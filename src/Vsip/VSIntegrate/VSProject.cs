@@ -446,7 +446,7 @@ namespace Vsip.VSIntegrate
 						string ParmList = Member.Substring(OpenParenPos + 1, CloseParenPos - OpenParenPos - 1);
 						Member = Member.Substring(0, OpenParenPos + 1);
 						string[] Parms = ParmList.Split(',');
-						bool NeedCommas = true;
+						bool FirstParm = true;
 						foreach (string ParmX in Parms)
 						{
 							string Parm = ParmX;
@@ -458,10 +458,10 @@ namespace Vsip.VSIntegrate
 								Parm = Parm.Substring(CutPos + Dot.Length);
 								CutPos = Parm.IndexOf(Dot);
 							}
-							if (NeedCommas)
+							if (FirstParm)
 							{
 								Member += Parm;
-								NeedCommas = false;
+								FirstParm = false;
 							}
 							else
 								Member += "," + Parm;
