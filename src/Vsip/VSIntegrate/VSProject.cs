@@ -419,11 +419,11 @@ namespace Vsip.VSIntegrate
 
 				if (IsProperty)
 				{
-					CodeType tcp = CodeTypeFromFullName(CodeID, FilePath);
+					CodeType ParentType = CodeTypeFromFullName(CodeID, FilePath);
 					try
 					{
-						if (tcp != null)
-							return (tcp.Members.Item(Member));
+						if (ParentType != null)
+							return (ParentType.Members.Item(Member));
 						else
 							return (null);
 					}
@@ -471,10 +471,10 @@ namespace Vsip.VSIntegrate
 						// signature "Add(int,string)".
 						Member = Member.Replace(" ", "");
 					}
-					CodeType ctp = CodeTypeFromFullName(CodeID, FilePath);
-					if (ctp != null)
+					CodeType ParentType = CodeTypeFromFullName(CodeID, FilePath);
+					if (ParentType != null)
 					{
-						foreach (CodeElement c in ctp.Members)
+						foreach (CodeElement c in ParentType.Members)
 						{
 							switch (c.Kind)
 							{
