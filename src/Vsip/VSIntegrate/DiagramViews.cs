@@ -2,10 +2,7 @@ using System;
 using System.Windows.Forms;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
-using EnvDTE;
-using VSLangProj;
 using System.Runtime.InteropServices;
-using System.Windows.Forms.Design;
 
 namespace Vsip.VSIntegrate{
 	[ComVisible(true)]
@@ -137,7 +134,7 @@ namespace Vsip.VSIntegrate{
 			if ( disposing ){
 				// The frame is closed before the hosted control is disposed.
 				var windowFrame = (IVsWindowFrame)Frame;
-				if (windowFrame != null) { windowFrame.CloseFrame(66048u); }
+				if (windowFrame != null) { windowFrame.CloseFrame((uint)__FRAMECLOSE.FRAMECLOSE_SaveIfDirty); }
 				m_Control.Dispose();
 			}
 			base.Dispose(disposing);
@@ -169,8 +166,7 @@ namespace Vsip.VSIntegrate{
 			// The diagram is only reloaded when the window has a created handle and is visible.
 			// Hidden windows keep their stale contents until shown.
 			if (wnd != null && wnd.Window != null){
-				System.IntPtr ptr = wnd.Window.Handle;
-				if (ptr.ToInt32() != 0){
+				if (wnd.Window.Handle.ToInt32() != 0){
 					if (IsWindowVisible(wnd.Window.Handle.ToInt32()) != 0){
 						// This reloads the same diagram, so unsaved edits go through the save
 						// prompt first.
@@ -183,7 +179,7 @@ namespace Vsip.VSIntegrate{
 			if (m_Control != null){
 				try{			
 					if (m_Control.axDiagramView1.IsModified){
-						bool bAutoSave = true;
+						bool bAskUser = true;
 						DialogResult dr = DialogResult.Yes;
 						// CreateSubKey opens the key, or creates it when it is missing, so the
 						// value read below may be absent.
@@ -192,10 +188,10 @@ namespace Vsip.VSIntegrate{
 						if (theSubKey != null){
 							// A missing value or 0 means ask the user first. Any other value
 							// leaves dr at Yes, so the diagram is saved without a prompt.
-							bAutoSave = Convert.ToInt32(theSubKey.GetValue("DGM_AUTOSAVE","0")) == 0; 
+							bAskUser = Convert.ToInt32(theSubKey.GetValue("DGM_AUTOSAVE","0")) == 0; 
 							theSubKey.Close();
 						}
-						if (bAutoSave){dr = MessageBox.Show(LanguageMap.DIAGRAM_MOD_SAVE, LanguageMap.SAVE_MODIFIED,MessageBoxButtons.YesNo);}
+						if (bAskUser){dr = MessageBox.Show(LanguageMap.DIAGRAM_MOD_SAVE, LanguageMap.SAVE_MODIFIED,MessageBoxButtons.YesNo);}
 						if (dr == DialogResult.Yes) m_Control.axDiagramView1.Save();
 					}
 					// The modified diagram is saved or discarded above before it is replaced here.

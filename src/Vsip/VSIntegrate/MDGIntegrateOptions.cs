@@ -93,18 +93,17 @@ namespace Vsip.VSIntegrate
 
 		public void SetRefreshOption(int nValue)
 		{
-			int num = nValue;
-			if (num == 1)
+			if (nValue == (int)eRefreshOptions.eEntireModel)
 			{
 				this.rbRefreshEntireModel.Checked = true;
 				return;
 			}
-			if (num == 2)
+			if (nValue == (int)eRefreshOptions.eCurrPackage)
 			{
 				this.rbRefreshCurrentPackage.Checked = true;
 				return;
 			}
-			if (num != 3)
+			if (nValue != (int)eRefreshOptions.eNothing)
 			{
 				return;
 			}
@@ -143,13 +142,12 @@ namespace Vsip.VSIntegrate
 
 		public void SetSyncOption(int nValue)
 		{
-			int num = nValue;
-			if (num == 1)
+			if (nValue == (int)eSyncOptions.eManual)
 			{
 				this.rbSyncManual.Checked = true;
 				return;
 			}
-			if (num != 2)
+			if (nValue != (int)eSyncOptions.eAuto)
 			{
 				return;
 			}

@@ -58,10 +58,10 @@ namespace Vsip.VSIntegrate
 			{
 				// Website names can be paths, for example "C:\Sites\Shop\" splits into a last
 				// empty part, so the part before it, "Shop", is used.
-				string[] tgt = m_Project.Name.Split(new char[] { '/', '\\' });
-				string theName = tgt[(tgt.GetUpperBound(0))];
+				string[] NameParts = m_Project.Name.Split(new char[] { '/', '\\' });
+				string theName = NameParts[(NameParts.GetUpperBound(0))];
 				if (string.IsNullOrEmpty(theName))
-					theName = tgt[(tgt.GetUpperBound(0) - 1)];
+					theName = NameParts[(NameParts.GetUpperBound(0) - 1)];
 				return theName;
 			}
 			else
@@ -228,10 +228,10 @@ namespace Vsip.VSIntegrate
 		/// <summary>
 		/// Gets the closest CodeElement signature that matches the marked EA-Id
 		/// </summary>
-		/// <param name="f">The EnvDTE CodeFunction whose name and parameter signature will be used as a basis for comparison.</param>
+		/// <param name="Prop">The EnvDTE CodeFunction whose name and parameter signature will be used as a basis for comparison.</param>
 		/// <param name="Member">The name and parameter signature of the Enterprise Architect code element that was marked with the EA-Id.</param>
 		/// <returns>Name and parameter signature of the CodeFunction if it matches, or achievee the closest match. If not found, it will return the name with empty parentheses.</returns>
-		private string GetPropertySignature(EnvDTE.CodeProperty f, string Member)
+		private string GetPropertySignature(EnvDTE.CodeProperty Prop, string Member)
 		{
 			try
 			{
@@ -240,25 +240,25 @@ namespace Vsip.VSIntegrate
 				{
 					if (i == 1)
 					{
-						cf = f.Getter;
+						cf = Prop.Getter;
 					}
 					else if (i == 2)
 					{
-						cf = f.Setter;
+						cf = Prop.Setter;
 					}
 					if (cf != null)
 					{
 						string name = GetFunctionSignature(cf, false);
 						// The accessor name is replaced with the property name while its parameter
 						// list is kept, so a setter gives "Prop(value type)".
-						name = f.Name + name.Substring(cf.Name.Length);
+						name = Prop.Name + name.Substring(cf.Name.Length);
 						if (name == Member)
 							return Member;
 					}
 				}
 				// When neither accessor matches, "Name()" is returned, so a Member written as
 				// "Name()" still matches the property.
-				return (f.Name + "()");
+				return (Prop.Name + "()");
 			}
 			catch (Exception e)
 			{
@@ -335,7 +335,7 @@ namespace Vsip.VSIntegrate
 					{
 						CodeType t = (CodeType)Parts.Item(i);
 						if ((t.ProjectItem != null)
-							&& (string.Compare(FilePath, (string)t.ProjectItem.get_FileNames(1), System.StringComparison.OrdinalIgnoreCase) == 0)
+							&& (string.Compare(FilePath, t.ProjectItem.get_FileNames(1), System.StringComparison.OrdinalIgnoreCase) == 0)
 							)
 						{
 							//override this item
@@ -419,11 +419,11 @@ namespace Vsip.VSIntegrate
 
 				if (IsProperty)
 				{
-					CodeType tcp = CodeTypeFromFullName(CodeID, FilePath);
+					CodeType ParentType = CodeTypeFromFullName(CodeID, FilePath);
 					try
 					{
-						if (tcp != null)
-							return (tcp.Members.Item(Member));
+						if (ParentType != null)
+							return (ParentType.Members.Item(Member));
 						else
 							return (null);
 					}
@@ -446,7 +446,7 @@ namespace Vsip.VSIntegrate
 						string ParmList = Member.Substring(OpenParenPos + 1, CloseParenPos - OpenParenPos - 1);
 						Member = Member.Substring(0, OpenParenPos + 1);
 						string[] Parms = ParmList.Split(',');
-						bool NeedCommas = true;
+						bool FirstParm = true;
 						foreach (string ParmX in Parms)
 						{
 							string Parm = ParmX;
@@ -458,10 +458,10 @@ namespace Vsip.VSIntegrate
 								Parm = Parm.Substring(CutPos + Dot.Length);
 								CutPos = Parm.IndexOf(Dot);
 							}
-							if (NeedCommas)
+							if (FirstParm)
 							{
 								Member += Parm;
-								NeedCommas = false;
+								FirstParm = false;
 							}
 							else
 								Member += "," + Parm;
@@ -471,10 +471,10 @@ namespace Vsip.VSIntegrate
 						// signature "Add(int,string)".
 						Member = Member.Replace(" ", "");
 					}
-					CodeType ctp = CodeTypeFromFullName(CodeID, FilePath);
-					if (ctp != null)
+					CodeType ParentType = CodeTypeFromFullName(CodeID, FilePath);
+					if (ParentType != null)
 					{
-						foreach (CodeElement c in ctp.Members)
+						foreach (CodeElement c in ParentType.Members)
 						{
 							switch (c.Kind)
 							{
@@ -571,7 +571,6 @@ namespace Vsip.VSIntegrate
 
         private EnvDTE.UIHierarchyItem FindSolutionItem(EnvDTE.UIHierarchyItem h, string strFile)
         {
-            UIHierarchyItem t = null;
             UIHierarchyItem hChild;
             bool Expanded;
             foreach (EnvDTE.UIHierarchyItem uihChild in h.UIHierarchyItems)
@@ -591,7 +590,7 @@ namespace Vsip.VSIntegrate
                 catch { }
             }
 
-            return t;
+            return null;
         }
 
 		/// <summary>
@@ -743,12 +742,12 @@ namespace Vsip.VSIntegrate
 				options.AppendChild(tmp);
 				// The file is named after the package guid in the solution's app data folder;
 				// DeleteConnection builds the same path to remove it.
-				string dir = VSSolution.GetAppDataFolder() + EAPackageGuid + ".xml";
-				xmldoc.Save(dir);
+				string ConnectionFile = VSSolution.GetAppDataFolder() + EAPackageGuid + ".xml";
+				xmldoc.Save(ConnectionFile);
 				// The guid is recorded only after the file is saved, so a failed save leaves the
 				// project unconnected.
 				m_EAPackageGuid = EAPackageGuid;
-				object args = "SetMDGConnection={Connect=1;PackageGuid=" + EAPackageGuid + "}";
+				string args = "SetMDGConnection={Connect=1;PackageGuid=" + EAPackageGuid + "}";
 				VSIntegrate.theTreeView.ExecuteCommand(VSIntegrate.thePackage.GetBaseURL() + args, null, false);
 				return true;
 			}
@@ -769,9 +768,9 @@ namespace Vsip.VSIntegrate
 		{
 			try
 			{
-				string dir = VSSolution.GetAppDataFolder() + m_EAPackageGuid + ".xml";
-				File.Delete(dir);
-				object args;
+				string ConnectionFile = VSSolution.GetAppDataFolder() + m_EAPackageGuid + ".xml";
+				File.Delete(ConnectionFile);
+				string args;
 				args = "SetMDGConnection={Connect=0;PackageGuid=" + m_EAPackageGuid + "}";
 				VSIntegrate.theTreeView.ExecuteCommand(VSIntegrate.thePackage.GetBaseURL() + args, null, false);
 				// The guid is cleared last, so if the delete or the notification throws, the

@@ -35,13 +35,13 @@ namespace Vsip.VSIntegrate.ApplicationDiagramImport
     {
         internal bool Load(string FilePath)
         {
-            System.Xml.XmlReaderSettings neSettings = new System.Xml.XmlReaderSettings();
+            System.Xml.XmlReaderSettings settings = new System.Xml.XmlReaderSettings();
             // We do not check whether the file complies with its schema
-            neSettings.IgnoreComments = true;
-            neSettings.IgnoreProcessingInstructions = true;
-            neSettings.IgnoreWhitespace = true;
-            neSettings.ValidationType = System.Xml.ValidationType.None; // no validation against a schema or DTD
-            using System.Xml.XmlReader reader = System.Xml.XmlReader.Create(FilePath, neSettings);
+            settings.IgnoreComments = true;
+            settings.IgnoreProcessingInstructions = true;
+            settings.IgnoreWhitespace = true;
+            settings.ValidationType = System.Xml.ValidationType.None; // no validation against a schema or DTD
+            using System.Xml.XmlReader reader = System.Xml.XmlReader.Create(FilePath, settings);
 
             // Only solution diagrams are read
             if (!reader.ReadToDescendant("Solution")) 
@@ -166,11 +166,9 @@ namespace Vsip.VSIntegrate.ApplicationDiagramImport
                 //we have to create it
                 if (EADiagram == null)
                 {
-                    string FindIfDiagramType = LanguageMap.APPLICATION_DIAGRAM;
-
                     // A new diagram is given the file's GUID so a later import updates it rather
                     // than adding another.
-                    EADiagram = (EA.Diagram)EAPackage.Diagrams.AddNew(FindIfDiagramType, "Component");
+                    EADiagram = (EA.Diagram)EAPackage.Diagrams.AddNew(LanguageMap.APPLICATION_DIAGRAM, "Component");
                     EADiagram.ShowDetails = 0; // don't show detail 
                     EADiagram.DiagramGUID = m_Id.ToString("B");
                     EADiagram.Update();
@@ -532,9 +530,9 @@ namespace Vsip.VSIntegrate.ApplicationDiagramImport
 
     class ExistingEAObjects
     {
-        internal void Add(ExistingEAObject NewComponent)
+        internal void Add(ExistingEAObject NewObject)
         {
-            m_Obs.Add(NewComponent);
+            m_Obs.Add(NewObject);
         }
 
         public List<ExistingEAObject>.Enumerator GetEnumerator()
