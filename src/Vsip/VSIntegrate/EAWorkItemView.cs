@@ -240,7 +240,7 @@ namespace Vsip.VSIntegrate
             Trace.WriteLine(objDTE.Version + "-" + assemblyVer.Major);
 
             // Try Alternate DTE2 versions if the one chosen for execution does not give the assembly
-            if (assemblyVer.Major != Convert.ToSingle(objDTE.Version) && assemblyVer.Major != Convert.ToSingle(objDTE.Version))
+            if (assemblyVer.Major != Convert.ToSingle(objDTE.Version))
             {
 
               // Versions 8 and 9 are chosen only when the request asks for exactly that major
