@@ -179,7 +179,7 @@ namespace Vsip.VSIntegrate{
 			if (m_Control != null){
 				try{			
 					if (m_Control.axDiagramView1.IsModified){
-						bool bAskUser = true;
+						bool bAskSaveDialog = true;
 						DialogResult dr = DialogResult.Yes;
 						// CreateSubKey opens the key, or creates it when it is missing, so the
 						// value read below may be absent.
@@ -188,10 +188,10 @@ namespace Vsip.VSIntegrate{
 						if (theSubKey != null){
 							// A missing value or 0 means ask the user first. Any other value
 							// leaves dr at Yes, so the diagram is saved without a prompt.
-							bAskUser = Convert.ToInt32(theSubKey.GetValue("DGM_AUTOSAVE","0")) == 0; 
+							bAskSaveDialog = Convert.ToInt32(theSubKey.GetValue("DGM_AUTOSAVE","0")) == 0; 
 							theSubKey.Close();
 						}
-						if (bAskUser){dr = MessageBox.Show(LanguageMap.DIAGRAM_MOD_SAVE, LanguageMap.SAVE_MODIFIED,MessageBoxButtons.YesNo);}
+						if (bAskSaveDialog){dr = MessageBox.Show(LanguageMap.DIAGRAM_MOD_SAVE, LanguageMap.SAVE_MODIFIED,MessageBoxButtons.YesNo);}
 						if (dr == DialogResult.Yes) m_Control.axDiagramView1.Save();
 					}
 					// The modified diagram is saved or discarded above before it is replaced here.
